@@ -1,0 +1,7 @@
+namespace DeviceCommunication.Notification
+{
+    public enum CommandType
+    {
+        Read, Write
+    }
+}

@@ -1,0 +1,15 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace DCRegen.Models
+{
+    /// <summary>
+    /// Notice with no data; receiving it alone is the signal.
+    /// </summary>
+    public class CloseAllDialogs : ObservableObject
+
+    {
+        public CloseAllDialogs()
+        {
+        }
+    }
+}

@@ -1,0 +1,331 @@
+using System;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using System.Xml.Serialization;
+using CommunityToolkit.Mvvm.Messaging;
+using DCRegen.Models;
+using Telerik.Windows.Controls;
+using Telerik.Windows.Data;
+
+namespace DCRegen.ViewModel
+{
+    public partial class BatTestSequenceViewModel : ViewModelBase
+    {
+        /// <summary>
+        /// Keeps the charge-profile stop time on the instrument in step with its hours, minutes and
+        /// seconds parts. Each edit to one part sends the whole duration in seconds and then shows
+        /// the value the device accepted. IsJustRead marks changes made by the code itself, so the
+        /// read-back is not written again.
+        /// </summary>
+        public void ChargeProfLimitTime_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            // A "Value" notification only clears the flag; it never writes to the device.
+            if (e.PropertyName == "Value")
+            {
+                bool re = SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead;
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = false;
+            }
+            else if (e.PropertyName == "Hours")
+            {
+                if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead))
+                {                 
+                        // Example: 1 h 30 min 15 s gives 5415 seconds. The full duration is sent,
+                        // not just the part that changed.
+                        double value = (new TimeSpan(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours, SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes, SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds).TotalSeconds);
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeStopTime, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + value.ToString());
+
+                        // The device may clamp or round the value, so the displayed parts are
+                        // rebuilt from what it reports. TimeSpan.Hours is only the hours within a
+                        // day, so a read-back of 25 hours (90000 s) shows as 1 hour.
+                        SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime));
+                        var re = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed;
+                        // The flag is set again before each part is assigned, because assigning a
+                        // part raises a notification and the handler for that part clears the
+                        // flag.
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Seconds;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = false;
+                }
+                // The flag is always cleared, so the next user edit is written to the device.
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = false;
+            }
+            else if (e.PropertyName == "Minutes")
+            {
+                if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead))
+                {
+                    
+                        double value = (new TimeSpan(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours, SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes, SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds).TotalSeconds);
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeStopTime, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + value.ToString());
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime));
+                        var re = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Seconds;
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = false;
+            }
+            else if (e.PropertyName == "Seconds")
+            {
+                if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead))
+                {
+                   
+                        double value = (new TimeSpan(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours, SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes, SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds).TotalSeconds);
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeStopTime, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + value.ToString());
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime));
+                        var re = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Seconds;
+
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = false;
+            }
+        }
+        /// <summary>
+        /// Handles a change of the selected discharge profile name. When the user picks a name, it
+        /// is sent to the instrument and read back, and the profile's voltage, capacity and time
+        /// limits are refreshed from the device. The work runs on a worker task, so the loading
+        /// message brackets the whole device exchange.
+        /// </summary>
+        public void SelectedDischargeProfile_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Name")
+            {
+                try
+                {
+                    if (!(SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead))
+                    {
+                        Task.Run(() =>
+                        {
+                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                            // A demo device gets the name unquoted and untrimmed. A real device
+                            // gets it trimmed and wrapped in double quotes, as a SCPI string
+                            // parameter.
+                            if (SelectedDevice.IsDemoDevice)
+                            {
+                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name);
+                            }
+                            else
+                            {
+                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name.Trim() + "\"");
+                            }
+                           
+                            SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = true;
+
+                            var selectedBatteryMode = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestProfileSelect);
+
+                            // The reply is matched against the catalog without regard to case and
+                            // with outer whitespace trimmed. The catalog entry, not the raw reply,
+                            // becomes the displayed name, so the UI always shows a catalog
+                            // spelling. If nothing matches, the name is left as typed and the
+                            // profile counts as not selected.
+                            var matchedProfile = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog.FirstOrDefault(x => x.ToLowerInvariant() == selectedBatteryMode.Trim().ToLowerInvariant());
+
+                            if (matchedProfile != null)
+                            {
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = true;
+                                // IsJustRead is set on both sides of this assignment so that this
+                                // handler ignores the name change it makes itself. Without it,
+                                // assigning the read-back name would start another write and read
+                                // cycle.
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name = matchedProfile;
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = false;
+                                
+                                dischargeProfileSelected = SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name;
+                                IsSeqProfileSelected = true;
+                                // Both flags are raised before the read-back values are assigned.
+                                // This stops the voltage and capacity handlers from writing the
+                                // device's own values straight back to it. Each of those handlers
+                                // clears its own flag after it runs.
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = true;
+
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeVoltageLimit);
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopCapacity);
+
+                                var dischargeProfileStopTime = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime);
+                                // The stop time is read in seconds and split into parts under the
+                                // flag, the same way the time handlers do after a write.
+                                SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(dischargeProfileStopTime);
+
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Seconds;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;
+                                // Runs only after all limits have been refreshed for the newly
+                                // matched profile.
+                                LoadDischarProfileDataPoints();
+                            }
+                            else
+                            {
+                                IsSeqProfileSelected = false;
+                            }
+                            // Sent only when the task body finishes normally. An exception on the
+                            // worker task skips this message and is not caught by the surrounding
+                            // try, which only covers queuing the task.
+                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                        });
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Selected Profile Property Changed - " + ex.Message);
+                }
+                // This reset runs on the calling thread as soon as the task is queued, not after
+                // it finishes. So the flag can be cleared while the worker is still writing Name,
+                // and the task sets and clears the flag again around its own write.
+                SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = false;
+
+            }
+        }
+
+        #region DischargeProfilePropertyChange
+        /// <summary>
+        /// Writes an edited discharge stop voltage to the device and shows the value it accepted.
+        /// The flag is raised before the read-back is assigned, so the nested notification does not
+        /// write again.
+        /// </summary>
+        private void BatDisCharProfVoltLimit_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Value")
+            {
+                try
+                {
+                    if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead))
+                    {
+                       
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeVoltageLimit, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value.ToString());
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeVoltageLimit);
+
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Discharge Profile Stop Voltage Property Changed - " + ex.Message);
+                }
+                // Runs even after a failed write, so one error does not block later edits.
+                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = false;
+            }
+        }
+        /// <summary>
+        /// Same write-then-read-back pattern as the discharge voltage limit, applied to the stop
+        /// capacity.
+        /// </summary>
+        public void DischargeProfLimitCapacity_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Value")
+            {
+                try
+                {
+                    if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead))
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeStopCapacity, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value.ToString());
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopCapacity);
+
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While  Discharge Profile Limit Capacity Property Changed - " + ex.Message);
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead = false;
+            }
+        }
+
+        /// <summary>
+        /// Same pattern as the charge stop time, applied to the discharge stop time. Hours, minutes
+        /// and seconds are combined into total seconds, written, read back and split into parts
+        /// with the flag guarding each assignment.
+        /// </summary>
+        public void DischargeProfLimitTime_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {                     
+            if (e.PropertyName == "Value")
+            {
+                bool re = SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead;               
+                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;
+            }
+            else if (e.PropertyName == "Hours")
+            {
+              
+
+                if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead))
+                {
+                    // Example: 0 h 45 min 0 s gives 2700 seconds.
+                    double value = (new TimeSpan(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours, SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes, SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds).TotalSeconds);
+                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeStopTime, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + value.ToString());
+
+                    // The displayed parts come from the device's reply, so any clamping the device
+                    // applies becomes visible to the user.
+                    SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime));
+                    var re = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Seconds;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;                                       
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;
+            }
+            else if (e.PropertyName == "Minutes")
+            {
+                if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead))
+                {
+                    double value = (new TimeSpan(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours, SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes, SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds).TotalSeconds);
+                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeStopTime, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + value.ToString());
+
+                    SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime));
+                    var re = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Seconds;
+                }
+
+                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;
+            }
+            else if (e.PropertyName == "Seconds")
+            {                
+                if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead))
+                {
+                    double value = (new TimeSpan(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours, SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes, SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds).TotalSeconds);
+                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeStopTime, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + value.ToString());
+
+                    SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime));
+                    var re = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Seconds;                                                        
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,657 @@
+using CommunityToolkit.Mvvm.Input;
+using DCRegen.Models;
+using DCRegen.Utility;
+using System;
+using DCRegen.Properties;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using DCRegen.Views.SubViews;
+using Telerik.Windows;
+using DCRegen.Views;
+using Telerik.Windows.Controls;
+
+namespace DCRegen.ViewModel
+{
+    /// <summary>
+    /// Loads curves and irradiance/temperature profiles from files or the device and keeps
+    /// SelectedDevice.Module.PVSIMDeviceModel in step; file work runs on the calling thread, while
+    /// collection changes go through the UI dispatcher.
+    /// </summary>
+    public class PVSIMConfigViewModel : ViewModelBase
+    {
+        #region Member Voriable declaration
+
+        /// <summary>
+        /// Divisor applied to the voltage-current product when a curve file is loaded, e.g. 40 V
+        /// and 5 A give 200 / 1000 = 0.2 as the stored power.
+        /// </summary>
+        private const double ReferenceIrradiance = 1000.0;
+        private const string UDCurveDirectory = "Resources\\PvSim\\Curves\\UDCurve"; //String for User Defined Curve Directory
+        private const string IrradianceProfileDirectory = "Resources\\PvSim\\Profiles"; //String for Irradiance Data Points Directory
+        /// <summary>
+        /// Shared by the save path and the overwrite confirmation: OnConfirmationDialogResult
+        /// deletes and rewrites whatever file this held when the dialog was opened.
+        /// </summary>
+        private string path;
+        public DeviceModel SelectedDevice { get; set; }
+
+        private ReadValue ReadValue;
+        public string PowerValue { get; set; }
+
+        /// <summary>
+        /// Remembers the last profile the user picked so ReadIrradianceSettings can select it again
+        /// after the list is rebuilt.
+        /// </summary>
+        string selectedIrradianceProfile { get; set; }
+
+        private PVSIMConfigView Views { get; set; }
+
+        private double stringvalue { get; set; }
+        #endregion
+        #region Private Methods
+
+        /// <summary>
+        /// Load user defined curve from Selected file
+        /// </summary>
+        /// <param name="FileName"></param>
+        private void loadSelectedUDCurve(String FileName)
+        {
+            try
+            {
+                if (!String.IsNullOrEmpty(FileName))
+                {
+                    // The directory is relative, so it resolves against the process working
+                    // directory.
+                    path = Path.Combine(UDCurveDirectory, FileName + ".txt");
+                    if (File.Exists(path))
+                    {
+                        // Each line must be "voltage,current"; a line with fewer fields or a
+                        // non-numeric value throws out of the dispatcher call and is rethrown to
+                        // the caller.
+                        string[] lines = File.ReadAllLines(path);
+                        string[] word = { "" };
+                        int i = 1;
+                        // The collection is bound to the UI, so it is cleared and refilled on the
+                        // dispatcher thread.
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Clear();
+                            foreach (string line in lines)
+                            {
+                                word = line.Split(",");
+                                SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Add(new PvSimUserdefinedGraphParams()
+                                {
+                                    Voltage = Convert.ToDouble(word[0]),
+                                    Current = Convert.ToDouble(word[1]),
+                                    Power = (Convert.ToDouble(word[0]) * Convert.ToDouble(word[1])) / ReferenceIrradiance,
+
+                                });
+                                i++;
+                            }
+                        });
+                    }
+                    else
+                    {
+
+
+                        // Asks the device to load curve 1, then waits for it to settle before
+                        // reading status and the load result; the waits follow each write so reads
+                        // do not overtake the device.
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimCurveLoad, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + 1.ToString());
+                        Thread.Sleep(300);
+                        ReadValue.ReadString(SelectedDevice, CommandNames.PvsimStatus);
+                        Thread.Sleep(100);
+                        ReadValue.ReadString(SelectedDevice, CommandNames.PvsimCurveLoad);
+                        Thread.Sleep(100);
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Clear();
+                        });
+
+
+                        ObservableCollectionEx<PvSimUserdefinedGraphParams> pvSimUDCongigGraphParams = new ObservableCollectionEx<PvSimUserdefinedGraphParams>();
+                        // The demo device returns the whole curve in one voltage reply and one
+                        // current reply.
+                        if (SelectedDevice.IsDemoDevice)
+                        {
+                            Application.Current.Dispatcher.Invoke(() =>
+                            {
+                                // The voltage and current replies are expected to hold the same
+                                // number of values; a shorter current reply makes the indexing
+                                // throw.
+                                string[] dv = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimCurveVoltageData).Split(',');
+                                string[] di = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimCurveCurrentData).Split(',');
+                                bool IsChnaged = false;
+                                // The collection was cleared just above, so this count is 0 here
+                                // and only an empty reply skips the rebuild.
+                                if (dv.Length == SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Count)
+                                {
+                                    for (int itr = 0; itr < SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Count; itr++)
+                                    {
+                                        var voltage = Convert.ToDouble(dv[itr]);
+                                        var current = Convert.ToDouble(di[itr]);
+                                        PvSimUserdefinedGraphParams UDCongigGraphParams = SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection[itr];
+                                        if (voltage != UDCongigGraphParams.Voltage || current != UDCongigGraphParams.Current)
+                                        {
+                                            IsChnaged = true;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    IsChnaged = true;
+                                }
+                                if (IsChnaged)
+                                {
+                                    SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Clear();
+                                    for (int itr = 0; itr < dv.Length; itr++)
+                                    {
+                                        var voltage = Convert.ToDouble(dv[itr]);
+                                        var current = Convert.ToDouble(di[itr]);
+                                        var power = voltage * current;
+                                        PowerValue = power.ToString();
+                                        pvSimUDCongigGraphParams.Add(new PvSimUserdefinedGraphParams()
+                                        {
+                                            Voltage = voltage,
+                                            Current = current,
+                                            Power = power
+                                        });
+                                    }
+                                }
+                            });
+                        }
+                        else
+                        {
+                            // A real device is read in 41 windows, with the index stepped 0, 25,
+                            // ..., 1000 before each voltage and current read; every value returned
+                            // is appended, so the point total depends on how many values each
+                            // reply holds.
+                            for (int i = 0; i < 41; i++)
+                            {
+                                // The index write must come before the data reads, which return
+                                // the values starting at that index.
+                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimCurveDataIndex, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + (i * 25).ToString());
+                                Thread.Sleep(3);
+                                string[] dv = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimCurveVoltageData).Split(',');
+                                Thread.Sleep(3);
+                                string[] di = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimCurveCurrentData).Split(',');
+                                Thread.Sleep(3);
+                                for (int j = 0; j < dv.Length; j++)
+                                {
+                                    var voltage = Convert.ToDouble(dv[j]);
+                                    var current = Convert.ToDouble(di[j]);
+
+                                    // Points read from the device keep the raw voltage-current
+                                    // product, not divided by ReferenceIrradiance as file points
+                                    // are.
+                                    var power = voltage * current;
+                                    pvSimUDCongigGraphParams.Add(new PvSimUserdefinedGraphParams()
+                                    {
+                                        Voltage = voltage,
+                                        Current = current,
+                                        Power = power
+                                    });
+                                }
+                            }
+                        }
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            // Replaces the whole collection at once so the bound chart refreshes a
+                            // single time instead of once per point.
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection = pvSimUDCongigGraphParams;
+                        });
+
+                        var ss = SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection;
+                    }
+                }
+
+            }
+            catch (Exception)
+            {
+
+                throw;
+            }
+
+        }
+
+        /// <summary>
+        /// Get Irradiance List
+        /// </summary>
+        private void getIrradianceDirectoryData()
+        {
+            try
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Clear();
+                });
+                if (!Directory.Exists(IrradianceProfileDirectory))
+                {
+                    Directory.CreateDirectory(IrradianceProfileDirectory);
+                }
+                string[] files = (from f in Directory.GetFiles(IrradianceProfileDirectory, "*.irtp", SearchOption.AllDirectories)
+                                  select Path.GetFileName(f)).ToArray();
+                if (files.Length > 0)
+                {
+                    for (int i = 0; i < files.Length; i++)
+                    {
+                        // Only the text before the first '.' is kept, so "day.1.irtp" is listed as
+                        // "day"; two files whose names share that prefix give duplicate entries.
+                        string[] x = files[i].Split('.');
+                        string filename = x[0];
+                        // Each name is added through the dispatcher because the list is bound to
+                        // the UI.
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            if (!String.IsNullOrEmpty(filename))
+                            {
+                                SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Add(filename.Trim());
+                            }
+                        });
+                    }
+
+                }
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            }
+
+        }
+
+        /// <summary>
+        /// Load Selected Irradiance List from File
+        /// </summary>
+        /// <param name="FileName"></param>
+        private void loadSelectedProfile(String FileName)
+        {
+            try
+            {
+                if (!String.IsNullOrEmpty(FileName))
+                {
+                    path = Path.Combine(IrradianceProfileDirectory, FileName + ".irtp");
+                    string[] lines = File.ReadAllLines(path);
+                    string[] word = { "" };
+                    int i = 1;
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        SelectedDevice.Module.PVSIMDeviceModel.PvSimIrradianceGraphParamsCollection.Clear();
+                    });
+
+
+                    // Built off the UI thread and swapped in whole, so a file that fails halfway
+                    // leaves the collection empty instead of partly filled.
+                    ObservableCollectionEx<PvSimIrradianceGraphParams> ReadCollection = new ObservableCollectionEx<PvSimIrradianceGraphParams>();
+                    foreach (string line in lines)
+                    {
+                        word = line.Split(" ");
+                        ReadCollection.Add(new PvSimIrradianceGraphParams()
+                        {
+                            Irradiance = Convert.ToDouble(word[0]),
+                            Temperature = Convert.ToDouble(word[1]),
+                            Time = i
+
+                        });
+                        i++;
+
+                    }
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        SelectedDevice.Module.PVSIMDeviceModel.PvSimIrradianceGraphParamsCollection = ReadCollection;
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                // The error is classified by matching message text, which depends on the English
+                // wording of the .NET exception messages.
+                if (ex.Message.ToLower().Contains("it is being used by another process".ToLower()))
+                {
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        Telerik.Windows.Controls.RadWindow.Alert(new DialogParameters() { Content = "Cannot read file.!" + Environment.NewLine + "it is being used by another process", Owner = Application.Current.MainWindow });
+                    });
+                }
+                else if (ex.Message.ToLower().Contains("Input string was not in a correct format".ToLower()))
+                {
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        Telerik.Windows.Controls.RadWindow.Alert(new DialogParameters() { Content = "Invalid File Data", Owner = Application.Current.MainWindow });
+                    });
+                }
+                else
+                {
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        Telerik.Windows.Controls.RadWindow.Alert(new DialogParameters() { Content = "File Read Error", Owner = Application.Current.MainWindow });
+                    });
+                }
+            }
+        }
+
+        /// <summary>
+        /// Read Irradiance Settings
+        /// </summary>
+        private void ReadIrradianceSettings()
+        {
+            try
+            {
+                getIrradianceDirectoryData();
+                if (selectedIrradianceProfile != null)
+                {
+                    // IsJustRead is set before Name changes so the selection-changed handler skips
+                    // a second load; this method then loads the profile itself.
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = true;                  
+                    // Picks the first entry containing the remembered name, ignoring case, so
+                    // "sun" also matches "sunny"; no match gives null and loadSelectedProfile then
+                    // does nothing.
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailablePvSimProfileList.Where(x => x.ToLowerInvariant().Contains(selectedIrradianceProfile.ToLowerInvariant())).FirstOrDefault();
+                }
+                else
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = true;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailablePvSimProfileList.FirstOrDefault();
+                }
+                loadSelectedProfile(SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name);
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        private void ReadIrradianceConfiguration()
+        {
+
+        }
+        #endregion
+        #region Public Methods
+        /// <summary>
+        /// Handles Irradiance Profile Selection changed
+        /// </summary>
+        public void OnIrradianceProfileSelectionChanged()
+        {
+            if (!SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead)
+            {
+                try
+                {
+                    if (SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name != null)
+                    {
+                        selectedIrradianceProfile = SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name;
+                        loadSelectedProfile(SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name);
+                    }
+                }
+                catch (Exception ee)
+                {
+                    // Load failures are swallowed here; loadSelectedProfile already alerts for its
+                    // own errors.
+                    var msg = ee.Message;
+                }
+            }
+            SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = false;
+        }
+
+        private void OnSaveIrradianceProfileCommand()
+        {
+        }
+
+        /// <summary>
+        /// Deletes Selected Irradiance profile
+        /// </summary>
+        private void OnDeleteSelectedIrradianceProfileCommand()
+        {
+            try
+            {
+                if (SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name != null)
+                {
+                    Application.Current.Dispatcher.Invoke(() =>
+                     {
+                         DialogParameters dialog = new DialogParameters();
+                         var ThisDialog = dialog;
+                         ThisDialog.Content = "Do you really want to delete selected Irradiance";
+                         ThisDialog.OkButtonContent = "Yes";
+                         ThisDialog.CancelButtonContent = "No";
+                         ThisDialog.Closed += OnDeleteIrradianceConfirmationWindowClosed;
+                         ThisDialog.Owner = Application.Current.MainWindow;
+                         RadWindow.Confirm(ThisDialog);
+
+                     }, DispatcherPriority.Send);
+                }
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            }
+
+
+
+        }
+
+        private void OnDeleteIrradianceConfirmationWindowClosed(object sender, WindowClosedEventArgs e)
+        {
+            try
+            {
+                // DialogResult is a nullable bool, so a dialog closed without choosing counts as
+                // "No".
+                if (e.DialogResult == true)
+                {
+                    // Set before changing Name so the selection change does not reload a profile;
+                    // only the list entry is removed here.
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = true;
+                    SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Remove(SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name);
+
+                    if (SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Count > 0)
+                    {
+                        SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.FirstOrDefault();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            }
+
+        }
+
+
+
+
+        private void getIrradianceDataPoints()
+        {
+        }
+
+
+
+        /// <summary>
+        /// Saves Profile to list to a file
+        /// </summary>
+        private void OnSaveListToFileCommand()
+        {
+            if (SelectedDevice.Module.PVSIMDeviceModel.PvSimIrradianceGraphParamsCollection != null)
+            {
+                if (SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name != null)
+                {
+                    if (!Directory.Exists(IrradianceProfileDirectory))
+                    {
+                        Directory.CreateDirectory(IrradianceProfileDirectory);
+                    }
+                    path = Path.Combine(IrradianceProfileDirectory, SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name + ".irtp");
+                    if (!File.Exists(path))
+                    {
+                        // Append mode is harmless here because the file does not exist yet.
+                        WriteDataToTextFile(path, true);
+                    }
+                    else
+                    {
+                        string ContentMessage = "File already exists. Do you want to replace it.";
+                        DialogParameters dialog = new DialogParameters();
+                        var ThisDialog = dialog;
+                        ThisDialog.Content = ContentMessage;
+                        ThisDialog.OkButtonContent = "Yes";
+                        ThisDialog.CancelButtonContent = "No";
+                        ThisDialog.Closed += OnConfirmationDialogResult;
+                        ThisDialog.Owner = Application.Current.MainWindow;
+                        RadWindow.Confirm(ThisDialog);
+                    }
+                }
+                else
+                {
+                    RadWindow.Alert(new DialogParameters() { Content = "Add Profile Name to save", Owner = Application.Current.MainWindow });
+
+                }
+            }
+
+        }
+
+        private void OnConfirmationDialogResult(object sender, WindowClosedEventArgs e)
+        {
+            if (e.DialogResult == true)
+            {
+                // The old file is deleted first because WriteDataToTextFile is called with append
+                // set and would otherwise add to the old content.
+                File.Delete(path);
+                WriteDataToTextFile(path, true);
+            }
+            else
+            {
+                return;
+            }
+        }
+
+
+        /// <summary>
+        /// Write List 
+        /// </summary>
+        public void WriteDataToTextFile(string FileName, bool bAppend)
+        {
+            try
+            {
+                // Runs on the dispatcher because it enumerates the bound collection.
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    StreamWriter streamWriter = new StreamWriter(FileName, bAppend);
+                    StringBuilder Builder = new StringBuilder();
+                    foreach (var currentListItem in SelectedDevice.Module.PVSIMDeviceModel.PvSimIrradianceGraphParamsCollection)
+                    {
+                        Builder.Append(currentListItem.Irradiance);
+                        Builder.Append(" ");
+                        Builder.Append(currentListItem.Temperature);
+                        streamWriter.WriteLine(Builder.ToString());
+                        Builder.Clear();
+                    }
+                    streamWriter.Close();
+                });
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            };
+
+        }
+
+
+
+        /// <summary>
+        /// Load Profile frommfile
+        /// </summary>
+        private void OnLoadLIstFromFileCommand()
+        {
+            try
+            {
+                string filenane = "";
+                System.Windows.Forms.OpenFileDialog openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
+                openFileDialog1.InitialDirectory = System.Environment.CurrentDirectory + "\\Resources\\PvSim\\Profiles";
+                openFileDialog1.Filter = "txt files (*.irtp)|*.irtp";
+                // The result is not checked; a cancelled dialog leaves FileName empty, which the
+                // next check treats as nothing chosen.
+                openFileDialog1.ShowDialog();
+                if (!String.IsNullOrEmpty(openFileDialog1.FileName))
+                {
+                    string filePath = openFileDialog1.FileName;
+                    filenane = Path.GetFileNameWithoutExtension(filePath);
+                    string[] lines = File.ReadAllLines(filePath);
+                    string[] word = { "" };
+                    int i = 1;
+                    // Cleared before parsing, so a bad file leaves the collection empty.
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimIrradianceGraphParamsCollection.Clear();
+
+                    ObservableCollectionEx<PvSimIrradianceGraphParams> ReadCollection = new ObservableCollectionEx<PvSimIrradianceGraphParams>();
+                    foreach (string line in lines)
+                    {
+                        word = line.Split(" ");
+                        ReadCollection.Add(new PvSimIrradianceGraphParams()
+                        {
+                            Irradiance = Convert.ToDouble(word[0]),
+                            Temperature = Convert.ToDouble(word[1]),
+                            Time = i
+
+                        });
+                        i++;
+
+                    }
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimIrradianceGraphParamsCollection = ReadCollection;
+                    // The name is set with IsJustRead raised so the selection handler does not
+                    // reload the file just read, and the flag is cleared afterward.
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = true;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = filenane;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ex.Message.ToLower().Contains("it is being used by another process".ToLower()))
+                {
+                    Telerik.Windows.Controls.RadWindow.Alert(new DialogParameters() { Content = "Cannot read file.!" + Environment.NewLine + "it is being used by another process", Owner = Application.Current.MainWindow });
+                }
+                else if (ex.Message.ToLower().Contains("Input string was not in a correct format".ToLower()))
+                {
+                    Telerik.Windows.Controls.RadWindow.Alert(new DialogParameters() { Content = "Invalid File Data", Owner = Application.Current.MainWindow });
+                }
+                else
+                {
+                    Telerik.Windows.Controls.RadWindow.Alert(new DialogParameters() { Content = "File Read Error", Owner = Application.Current.MainWindow });
+                }
+            }
+        }
+        #endregion
+        #region Dialog Register
+        private CreateIrradianceProfileWindow CreateIrradianceDialog { get; set; }
+        #endregion
+
+        #region Events Register
+        private void OnCreateIrradianceProfileCommand()
+        {
+            // Only one create window at a time; the reference is cleared when it closes so a later
+            // command can open it again.
+            if (CreateIrradianceDialog == null)
+            {
+                CreateIrradianceDialog = new CreateIrradianceProfileWindow(SelectedDevice);
+                CreateIrradianceDialog.Closed += CreateIrradianceDialog_Closed;
+
+                try
+                {
+                    CreateIrradianceDialog.ShowDialog();
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+                }
+
+
+            }
+        }
+
+        private void CreateIrradianceDialog_Closed(object sender, EventArgs e)
+        {
+            CreateIrradianceDialog = null;
+        }
+        #endregion
+
+    }
+}
