@@ -1,6 +1,4 @@
-using DeviceCommunication.Common.Constants;
 using DeviceCommunication.Entities;
-using DeviceCommunication.Enums;
 using DeviceCommunication.Exceptions;
 using NationalInstruments.VisaNS;
 using System;
@@ -1431,9 +1429,9 @@ namespace DeviceCommunication
         public void UpdateDeviceParams(DeviceIdentificationInfo modelInfo)
         {
             string modelName = modelInfo.ModelID;
-            // Parameters are loaded from "Simulation\<ProductRangeID>\<ModelID without '/'>.xml".
-            // For example, "AB12" gives "Simulation\AB\AB12.xml".
-            this.productParams = Product.LoadFromFile(@"Simulation\" + modelInfo.ProductRangeID + @"\" + modelName.Replace(@"/", string.Empty) + @".xml");
+            // Parameters are loaded from "Simulation/<ProductRangeID>/<ModelID without '/'>.xml".
+            // For example, "AB12" gives "Simulation/AB/AB12.xml".
+            this.productParams = Product.LoadFromFile(System.IO.Path.Combine("Simulation", modelInfo.ProductRangeID, modelName.Replace(@"/", string.Empty) + @".xml"));
             this.deviceParams = new ProductSimulationParameters();
             this.deviceParams = this.productParams.SimulationParameters;
             this.deviceIdentificationInfo = modelInfo;

@@ -688,10 +688,7 @@ namespace DeviceCommunication
                     }
                     else if (scpiData[0].ToLowerInvariant().Contains("*cls"))
                     {
-                        // The key here is "syst:fault:status?", which differs from the
-                        // "syst:faul:stat?" used in QueryString, so the two only meet if the table
-                        // holds both.
-                        foreach (var enteredList in simParams.SimulationParameter.Where(x => x.GetSCPICommand == "syst:fault:status?").ToList())
+                        foreach (var enteredList in simParams.SimulationParameter.Where(x => x.GetSCPICommand == "syst:faul:stat?").ToList())
                         {
                             enteredList.Value = "0x0";
                         }
@@ -891,9 +888,9 @@ namespace DeviceCommunication
 
             string model = modelInfo.ModelID;
 
-            // Tables live under Simulation\<range>\<model>.xml relative to the working directory;
+            // Tables live under Simulation/<range>/<model>.xml relative to the working directory;
             // "/" is removed from the model so it is a valid file name.
-            productParams = Product.LoadFromFile("Simulation\\" + modelInfo.ProductRangeID + "\\" + model.Replace("/", string.Empty) + ".xml");
+            productParams = Product.LoadFromFile(System.IO.Path.Combine("Simulation", modelInfo.ProductRangeID, model.Replace("/", string.Empty) + ".xml"));
 
             simParams = new ProductSimulationParameters();
 
@@ -941,7 +938,7 @@ namespace DeviceCommunication
                 if (deviceIdentificationInfo == null)
                 {
                     // Without a connected model the fixed AST4501A3B table is loaded.
-                    productParams = Product.LoadFromFile("Simulation\\" + "AST" + "\\" + "AST4501A3B" + ".xml");
+                    productParams = Product.LoadFromFile(System.IO.Path.Combine("Simulation", "AST", "AST4501A3B" + ".xml"));
 
                     simParams = new ProductSimulationParameters();
 
@@ -949,7 +946,7 @@ namespace DeviceCommunication
                 }
                 else
                 { 
-                    productParams = Product.LoadFromFile("Simulation\\" + deviceIdentificationInfo.ProductRangeID + "\\" + deviceIdentificationInfo.ModelID.Replace("/", string.Empty) + ".xml");
+                    productParams = Product.LoadFromFile(System.IO.Path.Combine("Simulation", deviceIdentificationInfo.ProductRangeID, deviceIdentificationInfo.ModelID.Replace("/", string.Empty) + ".xml"));
 
                     simParams = new ProductSimulationParameters();
 
@@ -973,7 +970,7 @@ namespace DeviceCommunication
                     }
                     // This needs deviceIdentificationInfo; without it the call throws and the save
                     // is skipped by the catch.
-                    productParams.SaveToFile("Simulation\\" + deviceIdentificationInfo.ProductRangeID + "\\" + deviceIdentificationInfo.ModelID.Replace("/", string.Empty) + ".xml");
+                    productParams.SaveToFile(System.IO.Path.Combine("Simulation", deviceIdentificationInfo.ProductRangeID, deviceIdentificationInfo.ModelID.Replace("/", string.Empty) + ".xml"));
                 }
             }
             catch (Exception ex){}

@@ -295,6 +295,39 @@ namespace DeviceCommunication
             return result;
         }
 
+        /// <summary>
+        /// Queries device and keeps at most countToRead characters of the reply
+        /// </summary>
+        /// <param name="dataToRead">Data to write</param>
+        /// <param name="countToRead">Most characters to keep</param>
+        /// <param name="errorCheck">Perform error checking</param>
+        /// <returns>String response</returns>
+        public string QueryString(string dataToRead, int countToRead, bool errorCheck = false)
+        {
+            string result = this.QueryString(dataToRead, errorCheck);
+            return result.Length > countToRead ? result.Substring(0, countToRead) : result;
+        }
+
+        /// <summary>
+        /// Reads one reply line from the socket
+        /// </summary>
+        /// <returns>String Response</returns>
+        public string ReadString()
+        {
+            return this.SocketRead();
+        }
+
+        /// <summary>
+        /// Reads one reply line from the socket and keeps at most countToRead characters of it
+        /// </summary>
+        /// <param name="countToRead">Most characters to keep</param>
+        /// <returns>String Response</returns>
+        public string ReadString(int countToRead)
+        {
+            string result = this.SocketRead();
+            return result.Length > countToRead ? result.Substring(0, countToRead) : result;
+        }
+
         private void FlushBuffers()
         {
         }
@@ -827,7 +860,7 @@ namespace DeviceCommunication
         public void UpdateDeviceParams(DeviceIdentificationInfo modelInfo)
         {
             string model = modelInfo.ModelID;
-            this.productParams = Product.LoadFromFile(@"Simulation\" + modelInfo.ProductRangeID + @"\" + model.Replace("/", string.Empty) + ".xml");
+            this.productParams = Product.LoadFromFile(Path.Combine("Simulation", modelInfo.ProductRangeID, model.Replace("/", string.Empty) + ".xml"));
             this.deviceParams = new ProductSimulationParameters();
             this.deviceParams = productParams.SimulationParameters;
             this.deviceIdentificationInfo = modelInfo;

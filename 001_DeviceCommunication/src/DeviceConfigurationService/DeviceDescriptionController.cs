@@ -151,14 +151,7 @@ namespace DeviceCommunication.DeviceConfigurationService
 
         public static DeviceIdentificationInfo GetModelInfo()
         {
-            return new DeviceIdentificationInfo
-            {
-                Model = deviceModel.Name,
-                SerialNo = deviceModel.SerialNo,
-                FirmWareRevision = deviceModel.FirmwareRevision,
-                ProductRangeID = deviceModel.ProductRangeID,
-                ModelID = deviceModel.ID
-            };
+            return deviceModel.ToDeviceIndetificationInfo();
         }
 
        

@@ -6,6 +6,7 @@ namespace DeviceCommunication.Entities
     public enum Parity
     {
         Even,
-        Odd
+        Odd,
+        None
     }
 }

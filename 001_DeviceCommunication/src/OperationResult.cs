@@ -1,0 +1,14 @@
+namespace DeviceCommunication
+{
+    public class SimpleOperationResult
+    {
+        public bool IsOperationSuccessful { get; set; }
+
+        public string ErrorMessage { get; set; }
+    }
+
+    public class ReadOperationResult : SimpleOperationResult
+    {
+        public string DeviceValue { get; set; }
+    }
+}
