@@ -10,10 +10,10 @@ public class DeviceDescriptionTests
     {
         DeviceDescriptionController.Initialize("MIB");
 
+        DeviceDescriptionController.SetDeviceModelByModelId("MIB1000");
+
         Assert.Contains(DeviceDescriptionController.GetProductRanges(), x => x.ID == "MIB");
         Assert.Equal(new[] { "MIB1000", "MIB1500" }, DeviceDescriptionController.GetDeviceModels().Select(x => x.ID));
-
-        DeviceDescriptionController.SetDeviceModelByModelId("MIB1000");
         var model = DeviceDescriptionController.GetCurrentDeviceModel();
         Assert.Equal("MIB", model.ProductRangeID);
         Assert.Equal("1000 V regenerative DC supply", model.Description);
