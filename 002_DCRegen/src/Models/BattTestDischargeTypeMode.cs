@@ -1,4 +1,3 @@
-using BatteryInterface;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace DCRegen.Models

@@ -1,4 +1,3 @@
-using BatteryInterface;
 
 namespace DCRegen.Models
 {

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Threading;
 using Telerik.Windows.Core;
+using DCRegen.Controls;
 
 namespace DCRegen.Models
 {

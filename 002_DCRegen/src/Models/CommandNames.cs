@@ -655,10 +655,11 @@ namespace DCRegen.Models
         BatTestSeqStepData,
         PONSChassisType,
         PONSSeriesMode,
-        /// <summary>
-        /// This is currently the highest value in the enum, so new members added after it extend
-        /// the range without renumbering.
-        /// </summary>
-        SystChassisType
+        SystChassisType,
+        BatSimMeasureSOC,
+        BatSimMeasureEnergy,
+        BatSimMeasCapacity,
+        PvSimCurveVoltageDataAppend,
+        PvSimCurveCurrentDataAppend
     }
 }

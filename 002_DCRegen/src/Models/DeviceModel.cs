@@ -8,6 +8,7 @@ using System.Threading;
 using DCRegen.Utility;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using DCRegen.Controls;
 
 namespace DCRegen.Models
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using DCRegen.MVVM.Views;
 
 namespace DCRegen.Models
 {

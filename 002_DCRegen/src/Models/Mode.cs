@@ -2,6 +2,88 @@ using System;
 
 namespace DCRegen.Models
 {
+    /// <summary>
+    /// A real device takes the integer: HIGHLINE 0, LOWLINE 1.
+    /// </summary>
+    public enum ACInputEnum
+    {
+        HIGHLINE,
+        LOWLINE
+    };
+
+    public enum BatteryCfgEnum
+    {
+        Battery,
+        BatteryPack
+    };
+
+    /// <summary>
+    /// A real device takes the integer: BatteryTwoPoint 0, BatteryTable 1; the models that follow
+    /// are named by code written for other device versions.
+    /// </summary>
+    public enum BatteryModelEnum
+    {
+        BatteryTwoPoint,
+        BatteryTable,
+        Normal,
+        AhTruncLinear,
+        ThevenineModel,
+        BatteryMeasurement
+    };
+
+    public enum BatterySOCStatusEnum
+    {
+        IDLE,
+        CHARGING,
+        DISCHARGING
+    };
+
+    /// <summary>
+    /// A real device takes and reports the integer: CC 0, CCCV 1.
+    /// </summary>
+    public enum BatteryTestChargeTypeEnum
+    {
+        CC,
+        CCCV
+    };
+
+    /// <summary>
+    /// A real device takes and reports the integer: Charge 0, Discharge 1.
+    /// </summary>
+    public enum BatteryTestOperatingModeEnum
+    {
+        Charge,
+        Discharge
+    };
+
+    /// <summary>
+    /// A real device reports Standard as 0 and a sequence as 1.
+    /// </summary>
+    public enum BatteryTestOperatingTypeEnum
+    {
+        Standard,
+        Sequence,
+        EstOfCapacity
+    };
+
+    public enum BusMonitorItemType
+    {
+        Request,
+        Response
+    };
+
+    /// <summary>
+    /// A real device takes and reports the integer: PARALLEL 0, SERIES 1, SERIESSPLITPHASE 2.
+    /// </summary>
+    public enum ChassisTypeEnum
+    {
+        PARALLEL,
+        SERIES,
+        SERIESSPLITPHASE,
+        ST,
+        STs_80kW
+    };
+
     public enum ConnectType
     {
         Connected,
@@ -61,7 +143,21 @@ namespace DCRegen.Models
         ELOAD,
         BATSIM,
         BATTEST,
-        PVSIM
+        PVSIM,
+        // Modes named by code written for other device versions; added last so the values
+        // above keep their numbers.
+        SINK,
+        POWER_SUPPLY,
+        GENERIC,
+        BIDIRECTIONAL,
+        None,
+        AUTOMATIC,
+        PROGRAMMING,
+        OFF,
+        REMOTE_CURRENT,
+        SLAVE,
+        Undefined,
+        cEDIMULATION
     };
 
     public enum OutputSenseEnum
@@ -123,13 +219,17 @@ namespace DCRegen.Models
     {
         SNL,
         EN50530,
-        Userdefined
+        Userdefined,
+        HardCurve
     };
 
     public enum PvSimOperatingModesEnum
     {
         Standard,
-        Array
+        Array,
+        DataController,
+        Curve,
+        Device
     };
 
     public enum PvSimOperatingTypesEnum

@@ -3,7 +3,6 @@ namespace DCRegen.Models
     using CommunityToolkit.Mvvm.ComponentModel;
     using CommunityToolkit.Mvvm.Input;
     using DCRegen.Controls;
-    using DCRegen.PVSIM;
     using DCRegen.Utility;
     using System;
     using System.Collections.Generic;

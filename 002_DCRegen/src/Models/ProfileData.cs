@@ -1,4 +1,5 @@
 using DCRegen.Utility;
+using DCRegen.Controls;
 
 namespace DCRegen.Models
 {

@@ -9,6 +9,7 @@ using System.Windows.Documents;
 using DCRegen.Models;
 using DeviceCommunication;
 using System.Globalization;
+using DCRegen.Controls;
 
 namespace DCRegen.Utility
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Controls;
-using DCRegen.Helper;
 using DCRegen.Models;
 using DCRegen.ViewModel;
 using System.Windows.Threading;

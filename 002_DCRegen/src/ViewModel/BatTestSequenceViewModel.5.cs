@@ -5,7 +5,6 @@ using DCRegen.Views.SubViews;
 using DCRegen.Views.SubViews.SteadyState;
 using DeviceCommunication;
 using DeviceCommunication.Logging;
-using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;

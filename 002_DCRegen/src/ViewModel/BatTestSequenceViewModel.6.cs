@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using Telerik.Windows.Controls;
-using DCRegen.Dialogs;
 using DCRegen.Models;
 using DCRegen.Utility;
 using DCRegen.Views.SubViews;
@@ -15,7 +14,6 @@ using Telerik.Windows.Controls.ChartView;
 using CommunityToolkit.Mvvm.Messaging;
 using DeviceCommunication.Logging;
 using static Telerik.Windows.Diagrams.Core.CommonExtensions;
-using MessageBoxButton = Telerik.Windows.Controls.MessageBoxButton;
 
 namespace DCRegen.ViewModel
 {

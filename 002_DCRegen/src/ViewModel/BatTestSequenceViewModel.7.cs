@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Charting;
-using Telerik.Windows.Controls.ScheduleView;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Forms;
@@ -17,7 +15,7 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Telerik.Windows.Diagrams.Core;
-using DCRegen.Settings;
+using DCRegen.Controls;
 using Application = System.Windows.Application;
 
 namespace DCRegen.ViewModel

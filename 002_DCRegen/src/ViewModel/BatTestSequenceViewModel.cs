@@ -1,10 +1,8 @@
 using CommunityToolkit.Mvvm.Input;
-using DeviceCommunication.Devices.Communications;
 using System.Collections.Generic;
 using System.Linq;
 using Telerik.Windows.Controls;
 using DeviceCommunication;
-using DCRegen.ViewModel.TestTabs;
 using DCRegen.Models;
 using DCRegen.Utility;
 using DCRegen.Controls;

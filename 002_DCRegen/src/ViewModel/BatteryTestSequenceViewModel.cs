@@ -19,7 +19,6 @@ using Telerik.Windows.Controls;
 using System.Threading;
 using System.Windows.Automation.Peers;
 using System.Windows.Resources;
-using Telerik.Windows.Diagrams.Core.Extensions;
 
 namespace DCRegen.ViewModel
 {

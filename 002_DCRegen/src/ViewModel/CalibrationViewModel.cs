@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Sockets;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
+using DCRegen.Controls;
 
 namespace DCRegen.ViewModel
 {

@@ -7,15 +7,12 @@ using System.Windows.Controls;
 using DCRegen.Models;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
-using DCRegen.UI.View;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Utility;
-using DeviceCommunication.Services;
 using System.Windows;
-using DCRegen.PreDefined;
 
 namespace DCRegen.ViewModel
 {

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DeviceCommunication;
-using DeviceCommunication.Command.Constant;
 using DeviceCommunication.Entities;
 using DCRegen.Models;
 using DCRegen.Models.DeviceInterface;

@@ -15,7 +15,6 @@ using System.Text;
 using System.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using Telerik.Windows.Controls.Navigation;
 using Telerik.Windows.Data;
 using static DeviceCommunication.Logging.Logger;
 

@@ -1,11 +1,11 @@
 using CommunityToolkit.Mvvm.Input;
 using DCRegen.Models;
-using DCRegen.Module;
 using DCRegen.Utility;
 using System;
 using System.Linq;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
+using DCRegen.Controls;
 namespace DCRegen.ViewModel
 {
     /// <summary>

@@ -729,7 +729,7 @@ namespace DCRegen.ViewModel
 					SelectedConnection = new TcpIpConnectionSettings { IpAddress = device.IPAddress.ToString(), Address = device.IPAddress, PortNo = PortNumber, ChassisNumber = device.Chassis };
 					DeviceSettings.Add(new DeviceConnectionSettings()
 					{
-						ConnectionType = CommunicationProtocol.TCPIP.ToString(),
+						ConnectionType = CommunicationProtocol.TcpIp.ToString(),
 						ChassisNumber = (SelectedConnection as TcpIpConnectionSettings).ChassisNumber.ToString(),
 						LanIPAddress = (SelectedConnection as TcpIpConnectionSettings).IpAddress.ToString(),
 						LanPortNumber = (SelectedConnection as TcpIpConnectionSettings).PortNo.ToString(),
@@ -1056,7 +1056,7 @@ namespace DCRegen.ViewModel
 						Logger.Log(Logger.LogSeverity.Information, "Cannot connect to device");
 					}
 				}
-				else if (device.ConnectionType.ToLowerInvariant() == CommunicationProtocol.USBSerial.ToString().ToLowerInvariant())
+				else if (device.ConnectionType.ToLowerInvariant() == CommunicationProtocol.USB.ToString().ToLowerInvariant())
 				{
 					USBSerialConnectionSettings USBSettings = new USBSerialConnectionSettings();
 					DeviceCommunication.Entities.SerialConnectionSettings USBserialSettings = new DeviceCommunication.Entities.SerialConnectionSettings();
@@ -1142,7 +1142,7 @@ namespace DCRegen.ViewModel
 						Logger.Log(Logger.LogSeverity.Information, "Cannot connect to device");
 					}
 				}
-				else if (device.ConnectionType.ToLowerInvariant() == CommunicationProtocol.TCPIP.ToString().ToLowerInvariant())
+				else if (device.ConnectionType.ToLowerInvariant() == CommunicationProtocol.TcpIp.ToString().ToLowerInvariant())
 				{
 					// devConnected is computed but never read in this branch, so a saved LAN
 					// device already connected is connected again.

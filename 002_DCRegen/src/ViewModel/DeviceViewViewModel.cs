@@ -7,7 +7,6 @@ using DCRegen.Views.SubViews;
 using DeviceCommunication;
 using DeviceCommunication.Exceptions;
 using DeviceCommunication.Logging;
-using DeviceCommunication.Model;
 using DeviceCommunication.Notification;
 using System;
 using System.Collections.Generic;
@@ -613,7 +612,7 @@ namespace DCRegen.ViewModel
             // to the view, so every change is marshalled to the dispatcher.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                if (type == CommandType.READ)
+                if (type == CommandType.Read)
                 {
                     // The log is kept near 1500 entries. A read adds two entries (request and
                     // response), so two of the oldest are dropped. For example, 1500 entries
@@ -655,7 +654,7 @@ namespace DCRegen.ViewModel
                     }
                     BusMonitorViewModel.BusMonitorItems.Add(item);
                 }
-                else if (type == CommandType.WRITE)
+                else if (type == CommandType.Write)
                 {
                     // A write logs only the request, so one entry is dropped to keep the same cap.
                     if (BusMonitorViewModel.BusMonitorItems.Count >= 1500)

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Telerik.Windows.Controls;
 using DCRegen.Models;
-using DCRegen.Device_Communication;
 using DCRegen.Utility;
 
 

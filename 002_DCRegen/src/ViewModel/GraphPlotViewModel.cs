@@ -1,5 +1,4 @@
 using DCRegen.Models;
-using DCRegen.Views.Elements;
 using DCRegen.Views.SubViews.SteadyState;
 using DeviceCommunication.Logging;
 using System.Collections.ObjectModel;
@@ -9,11 +8,9 @@ using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using System;
 using DeviceCommunication;
-using DeviceCommunication.Models;
 using System.Linq;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using DCRegen.Service;
 using Telerik.Windows.Diagrams.Core;
 using System.Windows.Markup;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using DeviceCommunication.DeviceDescription.Entities;
 using DeviceCommunication.Entities;
 using DeviceCommunication.Exceptions;
 using DeviceCommunication.TFTP;
-using DeviceCommunication.Utilities;
 using Telerik.Windows.Controls;
 using System;
 using System.Collections.Generic;
@@ -22,14 +21,12 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Telerik.Windows.Controls.Carousel;
 using System.Windows.Controls;
 using DCRegen.Views;
 using DCRegen.Utility;
 using Telerik.Windows;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using DeviceCommunication.DeviceSettingsService;
 using DeviceCommunication.Logging;
 
 
@@ -1283,11 +1280,11 @@ namespace DCRegen.ViewModel
 
                 // write the connection settings to save all the connection parameters
 
-                if (connectionSettings.CommunicationProtocol == CommunicationProtocol.TCPIP)
+                if (connectionSettings.CommunicationProtocol == CommunicationProtocol.TcpIp)
                 {
                     this.ConnctionSettingsToSave.Add(new DeviceConnectionSettings()
                     {
-                        ConnectionType = CommunicationProtocol.TCPIP.ToString(),
+                        ConnectionType = CommunicationProtocol.TcpIp.ToString(),
                         DeviceNo = UniqueDeviceId,
                         LanIPAddress = ((TcpIpConnectionSettings)connectionSettings).Address.ToString(),
                         LanPortNumber = ((TcpIpConnectionSettings)connectionSettings).PortNo.ToString(),
@@ -1296,11 +1293,11 @@ namespace DCRegen.ViewModel
                         DeviceModel = DeviceInfo.Model
                     });
                 }
-                else if (connectionSettings.CommunicationProtocol == CommunicationProtocol.GPIB)
+                else if (connectionSettings.CommunicationProtocol == CommunicationProtocol.IEEE488)
                 {
                     this.ConnctionSettingsToSave.Add(new DeviceConnectionSettings()
                     {
-                        ConnectionType = CommunicationProtocol.GPIB.ToString(),
+                        ConnectionType = CommunicationProtocol.IEEE488.ToString(),
                         DeviceNo = UniqueDeviceId,
                         IEEEAddress = ((IEEE488ConnectionSettings)connectionSettings).PrimaryAddress.ToString(),
                         IEEEBoardId = ((IEEE488ConnectionSettings)connectionSettings).BoardID.ToString(),
@@ -1308,11 +1305,11 @@ namespace DCRegen.ViewModel
                         DeviceModel = DeviceInfo.Model
                     });
                 }
-                else if (connectionSettings.CommunicationProtocol == CommunicationProtocol.RS232)
+                else if (connectionSettings.CommunicationProtocol == CommunicationProtocol.Serial)
                 {
                     this.ConnctionSettingsToSave.Add(new DeviceConnectionSettings()
                     {
-                        ConnectionType = CommunicationProtocol.RS232.ToString(),
+                        ConnectionType = CommunicationProtocol.Serial.ToString(),
                         DeviceNo = UniqueDeviceId,
                         SerialCOMPort = ((SerialConnectionSettings)connectionSettings).ComPortNo.ToString(),
                         SerialBAUDRate = ((SerialConnectionSettings)connectionSettings).BaudRate.ToString(),

@@ -15,6 +15,7 @@ using DCRegen.Views.SubViews;
 using Telerik.Windows;
 using DCRegen.Views;
 using Telerik.Windows.Controls;
+using DCRegen.Controls;
 
 namespace DCRegen.ViewModel
 {

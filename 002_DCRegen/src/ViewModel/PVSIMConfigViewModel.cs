@@ -9,7 +9,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Controls;
 using DCRegen.Models;
 using DCRegen.Utility;
-using DCRegen.Utility.JsonConverter;
 using DCRegen.Views.SubViews;
 using Telerik.Windows.Controls;
 

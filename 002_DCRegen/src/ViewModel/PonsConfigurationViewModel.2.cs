@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using DCRegen.Models;
 using DCRegen.Utility;
-using DeviceCommunication.CommunicationBase;
 using DeviceCommunication.Logging;
 using System;
 

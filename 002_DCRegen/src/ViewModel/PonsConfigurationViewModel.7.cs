@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DCRegen.Models;
-using DCRegen.Constants;
 using Telerik.Windows.Controls;
 using System.Windows;
 using Telerik.Windows.Data;
@@ -9,7 +8,6 @@ using System.Windows.Controls;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
-using DCRegen.Services.Interfaces;
 using Telerik.Windows.Diagrams.Core;
 
 namespace DCRegen.ViewModel

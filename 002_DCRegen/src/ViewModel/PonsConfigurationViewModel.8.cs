@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using DCRegen.Models;
 using Telerik.Windows.Controls.GridView;
-using Microsoft.EntityFrameworkCore;
 using DCRegen.Utility;
 
 namespace DCRegen.ViewModel

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using DeviceCommunication.Exceptions;
 using DeviceCommunication.Logging;
 using DCRegen.Models;
-using DCRegen.Settings;
 using DCRegen.Utility;
 using System;
 using System.ComponentModel;

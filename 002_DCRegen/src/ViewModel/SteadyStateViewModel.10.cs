@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Models;
 using DCRegen.Utility;
-using DCRegen.View;
 using DeviceCommunication.Logging;
 using System;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Controls;
 using DeviceCommunication.Logging;
 using DCRegen.Models;
-using DCRegen.Modules.DCSources;
 using DCRegen.Utility;
 using DCRegen.Views;
 using System;

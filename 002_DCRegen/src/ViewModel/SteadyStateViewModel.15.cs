@@ -9,6 +9,7 @@ using System.Windows;
 using Telerik.Windows.Controls;
 using Microsoft.Win32;
 using System.Timers;
+using DCRegen.Controls;
 
 namespace DCRegen.ViewModel
 {

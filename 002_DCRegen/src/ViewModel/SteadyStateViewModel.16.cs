@@ -1,9 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using DeviceCommunication;
-using DeviceCommunication.AlarmLogs;
 using DeviceCommunication.Logging;
-using DeviceCommunication.SimulationModel;
-using DCRegen.Managers;
 using DCRegen.Models;
 using System;
 using System.IO;
@@ -14,8 +11,7 @@ using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 using DCRegen.Utility;
-using DeviceCommunication.BdcComm.Interface;
-using DeviceCommunication.ProductModels.Enums;
+using DCRegen.Controls;
 
 namespace DCRegen.ViewModel
 {

@@ -10,9 +10,7 @@ using Telerik.Windows.Controls;
 using DCRegen.Utility;
 using System.Linq;
 using DeviceCommunication.Logging;
-using Telerik.Windows.Controls.ScheduleView;
 using Telerik.Windows.Diagrams.Core;
-using Telerik.Charting;
 using System.Globalization;
 
 namespace DCRegen.ViewModel

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using Telerik.Windows.Controls;
+using DCRegen.Controls;
 
 namespace DCRegen.ViewModel
 {

@@ -19,8 +19,8 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
+using DCRegen.Controls;
 using Timer = System.Timers.Timer;
-using ValueRecord = DCRegen.Models.ValueRecord;
 
 namespace DCRegen.ViewModel
 {

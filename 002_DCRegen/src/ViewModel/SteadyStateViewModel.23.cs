@@ -1,27 +1,18 @@
 namespace DCRegen.ViewModel;
 
 using CommunityToolkit.Mvvm.Messaging;
-using DeviceCommunication.ControlProcessing;
 using DeviceCommunication.Logging;
-using DeviceCommunication.Parser;
 using System.IO;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading.Tasks;
-using DCRegen.Classes;
-using DCRegen.Messages;
 using DCRegen.Models;
-using DCRegen.Services;
-using DCRegen.Services.Interface;
 using DCRegen.Utility;
 using DCRegen.Views.SubViews.SteadyState;
-using DCRegen.Views.Windows;
 using DeviceCommunication;
-using DeviceCommunication.Models;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
 using static DCRegen.Models.CommandNames;
-using DCRegen.Common.Models;
 using System.Linq;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Timers;
 using System.Windows;
-using DCRegen.Common;
 using DCRegen.Models;
 using DeviceCommunication;
 using Telerik.Windows.Controls;

@@ -1,20 +1,13 @@
 using DCRegen.Models;
 using DCRegen.Utility;
 using DeviceCommunication.Logging;
-using DeviceCommunication.Utility;
 using SimpleTCP;
 using System;
 using Telerik.Windows.Controls;
 using System.Linq;
-using static DCRegen.ViewModel.D2DRegulationViewModel;
-using static DCRegen.Utility.PopUpWindow;
 using System.Windows;
 using Telerik.Windows;
-using static DCRegen.Utility.StaticHelper;
-using Telerik.Windows.Scheduling;
-using DeviceCommunication.DataTypes;
 using Telerik.Windows.Diagrams.Core;
-using DeviceCommunication.Interfaces;
 
 namespace DCRegen.ViewModel
 {

@@ -1,11 +1,8 @@
 using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Controls;
 using DCRegen.Models;
-using DeviceCommunication.Devices;
 using DeviceCommunication.Logging;
-using DeviceCommunication.Services;
 using Microsoft.Win32;
-using MiBEAM.Models;
 using System;
 using System.Buffers.Text;
 using System.Linq;

@@ -6,10 +6,8 @@ using System.Windows;
 using DCRegen.Models;
 using Telerik.Windows.Controls;
 using System.Windows.Threading;
-using DCRegen.DeviceConnection;
-using DCRegen.DatabaseS;
 using DeviceCommunication.Logging;
-using DCRegen.StyleSelector.TPS;
+using DCRegen.Controls;
 
 namespace DCRegen.ViewModel
 {

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Controls;
-using DCRegen.Globals.Utility;
 using DCRegen.Models;
 using DCRegen.Utility;
 using DCRegen.Views;

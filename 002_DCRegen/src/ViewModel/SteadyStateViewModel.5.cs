@@ -3,11 +3,9 @@ using System.Linq;
 using Telerik.Windows.Controls;
 using System.Windows;
 using System.Threading;
-using DeviceCommunication.Interface;
 using DeviceCommunication.Logging;
 using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Models;
-using DCRegen.IviDriverService;
 using Telerik.Windows.Diagrams.Core;
 
 namespace DCRegen.ViewModel

@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using DCRegen.Common;
 using DCRegen.Models;
-using DCRegen.Service.CommandService;
 using DCRegen.Utility;
 using System;
 using System.Linq;
@@ -9,14 +7,9 @@ using System.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
 using DeviceCommunication.Logging;
-using Telerik.Windows.Scheduling.Core.Providers;
-using static FTD2XX_NET.FTDI;
-using DeviceCommunication.Models;
 using DeviceCommunication;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using Microsoft.Win32;
-using DocumentFormat.OpenXml.Wordprocessing;
-using Telerik.Windows.Scheduling;
 
 namespace DCRegen.ViewModel
 

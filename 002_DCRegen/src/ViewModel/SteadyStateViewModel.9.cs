@@ -1,18 +1,8 @@
 using DeviceCommunication;
 using DeviceCommunication.Logging;
-using DeviceCommunication.Models.Channel;
-using DeviceCommunication.Models.Device;
-using DeviceCommunication.Models.Instrument;
-using DeviceCommunication.Services.DependencyInjection;
-using DeviceCommunication.ViewModel;
-using DeviceCommunication.Views.CustomControls;
-using DCRegen.Constants;
 using DCRegen.Controls;
 using DCRegen.Models;
-using DCRegen.Services;
 using DCRegen.Utility;
-using DCRegen.Views.View.Settings;
-using EntityFrameworkDLL.Models;
 using SimpleTCP;
 using System;
 using System.ComponentModel;
@@ -26,7 +16,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.ScheduleView;
 
 namespace DCRegen.ViewModel
 {

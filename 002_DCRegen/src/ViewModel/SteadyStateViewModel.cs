@@ -1,12 +1,7 @@
 using CommunityToolkit.Mvvm.Input;
 using DCRegen.Controls;
-using DCRegen.ExtensionMethods;
 using DCRegen.Models;
-using DCRegen.Services;
-using DCRegen.SharedData;
-using DCRegen.StaticConstants;
 using DCRegen.Views;
-using Microsoft.EntityFrameworkCore.Query.Internal;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -20,8 +15,6 @@ using DCRegen.Utility;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.ChartView;
 using DCRegen.Views.SubViews.SteadyState;
-using Telerik.Windows.Controls.Bars;
-using static DCRegen.Models.StaticGraphModel;
 using DeviceCommunication;
 
 namespace DCRegen.ViewModel

@@ -3,15 +3,12 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using DCRegen.Helpers.LxiBrowser;
 using DCRegen.Models.LxiBrowser;
 using DCRegen.ViewModel;
 using Telerik.Windows.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Telerik.Windows.Controls.LayoutControl;
-using DCRegen.Helpers.DeviceInterface;
 using System.Diagnostics.Eventing.Reader;
 using System.Runtime.InteropServices;
 

@@ -1,5 +1,4 @@
 using System;
-using DCRegen.Extensions;
 using System.Windows;
 using System.Windows.Controls;
 using DCRegen.Models;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CommunityToolkit.Mvvm.Messaging;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Chart;
 
 namespace DCRegen.Views.SubViews
 {

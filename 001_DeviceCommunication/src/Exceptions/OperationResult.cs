@@ -1,4 +1,4 @@
-namespace DeviceCommunication
+namespace DeviceCommunication.Exceptions
 {
     public class SimpleOperationResult
     {
