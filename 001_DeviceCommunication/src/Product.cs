@@ -63,12 +63,15 @@ namespace DeviceCommunication
         public string DefaultValue { get; set; } = string.Empty;
 
         [XmlAttribute]
-        public string Units { get; set; } = string.Empty;
+        public string Units { get; set; }
 
         [XmlAttribute]
-        public string DataType { get; set; } = string.Empty;
+        public string DataType { get; set; }
 
         [XmlAttribute]
-        public string ApplicableMode { get; set; } = string.Empty;
+        public string ApplicableMode { get; set; }
+
+        [XmlAttribute]
+        public bool CanbeLogged { get; set; }
     }
 }

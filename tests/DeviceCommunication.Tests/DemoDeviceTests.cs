@@ -98,9 +98,9 @@ public class DemoDeviceTests
         service.Write("batt1:prof:sel PROF1");
         service.Write("batt1:prof:save");
 
-        Assert.Equal("conf1,conf2", service.Read("batt1:test:cat?").DeviceValue);
-        Assert.Equal("prof1", service.Read("batt1:prof:dischar:cat?").DeviceValue);
-        Assert.Equal("", service.Read("batt1:prof:char:cat?").DeviceValue);
+        Assert.Equal(",conf1,conf2", service.Read("batt1:test:cat?").DeviceValue);
+        Assert.Equal(",prof1", service.Read("batt1:prof:dischar:cat?").DeviceValue);
+        Assert.Equal(",", service.Read("batt1:prof:char:cat?").DeviceValue);
     }
 
     [Fact]

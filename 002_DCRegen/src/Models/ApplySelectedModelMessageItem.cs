@@ -9,7 +9,7 @@ namespace DCRegen.Models
     /// </summary>
     public class ApplySelectedModelMessageItem : ObservableObject
     {
-        public DeviceModel DeviceModel { get; set; }
+        public DeviceCommunication.DeviceDescription.Entities.DeviceModel DeviceModel { get; set; }
         public int DeviceNumber { get; set; }
         public ApplySelectedModelMessageItem()
         {

@@ -52,9 +52,11 @@ namespace DCRegen.Models
             // operating-mode list follows the same licence flags.
             Pons = new Pons(appType, MiBEAMOptions);
             PVSIMDeviceModel = new PVSIMDeviceModel();
+            MPPTTestDeviceModel = new MPPTTestDeviceModel();
             BatteryTestDeviceModel = new BatteryTestDeviceModel();
             BatterySimDeviceModel = new BatterySimulationDeviceModel();
             TransientModel = new TransientModel();
+            MeasurementsDeviceModel = new MeasurementsDeviceModel();
             VoltRamp = new RampModel() { RampType = RampType.Volt };
             CurrRamp = new RampModel() { RampType = RampType.Current };
             ExtRef = new ExtReferenceProg();
@@ -262,9 +264,11 @@ namespace DCRegen.Models
 
         public Pons Pons { get; set; }
         public PVSIMDeviceModel PVSIMDeviceModel { get; set; }
+        public MPPTTestDeviceModel MPPTTestDeviceModel { get; set; }
         public BatteryTestDeviceModel BatteryTestDeviceModel { get; set; }
         public BatterySimulationDeviceModel BatterySimDeviceModel { get; set; }
         public TransientModel TransientModel { get; set; }
+        public MeasurementsDeviceModel MeasurementsDeviceModel { get; set; }
         public RampModel VoltRamp { get; set; }
         public RampModel CurrRamp { get; set; }
         public ExtReferenceProg ExtRef { get; set; }

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 using static System.Net.Mime.MediaTypeNames;
 
@@ -45,14 +46,34 @@ namespace DCRegen.Models
             CurrentProtectionPositive = new DeviceSettingRangeModel();
             CurrentProtectionNegative = new DeviceSettingRangeModel();
             RegMode = new RegulationModeData();
+            // The regulation modes carry the names the unit uses for the power-on regulation mode,
+            // as in DeviceModule, because replies are matched against Name. None is applicable
+            // until the view model marks the ones the operating mode, programming type and
+            // licensed options allow.
+            RegModes = new ObservableCollection<RegulationModeData>()
+            {
+                new RegulationModeData() { Name = "CV", ModeEnum = RegulationModeEnum.CV, IsApplicable = false },
+                new RegulationModeData() { Name = "CC", ModeEnum = RegulationModeEnum.CC, IsApplicable = false },
+                new RegulationModeData() { Name = "CP", ModeEnum = RegulationModeEnum.CP, IsApplicable = false },
+                new RegulationModeData() { Name = "CR", ModeEnum = RegulationModeEnum.CR, IsApplicable = false },
+                new RegulationModeData() { Name = "CV-SER-RES", ModeEnum = RegulationModeEnum.CVSerResistance, IsApplicable = false },
+                new RegulationModeData() { Name = "CV/CC", ModeEnum = RegulationModeEnum.CVCC, IsApplicable = false },
+                new RegulationModeData() { Name = "CV/CP", ModeEnum = RegulationModeEnum.CVCP, IsApplicable = false },
+                new RegulationModeData() { Name = "CC/CV", ModeEnum = RegulationModeEnum.CCCV, IsApplicable = false },
+                new RegulationModeData() { Name = "CC/CP", ModeEnum = RegulationModeEnum.CCCP, IsApplicable = false },
+                new RegulationModeData() { Name = "CP/CC", ModeEnum = RegulationModeEnum.CPCC, IsApplicable = false },
+                new RegulationModeData() { Name = "CP/CV", ModeEnum = RegulationModeEnum.CPCV, IsApplicable = false },
+                new RegulationModeData() { Name = "CR/CV", ModeEnum = RegulationModeEnum.CRCV, IsApplicable = false },
+                new RegulationModeData() { Name = "CR/CC", ModeEnum = RegulationModeEnum.CRCC, IsApplicable = false },
+            };
             // The regulation delay may be set from 0.1 to 5 inclusive. The other ranges here get
             // their bounds elsewhere.
             RegDelay = new DeviceSettingRangeModel() { MinValue = 0.1, MaxValue = 5 };
             ExtRef = new ExtReferenceProg();
             VoltageProtectcionProgramFSC = new DeviceSettingRangeModel();
-            // These selections start as fresh objects, not as entries of their choice lists. Until
-            // one is assigned from OutputSenses, ACInputs, PolarityStates, RemoteInhibitModes and
-            // the like, the current value is none of the listed items.
+            // These selections start as fresh objects and are replaced by an entry of their choice
+            // list once the lists are built below, because a list bound to a selection that is none
+            // of its items clears it to null.
             OutputSense = new OutputSenseData();
             ACInput = new ACInputData();
             OutputSenses = new List<OutputSenseData>();
@@ -243,6 +264,17 @@ namespace DCRegen.Models
             ProgrammingTypeData ptd2 = new ProgrammingTypeData() { Name = "CURRENT", ModeEnum = ProgrammingTypeEnum.CURRENT };
 
             ProgrammingTypes = new List<ProgrammingTypeData>() { ptd1, ptd2 };
+
+            // The unit's defaults, until the power-on settings are read from the unit.
+            OutputSense = os1;
+            ACInput = acdi1;
+            PolarityState = pdi1;
+            IsolationRelayState = ied2;
+            RemoteInhibitMode = ri2;
+            RemoteInhibitType = rit1;
+            RemoteInhibitState = ris2;
+            ProgrammingType = ptd1;
+            RegMode = RegModes.First(x => x.ModeEnum == RegulationModeEnum.CVCC);
 
 
 

@@ -61,7 +61,7 @@ namespace DCRegen.ViewModel
         public RelayCommand LoadTableCommand { get; set; }
         BatSimConfigView Views { get; set; }
         string BatSimpath = "";
-        const string BatSimDirectory = "Resources\\BatSim";
+        static readonly string BatSimDirectory = Path.Combine("Resources", "BatSim");
         public BatSimConfigViewModel(DeviceModel Device, BatSimConfigView view)
         {
             SelectedDevice = Device;
@@ -1078,7 +1078,7 @@ namespace DCRegen.ViewModel
                 BatSimpath = Path.Combine(BatSimDirectory, SelectedDevice.DeviceInfo.SerialNo);
 
                 OpenFileDialog selectDialog = new OpenFileDialog();
-                string currDir = System.Environment.CurrentDirectory + "\\" + BatSimpath;
+                string currDir = Path.Combine(System.Environment.CurrentDirectory, BatSimpath);
                 if (!Directory.Exists( currDir))
                 {
                     Directory.CreateDirectory( currDir);

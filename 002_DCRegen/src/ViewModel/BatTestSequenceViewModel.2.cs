@@ -568,5 +568,171 @@ namespace DCRegen.ViewModel
 
         }
 
+        /// <summary>
+        /// Loads the Configuration tab for the current profile type. A real device's catalogue of
+        /// that type is read again; the demo device keeps the catalogue built as profiles are
+        /// created. The profile the device has selected is then looked up in it and, when found,
+        /// selected as the user would, so the selection handler reads its limits and points.
+        /// </summary>
+        private void getBatteryModeData()
+        {
+            bool isCharge = SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.ModeEnum == BatteryTestOperatingModeEnum.Charge;
+            var catalogue = isCharge ? SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog : SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog;
+            var selectedProfile = isCharge ? SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile : SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile;
+
+            if (!SelectedDevice.IsDemoDevice)
+            {
+                var profiles = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestProfileCatalog).Split(',');
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    selectedProfile.IsJustRead = true;
+                    catalogue.Clear();
+                    selectedProfile.IsJustRead = false;
+                    foreach (var item in profiles)
+                    {
+                        if (!string.IsNullOrEmpty(item))
+                        {
+                            catalogue.Add(item.Trim());
+                        }
+                    }
+                });
+            }
+
+            var res = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestProfileSelect);
+            var matchedProfile = catalogue.FirstOrDefault(x => x.ToLowerInvariant() == res.Trim().ToLowerInvariant());
+            if (matchedProfile != null)
+            {
+                selectedProfile.Name = matchedProfile;
+            }
+            else
+            {
+                IsSeqProfileSelected = false;
+            }
+        }
+
+        /// <summary>
+        /// Lists every charge and discharge profile for the sequence configuration tab and reads
+        /// each one's limits and points for its preview. Each profile is selected on the device to
+        /// be read; the Configuration tab's profile type and profile are selected again afterwards.
+        /// </summary>
+        private void LoadBatteryProfileData()
+        {
+            var profileCollection = new ObservableCollectionEx<ProfileList>();
+            var profileDataCollection = new ObservableCollectionEx<ProfileData>();
+
+            GetCatalogList_FromDevice(CommandNames.BatteryChargeProfCatalog).ForEach(x =>
+            {
+                if (!string.IsNullOrEmpty(x.Trim()))
+                {
+                    profileCollection.Add(new ProfileList() { ProfileName = x.Trim(), ProfileType = "Charge" });
+                }
+            });
+            GetCatalogList_FromDevice(CommandNames.BatteryDischarProfCatalog).ForEach(x =>
+            {
+                if (!string.IsNullOrEmpty(x.Trim()))
+                {
+                    profileCollection.Add(new ProfileList() { ProfileName = x.Trim(), ProfileType = "Discharge" });
+                }
+            });
+
+            foreach (var profile in profileCollection)
+            {
+                bool isCharge = profile.ProfileType == "Charge";
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + (isCharge ? 0 : 1).ToString());
+                SelectProfileOnDevice(profile.ProfileName);
+
+                var profileData = new ProfileData() { ProfileName = profile.ProfileName, ProfileType = profile.ProfileType, ChargeType = "CC" };
+                if (isCharge)
+                {
+                    profileData.Voltage = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeVoltageLimit);
+                    profileData.Capacity = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopCapacity);
+                    profileData.Time = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime);
+                    profileData.TermCurrent = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeTerminationCurrent);
+                    // "1", "1 - CC/CV" or "CCCV" mean CC/CV; anything else is CC.
+                    var chargeType = ReadValue.ReadString(SelectedDevice, CommandNames.BattTestProfileChargeType);
+                    if (chargeType.Split("-")[0].Trim() == "1" || chargeType.ToUpperInvariant().Contains("CV"))
+                    {
+                        profileData.ChargeType = "CC/CV";
+                    }
+                    profileData.StopVolt = ReadValue.ReadString(SelectedDevice, CommandNames.BattTestProfileChargeStopVoltPoints).Replace("\"", "");
+                    profileData.BatteryCurrent = ReadValue.ReadString(SelectedDevice, CommandNames.BattTestProfileChargeCurrPoints).Replace("\"", "");
+                }
+                else
+                {
+                    profileData.Voltage = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeVoltageLimit);
+                    profileData.Capacity = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopCapacity);
+                    profileData.Time = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime);
+                    profileData.StopVolt = ReadValue.ReadString(SelectedDevice, CommandNames.BattTestProfileDischargeStopVoltPoints).Replace("\"", "");
+                    profileData.BatteryCurrent = ReadValue.ReadString(SelectedDevice, CommandNames.BattTestProfileDischargeCurrPoints).Replace("\"", "");
+                }
+                profileDataCollection.Add(profileData);
+            }
+
+            SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + ((int)SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.ModeEnum).ToString());
+            var configurationProfile = SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.ModeEnum == BatteryTestOperatingModeEnum.Charge ?
+                SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name : SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name;
+            if (!string.IsNullOrEmpty(configurationProfile))
+            {
+                SelectProfileOnDevice(configurationProfile);
+            }
+
+            SelectedDevice.Module.BatteryTestDeviceModel.ProfileCollection = profileCollection;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatTestSeqConfigProfileDataCollection = profileDataCollection;
+        }
+
+        /// <summary>
+        /// Selects a profile on the device: the demo device takes the name bare, a real device
+        /// trimmed and in double quotes.
+        /// </summary>
+        private void SelectProfileOnDevice(string name)
+        {
+            if (SelectedDevice.IsDemoDevice)
+            {
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + name);
+            }
+            else
+            {
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + name.Trim() + "\"");
+            }
+        }
+
+        /// <summary>
+        /// Reads the steps of the selected sequence and rebuilds the sequence table. Each step is
+        /// typed Charge or Discharge by the catalogue that holds its name; empty names are skipped.
+        /// </summary>
+        private void sequenceProile_Loaded()
+        {
+            var chargeProfiles = GetCatalogList_FromDevice(CommandNames.BatteryChargeProfCatalog);
+            var dischargeProfiles = GetCatalogList_FromDevice(CommandNames.BatteryDischarProfCatalog);
+
+            LoadSequenceDataPoints();
+
+            var testSequenceTableParams = new ObservableCollectionEx<TestSequenceTableParams>();
+            foreach (var step in TestSeqPoints)
+            {
+                if (!string.IsNullOrEmpty(step.Trim()))
+                {
+                    string profileType = string.Empty;
+                    if (chargeProfiles.Any(x => x.Trim().ToLower() == step.Trim().ToLower()))
+                    {
+                        profileType = "Charge";
+                    }
+                    else if (dischargeProfiles.Any(x => x.Trim().ToLower() == step.Trim().ToLower()))
+                    {
+                        profileType = "Discharge";
+                    }
+
+                    testSequenceTableParams.Add(new TestSequenceTableParams()
+                    {
+                        TestProfileType = profileType,
+                        TestSequence = step.Trim(),
+                        TestLink = 0,
+                        TestLoop = 0
+                    });
+                }
+            }
+            SelectedDevice.Module.BatteryTestDeviceModel.TestSequenceTableParams = testSequenceTableParams;
+        }
+
     }
 }

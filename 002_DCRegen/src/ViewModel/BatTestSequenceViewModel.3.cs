@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
@@ -9,6 +10,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Models;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
+using Telerik.Windows.Diagrams.Core;
 
 namespace DCRegen.ViewModel
 {
@@ -196,6 +198,301 @@ namespace DCRegen.ViewModel
 
             }
         }
+
+        /// <summary>
+        /// Charge counterpart of SelectedDischargeProfile_PropertyChanged: the chosen name is sent
+        /// and read back, and the profile's voltage, termination current, capacity and time limits
+        /// and its points are refreshed from the device.
+        /// </summary>
+        public void SelectedChargeProfile_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Name")
+            {
+                try
+                {
+                    if (!(SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.IsJustRead))
+                    {
+                        Task.Run(() =>
+                        {
+                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                            if (SelectedDevice.IsDemoDevice)
+                            {
+                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name);
+                            }
+                            else
+                            {
+                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name.Trim() + "\"");
+                            }
+
+                            var selectedBatteryMode = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestProfileSelect);
+
+                            var matchedProfile = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog.FirstOrDefault(x => x.ToLowerInvariant() == selectedBatteryMode.Trim().ToLowerInvariant());
+
+                            if (matchedProfile != null)
+                            {
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name = matchedProfile;
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.IsJustRead = false;
+
+                                chargeProfileSelected = SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name;
+                                IsSeqProfileSelected = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = true;
+
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeVoltageLimit);
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopCapacity);
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeTerminationCurrent);
+
+                                var chargeProfileStopTime = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime);
+                                SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(chargeProfileStopTime);
+
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Seconds;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = false;
+                                LoadChargeProfileDataPoints();
+                            }
+                            else
+                            {
+                                IsSeqProfileSelected = false;
+                            }
+                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                        });
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Selected Profile Property Changed - " + ex.Message);
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.IsJustRead = false;
+            }
+        }
+
+        /// <summary>
+        /// Handles a change of the selected test sequence name: the name is sent and read back
+        /// and, when the device confirms it, the sequence's steps and their data are read again.
+        /// </summary>
+        public void SelectedSequence_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Name")
+            {
+                try
+                {
+                    if (!(SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead))
+                    {
+                        Task.Run(() =>
+                        {
+                            try
+                            {
+                                WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                                if (SelectedDevice.IsDemoDevice)
+                                {
+                                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatTestSeqSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name);
+                                }
+                                else
+                                {
+                                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatTestSeqSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name.Trim() + "\"");
+                                }
+
+                                string res = ReadValue.ReadString(SelectedDevice, CommandNames.BatTestSeqSelect);
+
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead = true;
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => x.ToLowerInvariant().Contains(res.ToLowerInvariant()));
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead = false;
+
+                                if (SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name != null)
+                                {
+                                    IsSequenceSelected = true;
+                                    testSequenceSelected = SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatTestSeqProfileDataCollection.Clear();
+                                    sequenceProile_Loaded();
+                                    for (int i = 0; i < SelectedDevice.Module.BatteryTestDeviceModel.TestSequenceTableParams.Count(); i++)
+                                    {
+                                        var tmp = ReadValue.ReadStringCommandAppend(SelectedDevice, CommandNames.BatTestSeqStepData, i.ToString());
+                                        Thread.Sleep(3);
+                                        getstepdata(tmp);
+                                    }
+                                }
+                                else
+                                {
+                                    IsSequenceSelected = false;
+                                }
+                            }
+                            finally
+                            {
+                                WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                            }
+                        });
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Selected Sequence Property Changed - " + ex.Message);
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead = false;
+            }
+        }
+
+        #region ChargeProfilePropertyChange
+        /// <summary>
+        /// Writes an edited charge stop voltage to the device and shows the value it accepted.
+        /// </summary>
+        private void ChargeProfVoltLimit_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Value")
+            {
+                try
+                {
+                    if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead))
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeVoltageLimit, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value.ToString());
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeVoltageLimit);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Charge Profile Stop Voltage Property Changed - " + ex.Message);
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = false;
+            }
+        }
+
+        /// <summary>
+        /// Same write-then-read-back pattern, applied to the charge termination current.
+        /// </summary>
+        private void ChargeProfTermCurrent_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Value")
+            {
+                try
+                {
+                    if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead))
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeTerminationCurrent, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value.ToString());
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeTerminationCurrent);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Charge Profile Termination Current Property Changed - " + ex.Message);
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = false;
+            }
+        }
+
+        /// <summary>
+        /// Same write-then-read-back pattern, applied to the charge stop capacity.
+        /// </summary>
+        public void ChargeProfLimitCapacity_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Value")
+            {
+                try
+                {
+                    if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead))
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeStopCapacity, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value.ToString());
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = true;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopCapacity);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Charge Profile Limit Capacity Property Changed - " + ex.Message);
+                }
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = false;
+            }
+        }
+
+        /// <summary>
+        /// Sends the charge profile's termination-current enable state as 1 or 0, then sets the
+        /// flag from the device's answer.
+        /// </summary>
+        public void getTermCurreEnableDetails()
+        {
+            if (SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurrEnabled)
+            {
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeTerminationCurrentEnabled, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + 1.ToString());
+            }
+            else
+            {
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeTerminationCurrentEnabled, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + 0.ToString());
+            }
+            var readValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeTerminationCurrentEnabled);
+            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurrEnabled = readValue == 1.0;
+        }
+
+        /// <summary>
+        /// Writes the charge profile's charge type and selects the entry the device reads back.
+        /// The demo device takes the enum name, the real device the numeric enum value.
+        /// </summary>
+        public void onBatteryChargeTypeChanged()
+        {
+            if (!SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfChargeType.IsJustRead)
+            {
+                try
+                {
+                    if (SelectedDevice.IsDemoDevice)
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfChargeType.ModeEnum.ToString());
+                    }
+                    else
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + ((int)SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfChargeType.ModeEnum).ToString());
+                    }
+
+                    var resValue = ReadValue.ReadString(SelectedDevice, CommandNames.BattTestProfileChargeType);
+                    // The demo device answers with the enum name, the real device with
+                    // "<number> - <label>".
+                    string result = SelectedDevice.IsDemoDevice ? resValue : resValue.Split("-")[0].Trim();
+                    BatteryTestChargeTypeEnum chargeType = BatteryTestChargeTypeEnum.CC;
+                    if (result == "1" || result.ToUpper() == BatteryTestChargeTypeEnum.CCCV.ToString() || result.ToUpper() == "CC/CV")
+                    {
+                        chargeType = BatteryTestChargeTypeEnum.CCCV;
+                    }
+
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfChargeTypeModes.ForEach(x => x.IsJustRead = true);
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfChargeType = SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfChargeTypeModes.FirstOrDefault(x => x.ModeEnum == chargeType);
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfChargeTypeModes.ForEach(x => x.IsJustRead = false);
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Warning, "Error While Charge Profile Charge Type Changed - " + ex.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the profile type chosen on the Configuration tab (0 charge, 1 discharge) and
+        /// reloads that type's profiles. A change made by a read-back is not written.
+        /// </summary>
+        public void onBatteryModeTypeChanged()
+        {
+            if (!SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.IsJustRead)
+            {
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + ((int)SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.ModeEnum).ToString());
+
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                        getBatteryModeData();
+                    }
+                    finally
+                    {
+                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                    }
+                });
+            }
+        }
+        #endregion
 
         #region DischargeProfilePropertyChange
         /// <summary>

@@ -24,51 +24,8 @@ namespace DCRegen.ViewModel
     /// View model for the battery test page: reads charge and discharge profiles and test sequences
     /// from the selected device, and imports or exports profiles as CSV files.
     /// </summary>
-    public class BatTestSequenceViewModel : ViewModelBase
+    public partial class BatTestSequenceViewModel : ViewModelBase
     {
-        private bool _testSeqState;
-
-        /// <summary>
-        /// This path is relative, so profile folders resolve against the process working directory.
-        /// Per-device folders sit below it, named by serial number.
-        /// </summary>
-        private const string BatTestDirectory = @"Resources\BatTest";
-
-        ReadValue ReadValue;
-
-        private string ProfileSavePath;
-        private string ProfileChargePath;
-        private string ProfileDischargePath;      
-
-        public DeviceCommunication.ProductSimulationParameters DeviceParam { get; set; }
-        public DeviceModel SelectedDevice { get; set; }
-
-        public List<string> ChargeProfileCatalog { get; set; }
-        public List<string> DischargeProfileCatalog { get; set; }
-
-        public List<string> SequenceCatalog { get; set; }
-
-        private string chargeProfileSelected { get; set; }
-        private string dischargeProfileSelected { get; set; }
-         private string testSequenceSelected { get; set; }
-
-        public int[] TestCount { get; set; }
-
-        public int XlineInteravel { get; set; }
-
-        public double[] ChargeVoltagePoints { get; set; }
-        public double[] ChargeCurrentPoints { get; set; }
-
-        public double[] DischargeCurrentPoints { get; set; }
-        public double[] DischargeVoltagePoints { get; set; }
-
-        public string[] TestSeqPoints { get; set; }
-        public int[] TestLinkPoints { get; set; }
-        public int[] TestLoopPoints { get; set; }
-
-        public String ProfileName { get; set; }
-
-        public String ProfileType { get; set; }
 
 
         /// <summary>
@@ -107,7 +64,7 @@ namespace DCRegen.ViewModel
                         // The dialog's start folder is built from the working directory plus the
                         // relative profile path. This yields the same folder that the save command
                         // writes to.
-                        string chargeProfilePath = Environment.CurrentDirectory + "\\" + ProfileChargePath;
+                        string chargeProfilePath = Path.Combine(Environment.CurrentDirectory, ProfileChargePath);
 
                         if (!Directory.Exists(chargeProfilePath))
                         {
@@ -179,7 +136,7 @@ namespace DCRegen.ViewModel
                         }
                         OpenFileDialog openFileDialog1 = new OpenFileDialog();
                         openFileDialog1.Filter = "Text Files (.csv)|*.csv|All Files (*.*)|*.*";
-                        string dischargeProfilePath = Environment.CurrentDirectory + "\\" + ProfileDischargePath;
+                        string dischargeProfilePath = Path.Combine(Environment.CurrentDirectory, ProfileDischargePath);
 
                         if (!Directory.Exists(dischargeProfilePath))
                         {

@@ -233,7 +233,7 @@ namespace DCRegen.ViewModel
         /// <summary>
         /// Relative folder for battery test files, resolved against the process working directory.
         /// </summary>
-        const string BatTestDirectory = @"Resources\BatTest";
+        static readonly string BatTestDirectory = System.IO.Path.Combine("Resources", "BatTest");
 
         ///These properties are used to handle the previewing of the test profiles. These aren't the properties 
         ///that are send to the backend device for testing. Those are much similar to this      

@@ -63,7 +63,7 @@ namespace DCRegen.ViewModel
                             // The demo status is rewritten here, but the response string was
                             // already read above. The change therefore only shows up on the next
                             // tick's read.
-                            SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.BatteryTestStatus.ToString()).ToArray()[0].Value = "ABORTED,None";                            
+                            SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.BatteryTestStatus.ToString()).ToArray()[0].Value = "ABORTED,None,0/0,0/0,0/0";                            
                         }
                     }
                     else

@@ -242,6 +242,8 @@ namespace DCRegen.ViewModel
             InsertCommand = new RelayCommand<commands>((commandArgument) => { OnInsertCommand(commandArgument); }, (commandArgument) => { return CanInsertCommand(commandArgument); });
             InsertBelowCommand = new RelayCommand<commands>((commandArgument) => { OnInsertBelowCommand(commandArgument); }, (commandArgument) => { return CanInsertBelowCommand(commandArgument); });
             DeleteCommand = new RelayCommand<commands>((commandArgument) => { OnDeleteCommand(commandArgument); }, (commandArgument) => { return CanDeleteCommand(commandArgument); });
+            // Enter on the command list sends the current row and moves to the next, as Step does.
+            EnterKeyCommand = new RelayCommand<object>((param) => { OnExecuteStepCommand(); });
             if (SelectedFile == null)
             {
                 SelectedFile = "Untitled";
@@ -729,7 +731,7 @@ namespace DCRegen.ViewModel
         /// <summary>
         ///  Clear response string on loading command macros view
         /// </summary>
-        private void view_Loaded(object sender, RoutedEventArgs e)
+        public void view_Loaded(object sender, RoutedEventArgs e)
         {
             ResponseString = string.Empty;
         }

@@ -103,7 +103,7 @@ namespace DCRegen.ViewModel
             var connection = PossibleConnections.FirstOrDefault(x => x.GetType().Name == type);
             // A device whose module is already in simulation mode always gets the simulation
             // entry, whatever connection type was saved.
-            if (SelectedDevice.Module.ConnectionStatusMode == ConnectionMode.Simulation)
+            if (SelectedDevice.Module.ConnectionStatusMode == ConnectionStatusEnum.DEMODEVICE)
             {
                 connection = SimulationConnectionSettings;
             }
@@ -323,7 +323,7 @@ namespace DCRegen.ViewModel
                     // are read from the service after the change.
                     SelectedDevice.CommunicationService.SetPowerSeriesModel(message.DeviceModel);
 
-                    DeviceIdentificationInfo device = DeviceConfigurationService.DeviceDescriptionController.GetModelInfo();
+                    DeviceIdentificationInfo device = DeviceCommunication.DeviceConfigurationService.DeviceDescriptionController.GetModelInfo();
                     SelectedDevice.DeviceParam = SelectedDevice.CommunicationService.communication.GetSimParameters();
                     SelectedDevice.DeviceInfo.Model = device.Model;
                     SelectedDevice.DeviceInfo.ModelID = device.ModelID;
@@ -395,8 +395,8 @@ namespace DCRegen.ViewModel
         public void ReadConnectionSettings()
         {
             var type = Settings.Default.ConnectionType.ToString(CultureInfo.InvariantCulture);
-            // This entry may be null or of a different type than the device's parameters, and each
-            // branch below then casts it to its own type.
+            // This entry may be null or of a different type than the device's parameters, so each
+            // branch below takes the entry of its own type from the list.
             var connection = PossibleConnections.FirstOrDefault(x => x.GetType().Name == type);
             SelectedConnection = connection;
 
@@ -406,7 +406,7 @@ namespace DCRegen.ViewModel
             if (SelectedDevice.ConnectionParam is global::DeviceCommunication.Entities.TcpIpConnectionSettings)
             {
                 var conn = SelectedDevice.ConnectionParam as global::DeviceCommunication.Entities.TcpIpConnectionSettings;
-                var ser = connection as TcpIpConnectionSettings;
+                var ser = PossibleConnections.FirstOrDefault(x => x is TcpIpConnectionSettings) as TcpIpConnectionSettings;
 
                 ser.PortNo = conn.PortNo;
                 ser.IpAddress = conn.Address.ToString();
@@ -430,7 +430,7 @@ namespace DCRegen.ViewModel
             else if (SelectedDevice.ConnectionParam is global::DeviceCommunication.Entities.UsbConnectionSettings)
             {
                 var conn = SelectedDevice.ConnectionParam as global::DeviceCommunication.Entities.UsbConnectionSettings;
-                var ser = connection as USBSerialConnectionSettings;
+                var ser = PossibleConnections.FirstOrDefault(x => x is USBSerialConnectionSettings) as USBSerialConnectionSettings;
 
                 ser.ComPortNo = conn.ComPortNo;
                 ser.BaudRate = conn.BaudRate;
@@ -441,7 +441,7 @@ namespace DCRegen.ViewModel
             else if (SelectedDevice.ConnectionParam is global::DeviceCommunication.Entities.SerialConnectionSettings)
             {
                 var conn = SelectedDevice.ConnectionParam as global::DeviceCommunication.Entities.SerialConnectionSettings;
-                var ser = connection as SerialConnectionSettings;
+                var ser = PossibleConnections.FirstOrDefault(x => x is SerialConnectionSettings) as SerialConnectionSettings;
 
                 ser.ComPortNo = conn.ComPortNo;
                 ser.BaudRate = conn.BaudRate;
@@ -452,10 +452,10 @@ namespace DCRegen.ViewModel
             else if (SelectedDevice.ConnectionParam is global::DeviceCommunication.Entities.IEEE488ConnectionSettings)
             {
                 var conn = SelectedDevice.ConnectionParam as global::DeviceCommunication.Entities.IEEE488ConnectionSettings;
-                var ser = connection as IEEE488ConnectionSettings;
+                var ser = PossibleConnections.FirstOrDefault(x => x is IEEE488ConnectionSettings) as IEEE488ConnectionSettings;
 
                 ser.BoardID = conn.BoardID;
-                ser.PrimaryAddress = ser.PrimaryAddress;
+                ser.PrimaryAddress = conn.PrimaryAddress;
                 ser.ChassisNumber = SelectedDevice.DeviceInfo.ChassisAddress;
                 SelectedConnection = PossibleConnections.FirstOrDefault(x => x is IEEE488ConnectionSettings);
 

@@ -798,9 +798,8 @@ namespace DCRegen.ViewModel
 		{
 			try
 			{
-				// Clear runs on the calling task's thread, not the dispatcher, while the
-				// collection is bound to the UI.
-				DiscoveredLxiDevices.Clear();
+				// The collection is bound to the UI, so it is cleared on the dispatcher.
+				Application.Current.Dispatcher.Invoke(() => DiscoveredLxiDevices.Clear());
 				var localIpAddress = GetLocalIPAddress();
 				var lxi_browser = new VXIBrowser();
 				lxi_browser.lxi_browser_list = new ObservableCollection<LXIBrowseData>();
@@ -1059,7 +1058,7 @@ namespace DCRegen.ViewModel
 				else if (device.ConnectionType.ToLowerInvariant() == CommunicationProtocol.USB.ToString().ToLowerInvariant())
 				{
 					USBSerialConnectionSettings USBSettings = new USBSerialConnectionSettings();
-					DeviceCommunication.Entities.SerialConnectionSettings USBserialSettings = new DeviceCommunication.Entities.SerialConnectionSettings();
+					DeviceCommunication.Entities.SerialConnectionSettings USBserialSettings = new DeviceCommunication.Entities.UsbConnectionSettings();
 					USBserialSettings.BaudRate = int.Parse(device.USBBAUDRate);
 					USBserialSettings.ComPortNo = device.USBCOMPort;
 					USBSettings.ChassisNumber = int.Parse(device.ChassisNumber);
@@ -1106,6 +1105,8 @@ namespace DCRegen.ViewModel
 					DeviceCommunication.Entities.IEEE488ConnectionSettings ieeeSettings = new DeviceCommunication.Entities.IEEE488ConnectionSettings();
 					ieeeSettings.PrimaryAddress = device.IEEEAddress;
 					ieeeSettings.BoardID = int.Parse(device.IEEEBoardId);
+					ieee.PrimaryAddress = device.IEEEAddress;
+					ieee.BoardID = ieeeSettings.BoardID;
 					ieee.ChassisNumber = int.Parse(device.ChassisNumber);
 					IEEE488ConnectionSettings = ieee;
 
@@ -1154,12 +1155,11 @@ namespace DCRegen.ViewModel
 						    devConnected |= (dev.Device.ConnectionParam as DeviceCommunication.Entities.TcpIpConnectionSettings).Address.ToString() == device.LanIPAddress;
 						}
 					}
-					// tcp_ip.PortNo is never set from the file, so the persisted LanPortNo below
-					// is the object's default, not the port used to connect.
 					TcpIpConnectionSettings tcp_ip = new TcpIpConnectionSettings();
 					DeviceCommunication.Entities.TcpIpConnectionSettings tcp_ipSettings = new DeviceCommunication.Entities.TcpIpConnectionSettings();
 					tcp_ipSettings.Address = IPAddress.Parse(device.LanIPAddress);
 					tcp_ipSettings.PortNo = int.Parse(device.LanPortNumber);
+					tcp_ip.PortNo = tcp_ipSettings.PortNo;
 					tcp_ip.ChassisNumber = int.Parse(device.ChassisNumber);
 					tcp_ip.IpAddress = device.LanIPAddress;
 					TcpIpConnectionSettings = tcp_ip;

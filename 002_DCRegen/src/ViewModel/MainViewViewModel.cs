@@ -36,7 +36,7 @@ namespace DCRegen.ViewModel
     /// Main view view mode. This is the main class that controlls all events for the right side menu
     /// Also takes care of all device connection and disconnect for MIB and PV-Sim devices using the Telerik Rad Window framework
     /// </summary>
-    public class MainViewViewModel : ViewModelBase
+    public class MainViewViewModel : ViewModelBase, IRecipient<MessageItem>
     {
         /// <summary>
         /// TFTP Server object used by PV-Sim device
@@ -645,6 +645,18 @@ namespace DCRegen.ViewModel
             {
                 device.GraphPlotsCount = this.GraphCount.ToString();
             }
+        }
+
+        /// <summary>
+        /// Collects the messages sent from anywhere in the program for the message panel. They
+        /// may come from worker threads, so the bound list is changed on the dispatcher.
+        /// </summary>
+        public void Receive(MessageItem message)
+        {
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                this.Messages.Add(message);
+            }));
         }
 
         /// <summary>
@@ -1302,6 +1314,7 @@ namespace DCRegen.ViewModel
                         IEEEAddress = ((IEEE488ConnectionSettings)connectionSettings).PrimaryAddress.ToString(),
                         IEEEBoardId = ((IEEE488ConnectionSettings)connectionSettings).BoardID.ToString(),
                         ChassisNumber = enteredChassisAddr.ToString(),
+                        DeviceName = DeviceInfo.ChassisName,
                         DeviceModel = DeviceInfo.Model
                     });
                 }
@@ -1314,6 +1327,7 @@ namespace DCRegen.ViewModel
                         SerialCOMPort = ((SerialConnectionSettings)connectionSettings).ComPortNo.ToString(),
                         SerialBAUDRate = ((SerialConnectionSettings)connectionSettings).BaudRate.ToString(),
                         ChassisNumber = enteredChassisAddr.ToString(),
+                        DeviceName = DeviceInfo.ChassisName,
                         DeviceModel = DeviceInfo.Model
                     });
                 }
@@ -1326,6 +1340,7 @@ namespace DCRegen.ViewModel
                         USBCOMPort = ((UsbConnectionSettings)connectionSettings).ComPortNo.ToString(),
                         USBBAUDRate = ((UsbConnectionSettings)connectionSettings).BaudRate.ToString(),
                         ChassisNumber = enteredChassisAddr.ToString(),
+                        DeviceName = DeviceInfo.ChassisName,
                         DeviceModel = DeviceInfo.Model,
                     });
                 }
@@ -2040,6 +2055,13 @@ namespace DCRegen.ViewModel
                     this.HelpFileName = Environment.CurrentDirectory + @"\Mi-BEAM_VirtualPanels_Help.chm";
                 }
 
+
+                // The help files are installed with the program; a missing one is reported.
+                if (!File.Exists(this.HelpFileName))
+                {
+                    WeakReferenceMessenger.Default.Send<MessageItem>(new MessageItem() { MessageType = MessageType.Information, Data = "Help file not found: " + this.HelpFileName });
+                    return;
+                }
 
                 this.ShowHelpTopic(HelpTopic.WelcomtoHelp);
             }

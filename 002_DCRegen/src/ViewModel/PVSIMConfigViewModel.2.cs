@@ -58,7 +58,7 @@ namespace DCRegen.ViewModel
                 // matched. Dereferencing it here would then throw.
                 if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingTypesEnum.SteadyState)
                 {
-                    if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingMode.ModeEnum == PvSimOperatingModesEnum.Device)
+                    if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingMode.ModeEnum == PvSimOperatingModesEnum.Standard)
                     {
                         if (SelectedDevice.Module.PVSIMDeviceModel.PvSimSelectedCurveType.Name.ToLowerInvariant() == "SNL".ToLowerInvariant())
                         {

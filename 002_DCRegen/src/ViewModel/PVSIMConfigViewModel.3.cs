@@ -309,7 +309,7 @@ namespace DCRegen.ViewModel
             // The state is read back as a double. Only exactly 1 counts as enabled.
             var data = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimSLNCurveFillFactorState);
             SelectedDevice.Module.PVSIMDeviceModel.FillFactorState = (data == 1);//converting value from double to bool
-            SelectedDevice.Module.PVSIMDeviceModel.FillFactorState = canUseFillFactor;
+            CanUseFillFactor = SelectedDevice.Module.PVSIMDeviceModel.FillFactorState;
         }
 
         /// <summary>

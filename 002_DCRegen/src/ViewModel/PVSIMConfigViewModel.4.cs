@@ -1,6 +1,9 @@
 using CommunityToolkit.Mvvm.Messaging;
 using DCRegen.Models;
 using DCRegen.Views;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
 using System.ComponentModel;
 using System.IO;
 using System.Net.Http;

@@ -74,7 +74,8 @@ namespace DCRegen.ViewModel
             SelectedDevice.Module.PVSIMDeviceModel.Beta.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveBetaMin);
             SelectedDevice.Module.PVSIMDeviceModel.Beta.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveBetaMax);
 
-
+            // The curve the device built from these settings is read back for the chart.
+            getEN50530CurveDataPoints();
         }
 
         /// <summary>
@@ -372,6 +373,14 @@ namespace DCRegen.ViewModel
         /// and the coefficients read before the failure keep their new values.
         /// </summary>
         public void getStandardCoefficients()
+        {
+            getStandardCoefficients(SelectedDevice, ReadValue);
+        }
+
+        /// <summary>
+        /// The same read for any device; SteadyStateViewModel uses it too.
+        /// </summary>
+        internal static void getStandardCoefficients(DeviceModel SelectedDevice, ReadValue ReadValue)
         {
             try
             {

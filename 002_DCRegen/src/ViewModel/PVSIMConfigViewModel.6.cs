@@ -375,8 +375,25 @@ namespace DCRegen.ViewModel
             }
         }
 
+        /// <summary>
+        /// A user-defined curve picked by the user is remembered and its points are loaded; a
+        /// programmatic selection only clears IsJustRead.
+        /// </summary>
         public void OnUserdefinedCurveListSelectionChanged()
         {
+            if (!SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead && SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name != null)
+            {
+                try
+                {
+                    selectedUserdefinedeProfile = SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name;
+                    loadSelectedUDCurve(selectedUserdefinedeProfile);
+                }
+                catch (Exception ex)
+                {
+                    DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+                }
+            }
+            SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead = false;
         }
 
 
@@ -724,6 +741,112 @@ namespace DCRegen.ViewModel
                     Owner = Application.Current.MainWindow
                 };
                 Telerik.Windows.Controls.RadWindow.Alert(dp);
+            }
+        }
+
+        /// <summary>
+        /// Loads an .arr file chosen by the user. A file from another folder is copied into the
+        /// device's array folder first, so it is listed with the others from then on.
+        /// </summary>
+        private void OnLoadArrayCommand()
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(SelectedDevice.DeviceInfo.SerialNo))
+                {
+                    SelectedDevice.DeviceInfo.SerialNo = "01";
+                }
+
+                Arraypath = Path.Combine(ArrayDirectory, SelectedDevice.DeviceInfo.SerialNo);
+                if (!Directory.Exists(Arraypath))
+                {
+                    Directory.CreateDirectory(Arraypath);
+                }
+
+                System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+                openFileDialog.InitialDirectory = Path.GetFullPath(Arraypath);
+                openFileDialog.Filter = "Array files (*.arr)|*.arr";
+                if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    string arrayName = Path.GetFileNameWithoutExtension(openFileDialog.FileName);
+                    string arrayFile = Path.Combine(Arraypath, arrayName + ".arr");
+                    if (Path.GetFullPath(arrayFile) != Path.GetFullPath(openFileDialog.FileName))
+                    {
+                        File.Copy(openFileDialog.FileName, arrayFile, true);
+                    }
+
+                    if (!SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.Contains(arrayName))
+                    {
+                        SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.Add(arrayName);
+                    }
+
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = true;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = arrayName;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = false;
+                    SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName = arrayName;
+                    SaveSelectedArrayName(arrayName);
+                    SelectedDevice.Module.PVSIMDeviceModel.ArraySelected = true;
+
+                    GetDataFromFileCommand(arrayName);
+                }
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Fills the string and module counts and the grid from "&lt;profile&gt;.arr", in the
+        /// layout WriteArrayDataToTextFile writes. Without a saved profile the array values are
+        /// read from the device instead.
+        /// </summary>
+        private void GetDataFromFileCommand(string arrayName)
+        {
+            try
+            {
+                var arrayFile = Path.Combine(ArrayDirectory, SelectedDevice.DeviceInfo.SerialNo, arrayName + ".arr");
+                if (string.IsNullOrEmpty(arrayName) || !File.Exists(arrayFile))
+                {
+                    ReadArrayValue();
+                    return;
+                }
+
+                string[] lines = File.ReadAllLines(arrayFile);
+                string[] counts = lines[0].Split(' ');
+                // The counts are set with their flags raised so the handlers do not rebuild the
+                // grid, which is filled from the file below.
+                SelectedDevice.Module.PVSIMDeviceModel.NumPerString.IsJustRead = true;
+                SelectedDevice.Module.PVSIMDeviceModel.NumPerString.Value = Convert.ToDouble(counts[0]);
+                SelectedDevice.Module.PVSIMDeviceModel.NumPerString.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.ModPerString.IsJustRead = true;
+                SelectedDevice.Module.PVSIMDeviceModel.ModPerString.Value = Convert.ToDouble(counts[1]);
+                SelectedDevice.Module.PVSIMDeviceModel.ModPerString.IsJustRead = false;
+
+                App.Current.Dispatcher.Invoke(() =>
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.PvsimArrayConfigurationTable.Clear();
+                    foreach (var line in lines.Skip(1))
+                    {
+                        // An empty curve name leaves an empty field, so the positions stay fixed.
+                        var values = line.Split(' ');
+                        SelectedDevice.Module.PVSIMDeviceModel.PvsimArrayConfigurationTable.Add(new PvsimArrayConfigurationTable()
+                        {
+                            StringValue = Convert.ToDouble(values[0]),
+                            Module = Convert.ToDouble(values[1]),
+                            AvailableCurveList = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList,
+                            SelectedCurve = values[2],
+                            BypassDiode = Convert.ToBoolean(values[3]),
+                            ForwardRes = Convert.ToDouble(values[4]),
+                            Irradiance = Convert.ToDouble(values[5]),
+                            Temperature = Convert.ToDouble(values[6])
+                        });
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
             }
         }
 

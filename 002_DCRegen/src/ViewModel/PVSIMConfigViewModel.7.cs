@@ -24,37 +24,8 @@ namespace DCRegen.ViewModel
     /// SelectedDevice.Module.PVSIMDeviceModel in step; file work runs on the calling thread, while
     /// collection changes go through the UI dispatcher.
     /// </summary>
-    public class PVSIMConfigViewModel : ViewModelBase
+    public partial class PVSIMConfigViewModel : ViewModelBase
     {
-        #region Member Voriable declaration
-
-        /// <summary>
-        /// Divisor applied to the voltage-current product when a curve file is loaded, e.g. 40 V
-        /// and 5 A give 200 / 1000 = 0.2 as the stored power.
-        /// </summary>
-        private const double ReferenceIrradiance = 1000.0;
-        private const string UDCurveDirectory = "Resources\\PvSim\\Curves\\UDCurve"; //String for User Defined Curve Directory
-        private const string IrradianceProfileDirectory = "Resources\\PvSim\\Profiles"; //String for Irradiance Data Points Directory
-        /// <summary>
-        /// Shared by the save path and the overwrite confirmation: OnConfirmationDialogResult
-        /// deletes and rewrites whatever file this held when the dialog was opened.
-        /// </summary>
-        private string path;
-        public DeviceModel SelectedDevice { get; set; }
-
-        private ReadValue ReadValue;
-        public string PowerValue { get; set; }
-
-        /// <summary>
-        /// Remembers the last profile the user picked so ReadIrradianceSettings can select it again
-        /// after the list is rebuilt.
-        /// </summary>
-        string selectedIrradianceProfile { get; set; }
-
-        private PVSIMConfigView Views { get; set; }
-
-        private double stringvalue { get; set; }
-        #endregion
         #region Private Methods
 
         /// <summary>
@@ -352,12 +323,12 @@ namespace DCRegen.ViewModel
                     // Picks the first entry containing the remembered name, ignoring case, so
                     // "sun" also matches "sunny"; no match gives null and loadSelectedProfile then
                     // does nothing.
-                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailablePvSimProfileList.Where(x => x.ToLowerInvariant().Contains(selectedIrradianceProfile.ToLowerInvariant())).FirstOrDefault();
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Where(x => x.ToLowerInvariant().Contains(selectedIrradianceProfile.ToLowerInvariant())).FirstOrDefault();
                 }
                 else
                 {
                     SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = true;
-                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailablePvSimProfileList.FirstOrDefault();
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.FirstOrDefault();
                 }
                 loadSelectedProfile(SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name);
             }
@@ -370,6 +341,203 @@ namespace DCRegen.ViewModel
         private void ReadIrradianceConfiguration()
         {
 
+        }
+
+        /// <summary>
+        /// Lists the user-defined curve files, selects the remembered curve (or the first one) and
+        /// loads its points.
+        /// </summary>
+        private void ReadUserdefinedSettings()
+        {
+            try
+            {
+                if (!Directory.Exists(UDCurveDirectory))
+                {
+                    Directory.CreateDirectory(UDCurveDirectory);
+                }
+                string[] files = (from f in Directory.GetFiles(UDCurveDirectory, "*.txt")
+                                  select Path.GetFileNameWithoutExtension(f)).ToArray();
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigUserdefinedCurveList.Clear();
+                    foreach (string file in files)
+                    {
+                        SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigUserdefinedCurveList.Add(file);
+                    }
+                });
+
+                // IsJustRead is set before Name changes so the selection-changed handler skips a
+                // second load; this method then loads the curve itself.
+                SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead = true;
+                if (selectedUserdefinedeProfile != null && files.Contains(selectedUserdefinedeProfile))
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name = selectedUserdefinedeProfile;
+                }
+                else
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name = files.FirstOrDefault();
+                }
+                loadSelectedUDCurve(SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name);
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Reads the device's user-defined curve points. The chart is rebuilt only when the count
+        /// or any value differs, as for the SNL curve.
+        /// </summary>
+        private void getUserdefinedCurveDataPoints()
+        {
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                VoltageValue = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimUserdefinedCurveVoltageData).Split(',');
+                CurrentValue = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimUserdefinedCurveCurrentData).Split(',');
+
+                var curvepointupdate = false;
+                if (VoltageValue.Length == SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Count)
+                {
+                    for (int i = 0; i < SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Count; i++)
+                    {
+                        var item = SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection[i];
+                        if (Convert.ToDouble(VoltageValue[i]) != item.Voltage || Convert.ToDouble(CurrentValue[i]) != item.Current)
+                        {
+                            curvepointupdate = true;
+                        }
+                    }
+                }
+                else
+                {
+                    curvepointupdate = true;
+                }
+
+                if (curvepointupdate)
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Clear();
+                    for (int i = 0; i < VoltageValue.Length; i++)
+                    {
+                        var voltage = Convert.ToDouble(VoltageValue[i]);
+                        var current = Convert.ToDouble(CurrentValue[i]);
+                        SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Add(new PvSimUserdefinedGraphParams()
+                        {
+                            Voltage = voltage,
+                            Current = current,
+                            Power = voltage * current
+                        });
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Loads a user-defined curve file ("voltage,current" lines) chosen by the user and makes it
+        /// the selected curve.
+        /// </summary>
+        private void getUDCurvePoints()
+        {
+            try
+            {
+                System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+                openFileDialog.InitialDirectory = Path.Combine(System.Environment.CurrentDirectory, UDCurveDirectory);
+                openFileDialog.Filter = "txt files (*.txt)|*.txt";
+                if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    string curveName = Path.GetFileNameWithoutExtension(openFileDialog.FileName);
+                    ObservableCollectionEx<PvSimUserdefinedGraphParams> ReadCollection = new ObservableCollectionEx<PvSimUserdefinedGraphParams>();
+                    foreach (string line in File.ReadAllLines(openFileDialog.FileName))
+                    {
+                        string[] word = line.Split(",");
+                        double voltage = Convert.ToDouble(word[0], System.Globalization.CultureInfo.InvariantCulture);
+                        double current = Convert.ToDouble(word[1], System.Globalization.CultureInfo.InvariantCulture);
+                        ReadCollection.Add(new PvSimUserdefinedGraphParams()
+                        {
+                            Voltage = voltage,
+                            Current = current,
+                            Power = (voltage * current) / ReferenceIrradiance
+                        });
+                    }
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection = ReadCollection;
+
+                    if (!SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigUserdefinedCurveList.Contains(curveName))
+                    {
+                        SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigUserdefinedCurveList.Add(curveName);
+                    }
+                    selectedUserdefinedeProfile = curveName;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead = true;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name = curveName;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+                Telerik.Windows.Controls.RadWindow.Alert(new DialogParameters() { Content = "Invalid File Data", Owner = Application.Current.MainWindow });
+            }
+        }
+
+        /// <summary>
+        /// Saves the selected user-defined curve to "&lt;name&gt;.txt" in the user-defined curve
+        /// folder, one "voltage,current" line per point. An existing file is replaced only after
+        /// the user confirms.
+        /// </summary>
+        private void OnSaveUDCurve()
+        {
+            if (SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name != null)
+            {
+                if (!Directory.Exists(UDCurveDirectory))
+                {
+                    Directory.CreateDirectory(UDCurveDirectory);
+                }
+                UDCpath = Path.Combine(UDCurveDirectory, SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name + ".txt");
+                if (!File.Exists(UDCpath))
+                {
+                    WriteUDCurveDataToTextFile(UDCpath);
+                }
+                else
+                {
+                    DialogParameters dialog = new DialogParameters();
+                    dialog.Content = "File already exists. Do you want to replace it.";
+                    dialog.OkButtonContent = "Yes";
+                    dialog.CancelButtonContent = "No";
+                    dialog.Closed += OnConfirmationUDCurveDialogResult;
+                    dialog.Owner = Application.Current.MainWindow;
+                    RadWindow.Confirm(dialog);
+                }
+            }
+            else
+            {
+                RadWindow.Alert(new DialogParameters() { Content = "Add Curve Name to save", Owner = Application.Current.MainWindow });
+            }
+        }
+
+        private void OnConfirmationUDCurveDialogResult(object sender, WindowClosedEventArgs e)
+        {
+            if (e.DialogResult == true)
+            {
+                WriteUDCurveDataToTextFile(UDCpath);
+            }
+        }
+
+        /// <summary>
+        /// Writes the user-defined curve points, replacing the file's content. The invariant
+        /// culture keeps a '.' decimal separator, so the ',' between the values stays unambiguous.
+        /// </summary>
+        private void WriteUDCurveDataToTextFile(string FileName)
+        {
+            try
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    File.WriteAllLines(FileName, SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Select(x =>
+                        x.Voltage.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + x.Current.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                });
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            }
         }
         #endregion
         #region Public Methods
@@ -409,7 +577,7 @@ namespace DCRegen.ViewModel
         {
             try
             {
-                if (SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name != null)
+                if (SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name != null)
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                      {
@@ -443,8 +611,9 @@ namespace DCRegen.ViewModel
                 if (e.DialogResult == true)
                 {
                     // Set before changing Name so the selection change does not reload a profile;
-                    // only the list entry is removed here.
+                    // the profile's file and its list entry are removed here.
                     SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = true;
+                    File.Delete(Path.Combine(IrradianceProfileDirectory, SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name + ".irtp"));
                     SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Remove(SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name);
 
                     if (SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Count > 0)
@@ -462,6 +631,113 @@ namespace DCRegen.ViewModel
 
 
 
+
+        /// <summary>
+        /// Adds the name typed in the create box as a new, empty user-defined curve and selects
+        /// it; its points are entered in the grid and written by the save command.
+        /// </summary>
+        private void OnCreateNewUserCurveCommand()
+        {
+            if (!string.IsNullOrEmpty(SelectedDevice.Module.PVSIMDeviceModel.NewCurveText))
+            {
+                string curveName = SelectedDevice.Module.PVSIMDeviceModel.NewCurveText.Trim();
+                if (!SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigUserdefinedCurveList.Contains(curveName))
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigUserdefinedCurveList.Add(curveName);
+                }
+                selectedUserdefinedeProfile = curveName;
+                SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead = true;
+                SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name = curveName;
+                SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection = new ObservableCollectionEx<PvSimUserdefinedGraphParams>();
+                SelectedDevice.Module.PVSIMDeviceModel.NewCurveText = string.Empty;
+            }
+            else
+            {
+                RadWindow.Alert(new DialogParameters() { Content = " Curve Name cannot be empty.", Owner = Application.Current.MainWindow });
+            }
+        }
+
+        /// <summary>
+        /// Transfers the selected user-defined curve to the device: the curve is written to its
+        /// file, the TFTP server is started on the user-defined curve folder, and the device is
+        /// told the file name to fetch.
+        /// </summary>
+        private void OnSaveUserdefinedCurveCommand()
+        {
+            try
+            {
+                if (SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name != null)
+                {
+                    if (!Directory.Exists(UDCurveDirectory))
+                    {
+                        Directory.CreateDirectory(UDCurveDirectory);
+                    }
+                    newFileName = SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name.Trim() + ".txt";
+                    UDCpath = Path.Combine(UDCurveDirectory, newFileName);
+                    WriteUDCurveDataToTextFile(UDCpath);
+                    if (SelectedDevice.IsDemoDevice)
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimUserDefinedCurveSave, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + newFileName);
+                    }
+                    else
+                    {
+                        DeviceCommunication.TFTP.TFTPTransfer.ServerDirectory = Path.GetFullPath(UDCurveDirectory);
+                        SelectedDevice.TFTPServer?.TransferFileThroughTFTP();
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimUserDefinedCurveSave, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + "\"" + newFileName + "\"");
+                    }
+                }
+                else
+                {
+                    RadWindow.Alert(new DialogParameters() { Content = "Add Curve Name to save", Owner = Application.Current.MainWindow });
+                }
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the selected user-defined curve after confirmation.
+        /// </summary>
+        private void OnDeleteSelectedUserdefinedCurveCommand()
+        {
+            if (SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name != null)
+            {
+                DialogParameters dialog = new DialogParameters();
+                dialog.Content = "Do you really want to delete selected curve";
+                dialog.OkButtonContent = "Yes";
+                dialog.CancelButtonContent = "No";
+                dialog.Closed += OnDeleteUserdefinedCurveConfirmationWindowClosed;
+                dialog.Owner = Application.Current.MainWindow;
+                RadWindow.Confirm(dialog);
+            }
+        }
+
+        private void OnDeleteUserdefinedCurveConfirmationWindowClosed(object sender, WindowClosedEventArgs e)
+        {
+            try
+            {
+                if (e.DialogResult == true)
+                {
+                    // The curve's file and its list entry are removed, and the first remaining
+                    // curve is loaded in its place.
+                    File.Delete(Path.Combine(UDCurveDirectory, SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name + ".txt"));
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead = true;
+                    SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigUserdefinedCurveList.Remove(SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name);
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigUserdefinedCurveList.FirstOrDefault();
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.IsJustRead = false;
+                    selectedUserdefinedeProfile = SelectedDevice.Module.PVSIMDeviceModel.SelectedUserdefinedCurveType.Name;
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Clear();
+                    loadSelectedUDCurve(selectedUserdefinedeProfile);
+                }
+            }
+            catch (Exception ex)
+            {
+                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, ex.Message);
+            }
+        }
 
         private void getIrradianceDataPoints()
         {

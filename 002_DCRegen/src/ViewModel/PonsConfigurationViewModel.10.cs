@@ -135,7 +135,7 @@ namespace DCRegen.ViewModel
                 SelectedDevice.Module.Pons.RegModes.ForEach(x => x.IsApplicable = ApplicableRegSettings.Contains(x.ModeEnum));
 
                 //Read
-                string value = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.PonsoutputProtFold);
+                string value = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.PonsoutputProtFold, System.Threading.CancellationToken.None);
 
                 //If Control Mode is Not Applicable
                 if ((!SelectedDevice.Module.Pons.RegMode!.IsApplicable) && (SelectedDevice.Module.Pons.RegMode.Name != value) && (SelectedDevice.IsDemoDevice))

@@ -400,10 +400,9 @@ namespace DCRegen.ViewModel
             #region RelayIsolation
             if (command == CommandNames.PonsIsolationRelay)
             {
-                // "ENABLE" is tested first and "DISABLE" contains "ENABLE" as a substring, so a
-                // "DISABLE" keyword reply resolves to ENABLE. Only the numeric code 0 reaches the
-                // DISABLE branch.
-                if (response == "1" || response.ToUpper().Contains("ENABLE".ToUpper()))
+                // "ENABLE" is tested first, as a prefix, because "DISABLE" contains "ENABLE" as a
+                // substring.
+                if (response == "1" || response.ToUpper().StartsWith("ENABLE".ToUpper()))
                 {
                     isoRelay = IsolationRelayEnum.ENABLE;
 

@@ -127,9 +127,9 @@ namespace DCRegen.ViewModel
             // external. Otherwise the previous value is kept.
             if (VPadressmodeexternal.ToLowerInvariant() == ExtRefModeEnum.Ext.ToString().ToLowerInvariant())
             {
-                SelectedDevice.Module.Pons.VoltageProtectcionProgramFSC.IsJustRead = true;
-                SelectedDevice.Module.Pons.VoltageProtectcionProgramFSC.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltProtProgFSC);
-                SelectedDevice.Module.Pons.VoltageProtectcionProgramFSC.IsJustRead = false;
+                SelectedDevice.Module.Pons.ExtRef.ExtOvpFsc.IsJustRead = true;
+                SelectedDevice.Module.Pons.ExtRef.ExtOvpFsc.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltProtProgFSC);
+                SelectedDevice.Module.Pons.ExtRef.ExtOvpFsc.IsJustRead = false;
             }
         }
     }

@@ -371,7 +371,7 @@ namespace DCRegen.ViewModel
                         SelectedDevice.Module.Pons.SlewModes.ForEach(X => X.IsJustRead = true);
                         // The device reply is matched case-insensitively against the enum names.
                         // If the reply names no mode, SlewMode becomes null.
-                        SelectedDevice.Module.Pons.SlewMode = SelectedDevice.Module.SlewModes.FirstOrDefault(x => x.ModeEnum.ToString().ToLowerInvariant() == slewMode.ToLowerInvariant());
+                        SelectedDevice.Module.Pons.SlewMode = SelectedDevice.Module.Pons.SlewModes.FirstOrDefault(x => x.ModeEnum.ToString().ToLowerInvariant() == slewMode.ToLowerInvariant());
                         SelectedDevice.Module.Pons.SlewModes.ForEach(X => X.IsJustRead = false);
 
                         if (SelectedDevice.Module.Pons.SlewType.ModeEnum == SlewTypeEnum.SLEWRATE)
@@ -450,11 +450,9 @@ namespace DCRegen.ViewModel
                             SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(Slewtypecommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + (int)Enum.Parse(typeof(SlewTypeEnum), SelectedDevice.Module.Pons.SlewType.ModeEnum.ToString()));
                         }
                         string slewType = ReadValue.ReadString(SelectedDevice, Slewtypecommand);
-                        // The SlewTypes list flagged here comes from Module, while getSlewData
-                        // flags Pons.SlewTypes.
-                        SelectedDevice.Module.SlewTypes.ForEach(x => x.IsJustRead = true);
-                        SelectedDevice.Module.Pons.SlewType = SelectedDevice.Module.SlewTypes.FirstOrDefault(x => x.ModeEnum.ToString().ToLowerInvariant() == slewType.ToLowerInvariant());
-                        SelectedDevice.Module.SlewTypes.ForEach(x => x.IsJustRead = false);
+                        SelectedDevice.Module.Pons.SlewTypes.ForEach(x => x.IsJustRead = true);
+                        SelectedDevice.Module.Pons.SlewType = SelectedDevice.Module.Pons.SlewTypes.FirstOrDefault(x => x.ModeEnum.ToString().ToLowerInvariant() == slewType.ToLowerInvariant());
+                        SelectedDevice.Module.Pons.SlewTypes.ForEach(x => x.IsJustRead = false);
 
                         // The branch follows the type the device reported, not the one requested.
                         if (SelectedDevice.Module.Pons.SlewType.ModeEnum == SlewTypeEnum.SLEWRATE)

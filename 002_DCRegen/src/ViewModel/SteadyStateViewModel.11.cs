@@ -91,7 +91,7 @@ namespace DCRegen.ViewModel
                                 {
                                     // Only these two battery test types send the output command.
                                     // For any other type, nothing is written.
-                                    if (SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestOperatingType.ModeEnum == BatteryTestOperatingTypeEnum.EstOfCapacity)
+                                    if (SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestOperatingType.ModeEnum == BatteryTestOperatingTypeEnum.Standard)
                                     {
                                         SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.OutputState, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + (SelectedDevice.Module.OutputState.Value ? "ON" : "OFF"));
 
@@ -124,7 +124,7 @@ namespace DCRegen.ViewModel
                                             // The simulated current follows the battery mode.
                                             // Charging uses the charge current; any other mode
                                             // uses the discharge current.
-                                            if (SelectedDevice.Module.BatteryTestDeviceModel.BatteryMode.ModeEnum == BatteryModeEnum.Charging)
+                                            if (SelectedDevice.Module.BatteryTestDeviceModel.BatteryMode.ModeEnum == BatteryTestOperatingModeEnum.Charge)
                                             {
                                                 SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.Current.ToString()).ToArray()[0].Value = SelectedDevice.Module.BatteryTestDeviceModel.ChargeCurrent.Value.ToString();
                                             }

@@ -277,6 +277,9 @@ namespace DCRegen.ViewModel
                         // "DebugFault.24_03_05-02-15_07.log", so two runs in the same second share
                         // one file and append to it.
                         string LogFilePath = Path.Combine(DefaultLogPath, string.Format("{0}.{1}.log", "DebugFault", DateTime.Now.ToString("yy_MM_dd-hh-mm_ss")));
+                        // The fault report of every faulted chassis opens the file, ahead of the
+                        // debug readings.
+                        writeFaultDatatoFile1(LogFilePath);
                         for (int i = 0; i < SelectedDevice.Module.ChassisCount; i++)
                         {
                             // The module count is read again for each chassis, so each chassis
@@ -428,6 +431,9 @@ namespace DCRegen.ViewModel
                     else
                     {
                         string LogFilePath = Path.Combine(DefaultLogPath, string.Format("{0}.{1}.log", "DebugFault", DateTime.Now.ToString("yy_MM_dd-hh-mm_ss")));
+                        // The fault report of this chassis opens the file, ahead of the debug
+                        // readings.
+                        writeFaultDatatoFile(LogFilePath);
                         DeviceCommunication.Exceptions.ReadOperationResult result = SelectedDevice.CommunicationService.ReadWithoutUpdatingBusMonitor("CAL:MOD:COUNT:CONF?");
                         if (result.IsOperationSuccessful)
                         {

@@ -47,15 +47,15 @@ namespace DCRegen.ViewModel
                         SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.BatSimStatus.ToString()).ToArray()[0].Value = "INITIALIZED";
                         SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.MeasSOC.ToString()).ToArray()[0].Value = SelectedDevice.Module.BatterySimDeviceModel.InitialSOC.Value.ToString();
                         SelectedDevice.Module.BatterySimDeviceModel.SOC.Value = SelectedDevice.Module.BatterySimDeviceModel.InitialSOC.Value;
-                        if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatterySimModeEnum.BOLD)
+                        if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatteryModelEnum.BatteryTwoPoint)
                         {
                             SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.BatSimPackCapacity.ToString()).ToArray()[0].Value = SelectedDevice.Module.BatterySimDeviceModel.PackCapacity.Value.ToString();
                             SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.BatSimPackEmptyVolt.ToString()).ToArray()[0].Value = SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value.ToString();
                             SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.BatSimPackFullVolt.ToString()).ToArray()[0].Value = SelectedDevice.Module.BatterySimDeviceModel.PackFullVolt.Value.ToString();
                             SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.BatSimPackESR.ToString()).ToArray()[0].Value = SelectedDevice.Module.BatterySimDeviceModel.PackESR.Value.ToString();
-                            // BOLD mode has no table, so the demo voltage is a straight line from
-                            // PackEmptyVolt at 0 % to PackFullVolt at 100 %. Example: empty 10,
-                            // full 20, InitialSOC 25 gives 10 + 10 * 0.25 = 12.5.
+                            // The two-point model has no table, so the demo voltage is a straight
+                            // line from PackEmptyVolt at 0 % to PackFullVolt at 100 %. Example:
+                            // empty 10, full 20, InitialSOC 25 gives 10 + 10 * 0.25 = 12.5.
                             double v = SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value + ((SelectedDevice.Module.BatterySimDeviceModel.PackFullVolt.Value - SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value) * (SelectedDevice.Module.BatterySimDeviceModel.InitialSOC.Value / 100d));
                             SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.Voltage.ToString()).ToArray()[0].Value = v.ToString();
                             SelectedDevice.DeviceParam.SimulationParameter.Where(x => x.ParameterName == CommandNames.SeriesResistance.ToString()).ToArray()[0].Value = SelectedDevice.Module.BatterySimDeviceModel.PackESR.Value.ToString();
@@ -153,11 +153,12 @@ namespace DCRegen.ViewModel
                         IsDataClipped = false;
 
                     // The clipped curve is cleared on the UI thread, because the collections are
-                    // bound to charts, and then rebuilt below only for the over-rating BOLD cases.
+                    // bound to charts, and then rebuilt below only for the over-rating two-point
+                    // cases.
                     Application.Current.Dispatcher.Invoke(() => SelectedDevice.Module.BatterySimDeviceModel.BatSimClippedGraphParamsCollection.Clear());
                     #endregion
 
-                    if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatterySimModeEnum.BOLD)
+                    if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatteryModelEnum.BatteryTwoPoint)
                     {
                         SelectedDevice.Module.BatterySimDeviceModel.PackCapacity.Value = Math.Round(ReadValue.ReadDouble(SelectedDevice, CommandNames.BatSimPackCapacity), 2);
                         SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value = Math.Round(ReadValue.ReadDouble(SelectedDevice, CommandNames.BatSimPackEmptyVolt),2); 
@@ -169,8 +170,8 @@ namespace DCRegen.ViewModel
                         // the part above the rating.
                         if ((SelectedDevice.Module.BatterySimDeviceModel.PackFullVolt.Value > SelectedDevice.Module.Rating.Volt) && (SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value < SelectedDevice.Module.Rating.Volt))
                         {
-                            // Volts per 1 % SOC along the linear BOLD curve. calSOC is the SOC at
-                            // which the curve reaches the rating. Example: empty 10, full 30,
+                            // Volts per 1 % SOC along the linear two-point curve. calSOC is the SOC
+                            // at which the curve reaches the rating. Example: empty 10, full 30,
                             // rating 20 gives 0.2 V per % and calSOC 50.
                             double diffCaluSOCValue = (SelectedDevice.Module.BatterySimDeviceModel.PackFullVolt.Value - SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value) / 100;
                             double calSOC = (SelectedDevice.Module.Rating.Volt - SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value) / diffCaluSOCValue;

@@ -30,7 +30,7 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.BatterySimDeviceModel.BatSimClippedGraphParamsCollection.Clear();
                 });
 
-                if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatSimModeEnumeration.Pack)
+                if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatteryModelEnum.BatteryTwoPoint)
                 {
                     SelectedDevice.Module.BatterySimDeviceModel.PackCapacity.Value = Math.Round(ReadValue.ReadDouble(SelectedDevice, CommandNames.BatSimPackCapacity), 2);
                     SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value = Math.Round(ReadValue.ReadDouble(SelectedDevice, CommandNames.BatSimPackEmptyVolt), 2);
@@ -228,10 +228,10 @@ namespace DCRegen.ViewModel
                                     // For example, a capacity of 100 at 40 % gives 40.
                                     DemoCapacity = SelectedDevice.Module.BatterySimDeviceModel.Capacity.Value * (SelectedDevice.Module.BatterySimDeviceModel.InitialSOC.Value / 100.0);
 
-                                    if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatSimModeEnumeration.Pack)
+                                    if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatteryModelEnum.BatteryTwoPoint)
                                     {
-                                        // Pack mode uses the full-to-empty voltage span. Profile
-                                        // mode uses 0.
+                                        // The two-point model uses the full-to-empty voltage span.
+                                        // The table model uses 0.
                                         deltaVoltage = SelectedDevice.Module.BatterySimDeviceModel.PackFullVolt.Value - SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value;
                                     }
                                     else

@@ -412,5 +412,149 @@ namespace DCRegen.ViewModel
                 Logger.Log(Logger.LogSeverity.Error, ex.Message);
             }
         }
+
+        /// <summary>
+        /// Re-reads the eight EN50530 curve coefficients from the instrument into the model, with
+        /// PVSIMConfigViewModel's read.
+        /// </summary>
+        private void getStandardCoefficients()
+        {
+            PVSIMConfigViewModel.getStandardCoefficients(SelectedDevice, ReadValue);
+        }
+
+        /// <summary>
+        /// Builds the reference SNL curve (standard test conditions) from the key points Voc, Isc,
+        /// Vmp and Imp read by ReadSNLData, with the same single-diode fit as
+        /// PVSIMConfigViewModel.createSNLCurvedata: 1024 points from Voc down to 0 V.
+        /// getCorrectedSNLPoints then scales this curve to the present irradiance and
+        /// temperature. Imp must be below Isc and Voc non-zero, or the points are NaN.
+        /// </summary>
+        private void createSNLCurvedata()
+        {
+            try
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Clear();
+                });
+
+                // A = (Vmp/Voc - 1) / ln(1 - Imp/Isc) and C_2 = (1 - Imp/Isc) * exp(-Vmp / (A*Voc)),
+                // so the curve passes through (Vmp, Imp).
+                var A = SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value / SelectedDevice.Module.PVSIMDeviceModel.Voc.Value - 1;
+                A /= Math.Log(1 - (SelectedDevice.Module.PVSIMDeviceModel.Imp.Value / SelectedDevice.Module.PVSIMDeviceModel.Isc.Value));
+
+                var C_2 = (1 - SelectedDevice.Module.PVSIMDeviceModel.Imp.Value / SelectedDevice.Module.PVSIMDeviceModel.Isc.Value);
+                C_2 *= Math.Exp(-1 * SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value / (A * SelectedDevice.Module.PVSIMDeviceModel.Voc.Value));
+
+                // 1023 steps give 1024 points because the loop bound is inclusive. The first point
+                // is open circuit and the last is short circuit.
+                var curvepoints = 1023.0;
+                for (int i = 0; i <= curvepoints; ++i)
+                {
+                    var voltage = SelectedDevice.Module.PVSIMDeviceModel.Voc.Value * (curvepoints - i) / curvepoints;
+                    var current = SelectedDevice.Module.PVSIMDeviceModel.Isc.Value * (1 - C_2 * (Math.Exp(voltage / (A * SelectedDevice.Module.PVSIMDeviceModel.Voc.Value)) - 1));
+                    var power = voltage * current;
+
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Add(new PvSimSNLCurveGraphParams()
+                        {
+                            Voltage = voltage,
+                            Current = current,
+                            Power = power
+                        });
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(Logger.LogSeverity.Information, ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Scales the reference SNL curve built by createSNLCurvedata to the present curve
+        /// irradiance and temperature and shows it as the source curve, with the same correction
+        /// as GetCorrectedSelectedCurevDataofArray: voltage by the βv temperature term and a
+        /// logarithmic irradiance term (weight 0.30), current so that the power follows βp and
+        /// Ee/ReferenceIrradiance. The displayed MPP, Voc and Isc are then taken from the new
+        /// points.
+        /// </summary>
+        private void getCorrectedSNLPoints()
+        {
+            try
+            {
+                double AreaCorrectionfactor = 0.30;
+                double Ee = SelectedDevice.Module.PVSIMDeviceModel.CurveIrradiance.Value;
+                // Irradiance is clamped to 0..1999, as for the array curves.
+                if (Ee > 1999)
+                {
+                    Ee = 1999;
+                }
+                else if (Ee < 0)
+                {
+                    Ee = 0;
+                }
+                double Temp = SelectedDevice.Module.PVSIMDeviceModel.CurveTemperature.Value;
+                double SS_Bp = (((Temp - ReferenceTemperature) * SelectedDevice.Module.PVSIMDeviceModel.βv.Value / 100) + 1) * (1 + AreaCorrectionfactor * ((Math.Log(Ee) / Math.Log(ReferenceIrradiance)) - 1));
+                double SS_Correction = (((Temp - ReferenceTemperature) * SelectedDevice.Module.PVSIMDeviceModel.βp.Value / 100) + 1) * (Ee / ReferenceIrradiance) / SS_Bp;
+
+                // The source collection is bound to the chart, so it is filled on the dispatcher
+                // thread. Existing points are updated in place and missing ones appended.
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    var reference = SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection;
+                    for (int y = 0; y < reference.Count; y++)
+                    {
+                        double Uio = reference[y].Voltage * SS_Bp;
+                        double Iio = reference[y].Current * SS_Correction;
+                        if (double.IsNaN(Uio))
+                        {
+                            Uio = 0;
+                        }
+                        if (double.IsNaN(Iio))
+                        {
+                            Iio = 0;
+                        }
+                        double Pio = Uio * Iio / ReferenceIrradiance;
+                        if (SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.Count <= y)
+                        {
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.Add(new PvSimSourceGraphParams()
+                            {
+                                Voltage = Uio,
+                                Current = Iio,
+                                Power = Pio
+                            });
+                        }
+                        else
+                        {
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Voltage = Uio;
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Current = Iio;
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Power = Pio;
+                        }
+                    }
+                });
+
+                double MaxPower = 0;
+                for (int i = 0; i < SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.Count; i++)
+                {
+                    double Vmpp = SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[i].Voltage;
+                    double Impp = SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[i].Current;
+                    if (MaxPower < Impp * Vmpp)
+                    {
+                        MaxPower = Impp * Vmpp;
+                        DisplayImp = Math.Round(Impp, 2);
+                        DisplayVmp = Math.Round(Vmpp, 2);
+                    }
+                }
+                DisplayPmp = Math.Round(MaxPower / ReferenceIrradiance, 2);
+                DisplayVoc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.FirstOrDefault().Voltage, 2);
+                DisplayIsc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.LastOrDefault().Current, 2);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(Logger.LogSeverity.Error, ex.Message);
+            }
+        }
     }
 }

@@ -42,6 +42,7 @@ namespace DCRegen.ViewModel
             // The cancellation source must exist before StartTaskLoop runs further down, so the
             // loop can be stopped.
             CancelLiveUpdate = new CancellationTokenSource();
+            CancelLiveUpdateToken = CancelLiveUpdate.Token;
             SelectedDevice = device;
             userControl = view;
             // Each construction gives the module a fresh fault object bound to this device,
@@ -164,6 +165,7 @@ namespace DCRegen.ViewModel
             {
                 OnLoadBatSimProfileCommand();
             });
+            LoadBatSimProfileCommand = SelectedDevice.Module.BatterySimDeviceModel.LoadBatSimProfileCommand;
 
             SelectedDevice.Module.BatterySimDeviceModel.ViewBatSimTableDataCommand = new RelayCommand(() =>
             {
@@ -241,6 +243,11 @@ namespace DCRegen.ViewModel
                 LogFaultData();
             });
 
+            LoadFaultDataFromFileCommand = new RelayCommand(() =>
+            {
+                OnLoadFaultDataFromFile();
+            });
+
             // The parameter carries the slot chosen in the view, passed through unchanged to the
             // save handler.
             SaveSteadyStateToDeviceCommand = new RelayCommand<string>(parameter =>
@@ -311,6 +318,7 @@ namespace DCRegen.ViewModel
             {
                 OnLoadBatTestProfile();
             });
+            LoadBatTestProfileCommand = SelectedDevice.Module.BatteryTestDeviceModel.LoadBatTestProfileCommand;
 
             SelectedDevice.Module.BatteryTestDeviceModel.ViewBatTestProfileConfigCommand = new RelayCommand(() =>
             {
@@ -335,6 +343,7 @@ namespace DCRegen.ViewModel
             SelectedDevice.Module.PowerPositiveLim.PropertyChanged -= PowerPositive_PropertyChanged;
             SelectedDevice.Module.PowerNegativeLim.PropertyChanged -= PowerNeg_PropertyChanged;
             SelectedDevice.Module.SinkResistance.PropertyChanged -= Resistance_PropertyChanged;
+            SelectedDevice.Module.SinkResistanceSoftLimit.PropertyChanged -= ResistanceSoftLimit_PropertyChanged;
             SelectedDevice.Module.PropertyChanged -= Module_PropertyChanged;
             SelectedDevice.Module.RegDelay.PropertyChanged -= RegDelay_PropertyChanged;
             SelectedDevice.Module.VoltSoftLimit.PropertyChanged -= VoltSoftLimit_PropertyChanged;
@@ -400,6 +409,7 @@ namespace DCRegen.ViewModel
             SelectedDevice.Module.PowerPositiveLim.PropertyChanged += PowerPositive_PropertyChanged;
             SelectedDevice.Module.PowerNegativeLim.PropertyChanged += PowerNeg_PropertyChanged;
             SelectedDevice.Module.SinkResistance.PropertyChanged += Resistance_PropertyChanged;
+            SelectedDevice.Module.SinkResistanceSoftLimit.PropertyChanged += ResistanceSoftLimit_PropertyChanged;
             SelectedDevice.Module.PropertyChanged += Module_PropertyChanged;
             SelectedDevice.Module.RegDelay.PropertyChanged += RegDelay_PropertyChanged;
             SelectedDevice.Module.VoltSoftLimit.PropertyChanged += VoltSoftLimit_PropertyChanged;

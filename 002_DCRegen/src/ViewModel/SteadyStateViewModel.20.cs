@@ -45,7 +45,7 @@ namespace DCRegen.ViewModel
 
                         if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingMode.ModeEnum == PvSimOperatingModesEnum.Array)
                         {
-                            ReadArrayData();
+                            getUserdefinedCurveDataPoints();
                         }
                         else
                         {
@@ -249,6 +249,7 @@ namespace DCRegen.ViewModel
                     {
                         CancelLiveUpdate.Dispose();
                         CancelLiveUpdate = new CancellationTokenSource();
+                        CancelLiveUpdateToken = CancelLiveUpdate.Token;
                         StartTaskLoop();
                         WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
                     }
@@ -289,6 +290,179 @@ namespace DCRegen.ViewModel
                     DisplayVoc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.FirstOrDefault().Voltage, 2);
                     DisplayIsc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.LastOrDefault().Current, 2);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Loads the selected curve on the device and shows it. The load command is written with
+        /// 1 (0 unloads, see OnArraySelectionChanged), the load state is read back, and while the
+        /// curve is loaded the curve data of the selected curve type is read: SNL, EN50530 or
+        /// user-defined in standard mode, the array curve in Array mode. A demo device answers the
+        /// written "1", a real device "loaded". The work runs off the UI thread with the loading
+        /// indicator shown.
+        /// </summary>
+        private void OnLoadCurve()
+        {
+            Task.Run(() =>
+            {
+                try
+                {
+                    WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                    if (IsStandardMode)
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimCurveLoad, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + 1.ToString());
+                        Thread.Sleep(300);
+                        string res = ReadValue.ReadString(SelectedDevice, CommandNames.PvsimCurveLoad);
+                        CurveState = res.ToLowerInvariant() == (SelectedDevice.IsDemoDevice ? "1" : "loaded");
+                        SelectedDevice.Module.PVSIMDeviceModel.IsCurveLoaded = CurveState;
+
+                        if (SelectedDevice.Module.PVSIMDeviceModel.PvSimSelectedCurveType.ModeEnum == PvSimCurveTypeEnum.EN50530)
+                        {
+                            getStandardCoefficients();
+                            getEn50530Data();
+                        }
+                        else if (SelectedDevice.Module.PVSIMDeviceModel.PvSimSelectedCurveType.ModeEnum == PvSimCurveTypeEnum.Userdefined)
+                        {
+                            ReadUserDefinedCurveData();
+                        }
+                        else
+                        {
+                            ReadSNLData();
+                        }
+                    }
+                    else
+                    {
+                        LoadArrayfromdevice();
+                    }
+                }
+                catch (Exception e)
+                {
+                    Log(LogSeverity.Error, e.Message);
+                }
+                finally
+                {
+                    WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                }
+            });
+        }
+
+        /// <summary>
+        /// Takes the EN50530 configuration the device holds into the steady-state curve: the
+        /// coefficients and the rated values are read back (getSavedEN50530Data) and the curve is
+        /// redrawn.
+        /// </summary>
+        private void LoadENCoefficients()
+        {
+            Task.Run(() =>
+            {
+                try
+                {
+                    WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                    getSavedEN50530Data();
+                    getEN50530Curve();
+                }
+                catch (Exception e)
+                {
+                    Log(LogSeverity.Error, e.Message);
+                }
+                finally
+                {
+                    WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                }
+            });
+        }
+
+        /// <summary>
+        /// Asks the device view to build the EN50530 MPPT test view for this device. It is sent
+        /// once per view model; MPPTInstanceCreated records that it was sent.
+        /// </summary>
+        private void InitMPPTTest()
+        {
+            WeakReferenceMessenger.Default.Send(new CreateMPPTInstance() { Device = SelectedDevice });
+            MPPTInstanceCreated = true;
+        }
+
+        /// <summary>
+        /// Sends the source curve chosen in the steady-state view and reads the selection back,
+        /// then reads the new curve's data. A demo device takes the bare name, a real device the
+        /// trimmed name in quotes. IsJustRead marks a selection that came from the device, so it
+        /// is not sent again.
+        /// </summary>
+        private void SourceSelectedCurveType_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Name")
+            {
+                if (!SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedCurveType.IsJustRead && SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedCurveType.Name != null)
+                {
+                    try
+                    {
+                        if (SelectedDevice.IsDemoDevice)
+                        {
+                            SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimCurveSelection, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedCurveType.Name);
+                        }
+                        else
+                        {
+                            SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimCurveSelection, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedCurveType.Name.Trim() + "\"");
+                        }
+                        string res = ReadValue.ReadString(SelectedDevice, CommandNames.PvsimCurveSelection);
+                        SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedCurveType.IsJustRead = true;
+                        SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(res.ToLowerInvariant()));
+                        SelectedDevice.Module.PVSIMDeviceModel.SourceCurveSelected = SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedCurveType.Name != null;
+
+                        if (SelectedDevice.Module.PVSIMDeviceModel.PvSimSelectedCurveType.ModeEnum == PvSimCurveTypeEnum.Userdefined)
+                        {
+                            ReadUserDefinedCurveData();
+                        }
+                        else
+                        {
+                            ReadSNLData();
+                        }
+                    }
+                    catch (Exception ee)
+                    {
+                        Log(LogSeverity.Warning, "Error While PvSim Source Curve Property Changed - " + ee.Message);
+                    }
+                }
+                SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedCurveType.IsJustRead = false;
+            }
+        }
+
+        /// <summary>
+        /// Sends the EN50530 test type chosen in the steady-state view (Static or Dynamic) and
+        /// reads it back; the device may answer with the code (0 Static, 1 Dynamic) or the name.
+        /// The parameters of that test type are then read and the curve is redrawn.
+        /// </summary>
+        private void SourceSelectedTestType_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Name")
+            {
+                if (!SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.IsJustRead && SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.Name != null)
+                {
+                    try
+                    {
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimSourceENCurveTestType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.Name);
+                        string res = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimSourceENCurveTestType);
+                        string testlist = "";
+                        if (res == "0" || res.ToLowerInvariant() == PvSimTestTypeEnum.STATIC.ToString().ToLowerInvariant())
+                        {
+                            testlist = PvSimTestTypeEnum.STATIC.ToString();
+                        }
+                        else if (res == "1" || res.ToLowerInvariant() == PvSimTestTypeEnum.DYNAMIC.ToString().ToLowerInvariant())
+                        {
+                            testlist = PvSimTestTypeEnum.DYNAMIC.ToString();
+                        }
+                        SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.IsJustRead = true;
+                        SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.Name = SelectedDevice.Module.PVSIMDeviceModel.TestType.FirstOrDefault(x => x.ToUpperInvariant().Contains(testlist.ToUpperInvariant()));
+
+                        getEN50530TestTypeParameters();
+                        getEN50530Curve();
+                    }
+                    catch (Exception ee)
+                    {
+                        Log(LogSeverity.Warning, "Error While PvSim Test Type Property Changed - " + ee.Message);
+                    }
+                }
+                SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.IsJustRead = false;
             }
         }
 
@@ -475,7 +649,7 @@ namespace DCRegen.ViewModel
                         {
                             getCorrectedSNLPoints();
                         }
-                        else if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingModesEnum.DataController)
+                        else if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingTypesEnum.SteadyState)
                         {
                             getEN50530Curve();
                         }
@@ -504,19 +678,19 @@ namespace DCRegen.ViewModel
                 if (PvSimVoltageModes[0].IsChecked && "Max (V)".ToLower() == PvSimVoltageModes[0].Text.ToLower())
                 {
                     SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.IsJustRead = true;
-                    PvSimVoltageModes[0].Value = SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.Value.ToString();
+                    PvSimVoltageModes[0].Value = SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.Value;
                 }
                 else
                 if (PvSimVoltageModes[1].IsChecked && "Rated (V)".ToLower() == PvSimVoltageModes[1].Text.ToLower())
                 {
                     SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.IsJustRead = true;
-                    PvSimVoltageModes[1].Value = SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.Value.ToString();
+                    PvSimVoltageModes[1].Value = SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.Value;
                 }
                 else
                 if (PvSimVoltageModes[2].IsChecked && "Min (V)".ToLower() == PvSimVoltageModes[2].Text.ToLower())
                 {
                     SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.IsJustRead = true;
-                    PvSimVoltageModes[2].Value = SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.Value.ToString();
+                    PvSimVoltageModes[2].Value = SelectedDevice.Module.PVSIMDeviceModel.SourceVoltage.Value;
                 }
             }
         }
@@ -537,7 +711,7 @@ namespace DCRegen.ViewModel
                     }
                     else
                     {
-                        if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingModesEnum.DataController)
+                        if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingTypesEnum.SteadyState)
                         {
                             getEN50530Curve();
                         }
@@ -604,7 +778,7 @@ namespace DCRegen.ViewModel
         {
             double sendingValue = 0;
 
-            if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingModesEnum.DataController)
+            if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingTypesEnum.SteadyState)
             {
                 if (SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.Name.ToLowerInvariant().Contains("dynamic".ToLowerInvariant()))
                 {
@@ -662,7 +836,7 @@ namespace DCRegen.ViewModel
                 }
                 else
                 {
-                    if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingModesEnum.DataController)
+                    if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingTypesEnum.SteadyState)
                     {
                         getEN50530Curve();
                     }

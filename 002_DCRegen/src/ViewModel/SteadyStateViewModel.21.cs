@@ -625,5 +625,82 @@ namespace DCRegen.ViewModel
                 throw;
             }
         }
+
+        /// <summary>
+        /// The voltage of one module of the array (ArrayDataVar entry of string stringNumber and
+        /// module moduleNumber) at the given current, interpolated linearly on its corrected I-V
+        /// curve, whose current rises from near 0 at Voc to Isc at 0 V. Below the first point the
+        /// module gives Voc. Above Isc a module with a bypass diode is bypassed, its voltage
+        /// falling by the excess current times the forward resistance; without a diode the last
+        /// segment of the curve is extended, so the module is driven into reverse voltage.
+        /// </summary>
+        private double CurrenttoVoltage(double current, int stringNumber, int moduleNumber)
+        {
+            ArrayData module = ArrayDataVar.First(x => x.StringNumber == stringNumber && x.ModuleNumber == moduleNumber);
+            var idata = module.IVCurve.Idata;
+            var vdata = module.IVCurve.Vdata;
+            int last = idata.Count - 1;
+
+            if (current <= idata[0])
+            {
+                return vdata[0];
+            }
+            if (current >= idata[last])
+            {
+                if (module.Diode)
+                {
+                    return vdata[last] - (current - idata[last]) * module.ForwardRes;
+                }
+                return vdata[last] + (current - idata[last]) * (vdata[last] - vdata[last - 1]) / (idata[last] - idata[last - 1]);
+            }
+            for (int k = 0; k < last; k++)
+            {
+                if (current >= idata[k] && current <= idata[k + 1])
+                {
+                    if (idata[k + 1] == idata[k])
+                    {
+                        return vdata[k];
+                    }
+                    return vdata[k] + (current - idata[k]) * (vdata[k + 1] - vdata[k]) / (idata[k + 1] - idata[k]);
+                }
+            }
+            return vdata[last];
+        }
+
+        /// <summary>
+        /// The current of one string of the array at the given voltage, interpolated linearly on
+        /// the string curve built by CalculateCurve (eachStringData; a string entry has module
+        /// number 0). The string curve runs from its open-circuit voltage at zero current down to
+        /// 0 V at the largest current. Above the open-circuit voltage the string gives no current,
+        /// at or below 0 V its largest current.
+        /// </summary>
+        private double VoltagetoCurrent(double voltage, int stringNumber, int moduleNumber)
+        {
+            ArrayData stringData = eachStringData.First(x => x.StringNumber == stringNumber && x.ModuleNumber == moduleNumber);
+            var idata = stringData.IVCurve.Idata;
+            var vdata = stringData.IVCurve.Vdata;
+            int last = vdata.Count - 1;
+
+            if (voltage >= vdata[0])
+            {
+                return idata[0];
+            }
+            if (voltage <= vdata[last])
+            {
+                return idata[last];
+            }
+            for (int k = 0; k < last; k++)
+            {
+                if (voltage <= vdata[k] && voltage >= vdata[k + 1])
+                {
+                    if (vdata[k] == vdata[k + 1])
+                    {
+                        return idata[k];
+                    }
+                    return idata[k] + (vdata[k] - voltage) * (idata[k + 1] - idata[k]) / (vdata[k] - vdata[k + 1]);
+                }
+            }
+            return idata[last];
+        }
     }
 }

@@ -187,6 +187,7 @@ namespace DCRegen.ViewModel
                 {
                     CancelLiveUpdate.Dispose();
                     CancelLiveUpdate = new CancellationTokenSource();
+                    CancelLiveUpdateToken = CancelLiveUpdate.Token;
                     StartTaskLoop();
                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
                 }
@@ -237,6 +238,55 @@ namespace DCRegen.ViewModel
             {
 
                 Logger.Log(Logger.LogSeverity.Warning, exception.Message + "Saving array");
+            }
+        }
+        #endregion
+        #region Array transfer
+        /// <summary>
+        /// Sends the array curve computed by CalculateCurve (finalIVCurveData) to the device as
+        /// the curve it runs. A real device takes it in blocks of 25 points, in the layout the
+        /// curve is read back in: the start index is written, then the voltages and the currents
+        /// of the block as comma lists. The demo device takes the whole curve as the two comma
+        /// lists its curve read-back (getUserdefinedCurveDataPoints) answers from.
+        /// </summary>
+        private void sendArrayToDevice()
+        {
+            var voltages = finalIVCurveData[0].IVCurve.Vdata;
+            var currents = finalIVCurveData[0].IVCurve.Idata;
+            if (SelectedDevice.IsDemoDevice)
+            {
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimUserdefinedCurveVoltageData, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + string.Join(",", voltages.Select(x => x.ToString(CultureInfo.InvariantCulture))));
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimUserdefinedCurveCurrentData, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + string.Join(",", currents.Select(x => x.ToString(CultureInfo.InvariantCulture))));
+            }
+            else
+            {
+                for (int i = 0; i < voltages.Count; i += 25)
+                {
+                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimCurveDataIndex, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + i.ToString());
+                    Thread.Sleep(3);
+                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimCurveVoltageData, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + string.Join(",", voltages.Skip(i).Take(25).Select(x => x.ToString(CultureInfo.InvariantCulture))));
+                    Thread.Sleep(5);
+                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimCurveCurrentData, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + string.Join(",", currents.Skip(i).Take(25).Select(x => x.ToString(CultureInfo.InvariantCulture))));
+                    Thread.Sleep(5);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Loads the curve sent by sendArrayToDevice on the device (load command 1), reads the
+        /// load state back and, while the curve is loaded, reads the curve the device now runs into
+        /// the source graph. A demo device answers the written "1", a real device "loaded".
+        /// </summary>
+        private void LoadArrayfromdevice()
+        {
+            SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimCurveLoad, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + 1.ToString());
+            Thread.Sleep(300);
+            string res = ReadValue.ReadString(SelectedDevice, CommandNames.PvsimCurveLoad);
+            CurveState = res.ToLowerInvariant() == (SelectedDevice.IsDemoDevice ? "1" : "loaded");
+            SelectedDevice.Module.PVSIMDeviceModel.IsCurveLoaded = CurveState;
+            if (CurveState)
+            {
+                getUserdefinedCurveDataPoints();
             }
         }
         #endregion

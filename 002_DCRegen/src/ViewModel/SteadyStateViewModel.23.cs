@@ -1,5 +1,9 @@
 namespace DCRegen.ViewModel;
 
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows;
 using CommunityToolkit.Mvvm.Messaging;
 using DeviceCommunication.Logging;
 using System.IO;
@@ -216,6 +220,12 @@ public partial class SteadyStateViewModel : Telerik.Windows.Controls.ViewModelBa
 
 
 
+
+    /// <summary>
+    /// The pause between two passes of the status poll: the device's status update interval, in
+    /// seconds. It is read on every pass, so a changed interval applies from the next pass.
+    /// </summary>
+    private TimeSpan IncrementDelay => TimeSpan.FromSeconds(SelectedDevice.StatusUpdateTimeInterval);
 
     /// <summary>
     /// Starts the background poll. UpdateStatus runs, then the loop waits IncrementDelay.

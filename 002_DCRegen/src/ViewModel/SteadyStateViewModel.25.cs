@@ -72,10 +72,9 @@ namespace DCRegen.ViewModel
                         }
                         else
                         {
-                            // This read passes no cancellation token, unlike the single-value read
-                            // above it. A null response makes Split throw, and the exception lands
-                            // in the catch block.
-                            var ovpResponse = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.VoltageProtection);
+                            // A null response makes Split throw, and the exception lands in the
+                            // catch block.
+                            var ovpResponse = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.VoltageProtection, CancelLiveUpdateToken);
                             string[] OVP = ovpResponse.Split(",");
                             if (OVP.Length > 1)
                             {
@@ -108,7 +107,7 @@ namespace DCRegen.ViewModel
                                         // This is the split-phase voltage setpoint: two
                                         // comma-separated values, one per phase. Fewer than two
                                         // fields leaves Volt1 and Volt2 unchanged.
-                                        var voltageResponse = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.Voltage);
+                                        var voltageResponse = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.Voltage, CancelLiveUpdateToken);
                                         string[] Volts = voltageResponse.Split(",");
                                         if (Volts.Length > 1)
                                         {
@@ -227,7 +226,7 @@ namespace DCRegen.ViewModel
                                 }
                                 else
                                 {
-                                    var voltageResponse = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.Voltage);
+                                    var voltageResponse = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.Voltage, CancelLiveUpdateToken);
                                     string[] Volts = voltageResponse.Split(",");
                                     if (Volts.Length > 1)
                                     {

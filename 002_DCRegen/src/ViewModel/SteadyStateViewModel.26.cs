@@ -18,7 +18,7 @@ using Telerik.Windows.Diagrams.Core;
 
 namespace DCRegen.ViewModel
 {
-    public class SteadyStateViewModel : ViewModelBase
+    public partial class SteadyStateViewModel : Telerik.Windows.Controls.ViewModelBase
     {
         private void BatSimUpdateStatus()
         {

@@ -129,7 +129,7 @@ public partial class SteadyStateViewModel : ViewModelBase
 
                             switch (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingMode.ModeEnum)
                             {
-                                case PvSimOperatingModesEnum.Curve:
+                                case PvSimOperatingModesEnum.Standard:
                                     IsStandardMode = true;
                                     break;
 
@@ -144,7 +144,7 @@ public partial class SteadyStateViewModel : ViewModelBase
                             }
 
                             bool iSCurveLoad;
-                            if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingMode.ModeEnum == PvSimOperatingModesEnum.Curve)
+                            if (SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingMode.ModeEnum == PvSimOperatingModesEnum.Standard)
                             {
                                 // stopSCPI is reset on each curve-mode pass. It is set to true
                                 // only when the device's curve type differs from the one currently
@@ -207,11 +207,12 @@ public partial class SteadyStateViewModel : ViewModelBase
                                 }
                                 switch (SelectedDevice.Module.PVSIMDeviceModel.PvSimSelectedCurveType.ModeEnum)
                                 {
-                                    // Hard curves always run at full power. The irradiance and
+                                    // SNL curves always run at full power. The irradiance and
                                     // temperature read from the device are copied into the model
                                     // only when they differ. Each change recomputes the corrected
                                     // points, so both changing in one cycle recomputes them twice.
-                                    case PvSimCurveTypeEnum.HardCurve when curve != null:
+                                    case PvSimCurveTypeEnum.SNL when curve != null:
+                                    {
                                         SelectedDevice.Module.PVSIMDeviceModel.SelectedPowerLevel.IsJustRead = true;
                                         PvSimPrevPowLevel = SelectedDevice.Module.PVSIMDeviceModel.SelectedPowerLevel.Value = 100;
                                         double sourceIrradiance = ReadValue.ReadDoubleLiveUpdate(SelectedDevice,
@@ -233,6 +234,7 @@ public partial class SteadyStateViewModel : ViewModelBase
                                             getCorrectedSNLPoints();
                                         }
                                         break;
+                                    }
 
                                     #region Dynamic shown in Curve mode implementation
                                     case PvSimCurveTypeEnum.EN50530:

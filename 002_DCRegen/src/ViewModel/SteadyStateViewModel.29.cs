@@ -11,14 +11,8 @@ using DCRegen.Controls;
 
 namespace DCRegen.ViewModel
 {
-    public class SteadyStateViewModel : Telerik.Windows.Controls.ViewModelBase
+    public partial class SteadyStateViewModel : Telerik.Windows.Controls.ViewModelBase
     {
-        const double ReferenceIrradiance = 1000;
-        double DemoMppt = 0;
-        public DeviceModel SelectedDevice { get; set; }
-        public double DisplayVoc { get; set; }
-        public double DisplayVmp { get; set; }
-        public double DisplayPmp { get; set; }
 
         /// <summary>
         /// Places the I-V and P-V markers on the stored source curve. In demo mode the point is

@@ -224,6 +224,7 @@ namespace DCRegen.ViewModel
             WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false , CanDemoDeviceLoad = true });
             CancelLiveUpdate.Dispose();
             CancelLiveUpdate = new CancellationTokenSource();
+            CancelLiveUpdateToken = CancelLiveUpdate.Token;
         }
 
         private void ReadResettingsworker_DoWork(object sender, DoWorkEventArgs e)

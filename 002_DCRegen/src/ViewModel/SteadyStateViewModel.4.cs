@@ -47,7 +47,7 @@ namespace DCRegen.ViewModel
             // option forces series and parallel to 1.
             if (SelectedDevice.Module.BatterySimDeviceModel.BatSimConfigName == BatteryCfgEnum.BatteryPack.ToString())
             {
-                if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatteryModelEnum.Normal)
+                if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatteryModelEnum.BatteryTwoPoint)
                 {
                     SelectedDevice.Module.BatterySimDeviceModel.PackCapacity.Value = Math.Round(SelectedDevice.Module.BatterySimDeviceModel.Capacity.Value, 2);
                     SelectedDevice.Module.BatterySimDeviceModel.PackEmptyVolt.Value = Math.Round(SelectedDevice.Module.BatterySimDeviceModel.EmptyVoltage.Value, 2);
@@ -64,7 +64,7 @@ namespace DCRegen.ViewModel
             }
             else
             {
-                if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatteryModelEnum.Normal)
+                if (SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.ModeEnum == BatteryModelEnum.BatteryTwoPoint)
                 {
                     // Capacity scales with parallel count only. For example, 2.5 × 3 gives 7.5.
                     SelectedDevice.Module.BatterySimDeviceModel.PackCapacity.Value = Math.Round(SelectedDevice.Module.BatterySimDeviceModel.Capacity.Value * SelectedDevice.Module.BatterySimDeviceModel.BatteriesInParallel.Value, 2);

@@ -10,7 +10,7 @@ using Telerik.Windows.Diagrams.Core;
 
 namespace DCRegen.ViewModel
 {
-    public class SteadyStateViewModel : ViewModelBase
+    public partial class SteadyStateViewModel : ViewModelBase
     {
         public void Initialize()
         {
@@ -28,6 +28,24 @@ namespace DCRegen.ViewModel
             // The operating mode is matched as a case-insensitive substring of each mode name. The
             // first match wins, and no match gives null.
             var mode = SelectedDevice.Module.OperatingModes.FirstOrDefault(x => x.Name.ToString().ToLowerInvariant().Contains(selectedMode.ToLowerInvariant()));
+            // A mode the program does not know is not shown. The user is asked to switch the
+            // device to the first known mode; OnConfirmationOperatingWindowClosed writes it, or
+            // closes the program when the user declines.
+            if (mode == null)
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    RadWindow.Confirm(new DialogParameters
+                    {
+                        Content = "The device is in the operating mode \"" + selectedMode + "\", which this program does not support." + Environment.NewLine + "Switch the device to " + SelectedDevice.Module.OperatingModes.FirstOrDefault()?.Name + "?",
+                        OkButtonContent = "Yes",
+                        CancelButtonContent = "No",
+                        Closed = OnConfirmationOperatingWindowClosed,
+                        Owner = Application.Current.MainWindow
+                    });
+                });
+                return;
+            }
 
             SelectedDevice.Module.OperatingMode = mode;
             // The selected modes are set before the mode-specific branches below run.
@@ -791,7 +809,7 @@ namespace DCRegen.ViewModel
                                     GetDataFromFileCommand(SelectedDevice.Module.PVSIMDeviceModel.SourceArrayType.Name);
                                     if (SelectedDevice.Module.PVSIMDeviceModel.IsCurveLoaded)
                                     {
-                                        ReadArrayData();
+                                        getUserdefinedCurveDataPoints();
                                     }
                                 });
                             }
@@ -800,7 +818,7 @@ namespace DCRegen.ViewModel
                                 Application.Current.Dispatcher.Invoke(() =>
                                 {
                                     GetRunningArrayDataFromFileCommand(SelectedDevice.Module.PVSIMDeviceModel.SourceArrayType.Name);
-                                    ReadArrayData();
+                                    getUserdefinedCurveDataPoints();
                                 });
                             }
                         }

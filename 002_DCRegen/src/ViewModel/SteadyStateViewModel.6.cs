@@ -14,6 +14,7 @@ using System.Reflection;
 using System.Data.Common;
 using Telerik.Windows.Diagrams.Core;
 using DeviceCommunication;
+using System.Threading;
 
 namespace DCRegen.ViewModel
 {
@@ -268,7 +269,7 @@ namespace DCRegen.ViewModel
                 // enabled.
                 SelectedDevice.Module.RegModes.ForEach(x => x.IsApplicable = false);
                 SelectedDevice.Module.RegModes.ForEach(x => x.IsApplicable = ApplicableRegSettings.Contains(x.ModeEnum));
-                var SelectedRegulationMode = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.OutputProtectionMode);
+                var SelectedRegulationMode = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.OutputProtectionMode, CancellationToken.None);
                 // The demo-only condition means a real device keeps its current regulation mode
                 // even when it is no longer applicable; only a demo device is forced onto a
                 // fallback. The null check below comes after RegMode.IsApplicable and Name were

@@ -438,7 +438,7 @@ namespace DCRegen.ViewModel
                             Application.Current.Dispatcher.Invoke(delegate
                             {
                                 GetRunningArrayDataFromFileCommand(SelectedDevice.Module.PVSIMDeviceModel.SourceArrayType.Name);
-                                ReadArrayData();
+                                getUserdefinedCurveDataPoints();
                             });
                         }
                     }

@@ -44,12 +44,21 @@ namespace DCRegen.Views
         /// </summary>
         private void RadListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            viewModel.SelectedConnection = e.AddedItems[0];
+            // A change that only clears the selection (the bound connection is not in the list)
+            // leaves the view model's connection as it is.
+            if (e.AddedItems.Count > 0)
+            {
+                viewModel.SelectedConnection = e.AddedItems[0];
+            }
         }
 
         private void RadComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            viewModel.ScpiCommandText = e.AddedItems[0].ToString();
+            // Clearing the command list removes the selection without adding one.
+            if (e.AddedItems.Count > 0)
+            {
+                viewModel.ScpiCommandText = e.AddedItems[0].ToString();
+            }
         }
 
         #endregion

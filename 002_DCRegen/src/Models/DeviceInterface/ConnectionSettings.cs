@@ -143,19 +143,25 @@ namespace DCRegen.Models.DeviceInterface
 
     public class SimulationConnectionSettings : ObservableObject
     {
-        private DeviceModel selectedDeviceModel;
+        private DeviceCommunication.DeviceDescription.Entities.DeviceModel selectedDeviceModel;
 
         public SimulationConnectionSettings(int deviceNo)
         {
             DeviceNo = deviceNo;
             ChassisNumber = 1;
+            DeviceList = new System.Collections.ObjectModel.ObservableCollection<DeviceCommunication.DeviceDescription.Entities.DeviceModel>();
         }
 
         public int DeviceNo { get; set; }
 
         public int ChassisNumber { get; set; }
 
-        public DeviceModel SelectedDeviceModel { get { return selectedDeviceModel; } set { selectedDeviceModel = value; OnPropertyChanged("SelectedDeviceModel"); } }
+        /// <summary>
+        /// The models a demo device can simulate.
+        /// </summary>
+        public System.Collections.ObjectModel.ObservableCollection<DeviceCommunication.DeviceDescription.Entities.DeviceModel> DeviceList { get; set; }
+
+        public DeviceCommunication.DeviceDescription.Entities.DeviceModel SelectedDeviceModel { get { return selectedDeviceModel; } set { selectedDeviceModel = value; OnPropertyChanged("SelectedDeviceModel"); } }
 
         public Domain.SimulationConnectionSettings CovertToDomainEntity()
         {

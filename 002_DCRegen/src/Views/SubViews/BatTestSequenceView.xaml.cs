@@ -57,6 +57,8 @@ namespace DCRegen.Views.SubViews
             }
             isLoaded = true;
             canAccess = true;
+            // Restarts the sequence timer that Unloaded stopped.
+            viewmodel.onLoading();
         }
         public void SetDataContext(DeviceModel Device)
         {

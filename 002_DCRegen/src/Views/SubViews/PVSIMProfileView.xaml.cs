@@ -105,7 +105,7 @@ namespace DCRegen.Views.SubViews
             if (canAccess)
             {
                 var profileTypeBox = (Telerik.Windows.Controls.RadComboBox)sender;
-           
+                viewmodel?.OnIrradianceProfileSelectionChanged(profileTypeBox.SelectedItem?.ToString());
             }
                 
         }
