@@ -55,6 +55,32 @@ public class LiveConnectionTests : IDisposable
     }
 
     [Fact]
+    public void WithErrorCheckADeviceErrorFailsTheReadOrWriteThatCausedIt()
+    {
+        var service = Service("Cyrivik,MIB-1500-40-30,SN1,5.080,4.120,0", out var settings);
+        service.Connect(settings, 1);
+        service.ErrorCheck = true;
+        string reported = null;
+        service.OnExceptionOccurred += message => reported = message;
+
+        Assert.True(service.Write("sour1:volt 5").IsOperationSuccessful);
+        Assert.Equal("5", service.Read("sour1:volt?").DeviceValue);
+
+        peer.QueueError("-222,\"Data out of range\"");
+        var write = service.Write("sour1:volt 5000");
+        Assert.False(write.IsOperationSuccessful);
+        Assert.Contains("-222", write.ErrorMessage);
+
+        peer.QueueError("-113,\"Undefined header\"");
+        var read = service.Read("sour1:bogus?");
+        Assert.False(read.IsOperationSuccessful);
+        Assert.Contains("-113", read.ErrorMessage);
+        Assert.Equal(read.ErrorMessage, reported);
+        Assert.False(service.IsSimulationMode);
+        service.Disconnect();
+    }
+
+    [Fact]
     public void AUnitOfAnUnknownModelIsRefusedAndTheDemoDeviceTakesOver()
     {
         var service = Service("Cyrivik,XYZ-900-1-1,SN1,5.080,4.120,0", out var settings);

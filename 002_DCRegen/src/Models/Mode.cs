@@ -25,7 +25,6 @@ namespace DCRegen.Models
     {
         BatteryTwoPoint,
         BatteryTable,
-        Normal,
         AhTruncLinear,
         ThevenineModel,
         BatteryMeasurement
@@ -62,8 +61,7 @@ namespace DCRegen.Models
     public enum BatteryTestOperatingTypeEnum
     {
         Standard,
-        Sequence,
-        EstOfCapacity
+        Sequence
     };
 
     public enum BusMonitorItemType
@@ -219,17 +217,13 @@ namespace DCRegen.Models
     {
         SNL,
         EN50530,
-        Userdefined,
-        HardCurve
+        Userdefined
     };
 
     public enum PvSimOperatingModesEnum
     {
         Standard,
-        Array,
-        DataController,
-        Curve,
-        Device
+        Array
     };
 
     public enum PvSimOperatingTypesEnum
