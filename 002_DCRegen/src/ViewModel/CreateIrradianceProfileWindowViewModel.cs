@@ -168,6 +168,8 @@ namespace DCRegen.ViewModel
             SaveGraphCommand = new RelayCommand(() => { OnSaveGraphCommand(); });
             SaveListToFileCommand = new RelayCommand(() => { OnSaveListToFileCommand(); });
             LoadFileCommand = new RelayCommand(() => { OnLoadLIstFromFileCommand(); });
+            AddProfileCommand = new RelayCommand(() => { OnAddProfile(); });
+            UpdateProfileCommand = new RelayCommand(() => { OnUpdateProfile(); });
             IrradianceListItems = new ObservableCollection<IrradianceListItem>();
             // The window starts with one empty row that is already selected. The first plot
             // therefore draws one step after the initial point.
