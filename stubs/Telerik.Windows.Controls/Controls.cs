@@ -180,23 +180,8 @@ namespace Telerik.Windows.Controls
             nameof(Value), typeof(double?), typeof(RadNumericUpDown),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) => ((RadNumericUpDown)d).RaiseEvent(new RadRangeBaseValueChangedEventArgs(ValueChangedEvent, d, (double?)e.OldValue, (double?)e.NewValue))));
-        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
-            nameof(Minimum), typeof(double), typeof(RadNumericUpDown), new PropertyMetadata(double.MinValue));
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
-            nameof(Maximum), typeof(double), typeof(RadNumericUpDown), new PropertyMetadata(double.MaxValue));
-        public static readonly DependencyProperty SmallChangeProperty = DependencyProperty.Register(
-            nameof(SmallChange), typeof(double), typeof(RadNumericUpDown), new PropertyMetadata(1.0));
-        public static readonly DependencyProperty NumberDecimalDigitsProperty = DependencyProperty.Register(
-            nameof(NumberDecimalDigits), typeof(int), typeof(RadNumericUpDown), new PropertyMetadata(-1));
-        public static readonly DependencyProperty IsIntegerProperty = DependencyProperty.Register(
-            nameof(IsInteger), typeof(bool), typeof(RadNumericUpDown), new PropertyMetadata(false));
 
         public double? Value { get => (double?)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
-        public double Minimum { get => (double)GetValue(MinimumProperty); set => SetValue(MinimumProperty, value); }
-        public double Maximum { get => (double)GetValue(MaximumProperty); set => SetValue(MaximumProperty, value); }
-        public double SmallChange { get => (double)GetValue(SmallChangeProperty); set => SetValue(SmallChangeProperty, value); }
-        public int NumberDecimalDigits { get => (int)GetValue(NumberDecimalDigitsProperty); set => SetValue(NumberDecimalDigitsProperty, value); }
-        public bool IsInteger { get => (bool)GetValue(IsIntegerProperty); set => SetValue(IsIntegerProperty, value); }
 
         public event EventHandler<RadRangeBaseValueChangedEventArgs> ValueChanged
         {

@@ -421,62 +421,7 @@ namespace DCRegen.ViewModel
             {
 
 
-               Application.Current.Dispatcher.Invoke(() =>
-                {
-                    SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Clear();
-                });
-
-                // Single-diode model fit from the key points: A = (Vmp/Voc - 1) / ln(1 - Imp/Isc).
-                // Example: Vmp=30, Voc=37.5, Imp=8, Isc=8.5 gives A = -0.2 / ln(0.0588) ≈ 0.0706.
-                // Imp must be below Isc and Voc non-zero, or the log or division yields NaN or
-                // infinity.
-                var A = SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value / SelectedDevice.Module.PVSIMDeviceModel.Voc.Value - 1;
-                A /= Math.Log(1 - (SelectedDevice.Module.PVSIMDeviceModel.Imp.Value / SelectedDevice.Module.PVSIMDeviceModel.Isc.Value));
-
-                // C_2 = (1 - Imp/Isc) * exp(-Vmp / (A*Voc)), chosen so the curve passes through
-                // (Vmp, Imp). With the numbers above, C_2 ≈ 0.0588 * exp(-11.33) ≈ 7.1e-7.
-                var C_2 = (1 - SelectedDevice.Module.PVSIMDeviceModel.Imp.Value / SelectedDevice.Module.PVSIMDeviceModel.Isc.Value);
-                C_2 *= Math.Exp(-1 * SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value / (A * SelectedDevice.Module.PVSIMDeviceModel.Voc.Value));
-
-                // Only traced; the irradiance-correction term does not feed into the curve that is
-                // built below.
-                Trace.WriteLine((SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionVoltage.Value - SelectedDevice.Module.PVSIMDeviceModel.Voc.Value) / SelectedDevice.Module.PVSIMDeviceModel.Voc.Value
-                    * (Math.Log(ReferenceIrradiance) / (Math.Log(SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionE.Value) - Math.Log(ReferenceIrradiance))));
-
-                // 1023 steps give 1024 points because the loop bound is inclusive.
-                var curvepoints = 1023.0;
-
-                // Voltage and current scale factors are fixed at 1, so the curve is drawn at the
-                // raw key values.
-                var F_V = 1.0;
-
-                var F_I = 1.0;
-
-                // Points run from Voc at i=0 down to 0 V at the last step, so the first point is
-                // open circuit and the last is short circuit. DisplayVoc and DisplayIsc depend on
-                // that order.
-                for (int i = 0; i <= curvepoints; ++i)
-                {
-                    var voltage = SelectedDevice.Module.PVSIMDeviceModel.Voc.Value * (curvepoints - i) / curvepoints * F_V;
-                    // At 0 V the bracket is exp(0)-1 = 0, so the current is exactly Isc. At Voc it
-                    // falls to about zero when C_2 fits the model.
-                    var current = SelectedDevice.Module.PVSIMDeviceModel.Isc.Value * (1 - C_2 * (Math.Exp(voltage / (A * SelectedDevice.Module.PVSIMDeviceModel.Voc.Value)) - 1)) * F_I;
-
-                    var power = voltage * current;
-
-                    // The collection is bound to the chart, so each point is added on the UI
-                    // thread while the math runs on the calling thread.
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-
-                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Add(new PvSimSNLCurveGraphParams()
-                        {
-                            Voltage = voltage,
-                            Current = current,
-                            Power = power
-                        });
-                    });
-                }
+                createSNLCurvedata(SelectedDevice);
 
                 // Pmax starts at 0, so points with zero or negative power never set the displayed
                 // Imp and Vmp.
@@ -520,6 +465,69 @@ namespace DCRegen.ViewModel
             catch (Exception ex)
             {
                 Logger.Log(Logger.LogSeverity.Information, ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The curve points alone, for any device; SteadyStateViewModel uses them too.
+        /// </summary>
+        internal static void createSNLCurvedata(DeviceModel SelectedDevice)
+        {
+           Application.Current.Dispatcher.Invoke(() =>
+            {
+                SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Clear();
+            });
+
+            // Single-diode model fit from the key points: A = (Vmp/Voc - 1) / ln(1 - Imp/Isc).
+            // Example: Vmp=30, Voc=37.5, Imp=8, Isc=8.5 gives A = -0.2 / ln(0.0588) ≈ 0.0706.
+            // Imp must be below Isc and Voc non-zero, or the log or division yields NaN or
+            // infinity.
+            var A = SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value / SelectedDevice.Module.PVSIMDeviceModel.Voc.Value - 1;
+            A /= Math.Log(1 - (SelectedDevice.Module.PVSIMDeviceModel.Imp.Value / SelectedDevice.Module.PVSIMDeviceModel.Isc.Value));
+
+            // C_2 = (1 - Imp/Isc) * exp(-Vmp / (A*Voc)), chosen so the curve passes through
+            // (Vmp, Imp). With the numbers above, C_2 ≈ 0.0588 * exp(-11.33) ≈ 7.1e-7.
+            var C_2 = (1 - SelectedDevice.Module.PVSIMDeviceModel.Imp.Value / SelectedDevice.Module.PVSIMDeviceModel.Isc.Value);
+            C_2 *= Math.Exp(-1 * SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value / (A * SelectedDevice.Module.PVSIMDeviceModel.Voc.Value));
+
+            // Only traced; the irradiance-correction term does not feed into the curve that is
+            // built below.
+            Trace.WriteLine((SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionVoltage.Value - SelectedDevice.Module.PVSIMDeviceModel.Voc.Value) / SelectedDevice.Module.PVSIMDeviceModel.Voc.Value
+                * (Math.Log(ReferenceIrradiance) / (Math.Log(SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionE.Value) - Math.Log(ReferenceIrradiance))));
+
+            // 1023 steps give 1024 points because the loop bound is inclusive.
+            var curvepoints = 1023.0;
+
+            // Voltage and current scale factors are fixed at 1, so the curve is drawn at the
+            // raw key values.
+            var F_V = 1.0;
+
+            var F_I = 1.0;
+
+            // Points run from Voc at i=0 down to 0 V at the last step, so the first point is
+            // open circuit and the last is short circuit. DisplayVoc and DisplayIsc depend on
+            // that order.
+            for (int i = 0; i <= curvepoints; ++i)
+            {
+                var voltage = SelectedDevice.Module.PVSIMDeviceModel.Voc.Value * (curvepoints - i) / curvepoints * F_V;
+                // At 0 V the bracket is exp(0)-1 = 0, so the current is exactly Isc. At Voc it
+                // falls to about zero when C_2 fits the model.
+                var current = SelectedDevice.Module.PVSIMDeviceModel.Isc.Value * (1 - C_2 * (Math.Exp(voltage / (A * SelectedDevice.Module.PVSIMDeviceModel.Voc.Value)) - 1)) * F_I;
+
+                var power = voltage * current;
+
+                // The collection is bound to the chart, so each point is added on the UI
+                // thread while the math runs on the calling thread.
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Add(new PvSimSNLCurveGraphParams()
+                    {
+                        Voltage = voltage,
+                        Current = current,
+                        Power = power
+                    });
+                });
             }
         }
 

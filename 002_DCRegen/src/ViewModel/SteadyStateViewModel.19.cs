@@ -424,47 +424,15 @@ namespace DCRegen.ViewModel
 
         /// <summary>
         /// Builds the reference SNL curve (standard test conditions) from the key points Voc, Isc,
-        /// Vmp and Imp read by ReadSNLData, with the same single-diode fit as
-        /// PVSIMConfigViewModel.createSNLCurvedata: 1024 points from Voc down to 0 V.
+        /// Vmp and Imp read by ReadSNLData, with PVSIMConfigViewModel's single-diode fit.
         /// getCorrectedSNLPoints then scales this curve to the present irradiance and
-        /// temperature. Imp must be below Isc and Voc non-zero, or the points are NaN.
+        /// temperature.
         /// </summary>
         private void createSNLCurvedata()
         {
             try
             {
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Clear();
-                });
-
-                // A = (Vmp/Voc - 1) / ln(1 - Imp/Isc) and C_2 = (1 - Imp/Isc) * exp(-Vmp / (A*Voc)),
-                // so the curve passes through (Vmp, Imp).
-                var A = SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value / SelectedDevice.Module.PVSIMDeviceModel.Voc.Value - 1;
-                A /= Math.Log(1 - (SelectedDevice.Module.PVSIMDeviceModel.Imp.Value / SelectedDevice.Module.PVSIMDeviceModel.Isc.Value));
-
-                var C_2 = (1 - SelectedDevice.Module.PVSIMDeviceModel.Imp.Value / SelectedDevice.Module.PVSIMDeviceModel.Isc.Value);
-                C_2 *= Math.Exp(-1 * SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value / (A * SelectedDevice.Module.PVSIMDeviceModel.Voc.Value));
-
-                // 1023 steps give 1024 points because the loop bound is inclusive. The first point
-                // is open circuit and the last is short circuit.
-                var curvepoints = 1023.0;
-                for (int i = 0; i <= curvepoints; ++i)
-                {
-                    var voltage = SelectedDevice.Module.PVSIMDeviceModel.Voc.Value * (curvepoints - i) / curvepoints;
-                    var current = SelectedDevice.Module.PVSIMDeviceModel.Isc.Value * (1 - C_2 * (Math.Exp(voltage / (A * SelectedDevice.Module.PVSIMDeviceModel.Voc.Value)) - 1));
-                    var power = voltage * current;
-
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Add(new PvSimSNLCurveGraphParams()
-                        {
-                            Voltage = voltage,
-                            Current = current,
-                            Power = power
-                        });
-                    });
-                }
+                PVSIMConfigViewModel.createSNLCurvedata(SelectedDevice);
             }
             catch (Exception ex)
             {

@@ -108,7 +108,6 @@ namespace DCRegen.ViewModel
         public RelayCommand TriggerListCommand { get; set; }
         public RelayCommand AbortListCommand { get; set; }
 
-        private TransientListEditor View { get; set; }
         private TransientModel Transient => SelectedDevice.Module.TransientModel;
         readonly ReadValue ReadValue = new ReadValue();
         private readonly BackgroundWorker readSettingsworker = new BackgroundWorker();
@@ -120,7 +119,6 @@ namespace DCRegen.ViewModel
         public TransientListEditorViewModel(DeviceModel Device, TransientListEditor view)
         {
             SelectedDevice = Device;
-            View = view;
             TransientPoints = new ObservableCollection<TransientListPoint>();
             TransientTypes = Enum.GetValues(typeof(TransientType)).Cast<TransientType>().ToList();
             ListCount = 1;

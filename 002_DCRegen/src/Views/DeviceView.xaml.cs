@@ -441,8 +441,7 @@ namespace DCRegen.Views
         }
 
         /// <summary>
-        /// No XAML event is bound to this handler; only the Preview handler is. While a profile
-        /// runs it changes neither the highlight nor AvailableTabs.
+        /// While a profile runs it changes neither the highlight nor AvailableTabs.
         /// </summary>
         private void ContentPanel_SelectionChanged(object sender, Telerik.Windows.Controls.RadSelectionChangedEventArgs e)
         {

@@ -7,10 +7,10 @@ using Domain = DeviceCommunication.Entities;
 namespace DCRegen.Models.DeviceInterface
 {
     /// <summary>
-    /// What the connection pane edits for a serial link; CovertToDomainEntity hands it to the
-    /// library.
+    /// The fields of a link over a COM port, which the serial and the USB settings share. The two
+    /// are separate types because the panes tell them apart with "is".
     /// </summary>
-    public class SerialConnectionSettings : ObservableObject
+    public abstract class ComPortConnectionSettings : ObservableObject
     {
         private int baudRate;
         private string comPortNo;
@@ -26,16 +26,6 @@ namespace DCRegen.Models.DeviceInterface
 
         public int ChassisNumber { get { return chassisNumber; } set { chassisNumber = value; OnPropertyChanged("ChassisNumber"); } }
 
-        public Domain.SerialConnectionSettings CovertToDomainEntity()
-        {
-            return Fill(new Domain.SerialConnectionSettings());
-        }
-
-        public static SerialConnectionSettings CovertFromDomainEntity(DeviceCommunication.ConnectionSettings settings)
-        {
-            return Read(new SerialConnectionSettings(), settings);
-        }
-
         protected Domain.SerialConnectionSettings Fill(Domain.SerialConnectionSettings settings)
         {
             settings.BaudRate = BaudRate;
@@ -45,7 +35,7 @@ namespace DCRegen.Models.DeviceInterface
             return settings;
         }
 
-        protected static T Read<T>(T target, DeviceCommunication.ConnectionSettings settings) where T : SerialConnectionSettings
+        protected static T Read<T>(T target, DeviceCommunication.ConnectionSettings settings) where T : ComPortConnectionSettings
         {
             if (settings is Domain.SerialConnectionSettings serial)
             {
@@ -60,16 +50,33 @@ namespace DCRegen.Models.DeviceInterface
     }
 
     /// <summary>
+    /// What the connection pane edits for a serial link; CovertToDomainEntity hands it to the
+    /// library.
+    /// </summary>
+    public class SerialConnectionSettings : ComPortConnectionSettings
+    {
+        public Domain.SerialConnectionSettings CovertToDomainEntity()
+        {
+            return Fill(new Domain.SerialConnectionSettings());
+        }
+
+        public static SerialConnectionSettings CovertFromDomainEntity(DeviceCommunication.ConnectionSettings settings)
+        {
+            return Read(new SerialConnectionSettings(), settings);
+        }
+    }
+
+    /// <summary>
     /// A USB unit is reached through its virtual COM port.
     /// </summary>
-    public class USBSerialConnectionSettings : SerialConnectionSettings
+    public class USBSerialConnectionSettings : ComPortConnectionSettings
     {
-        public new Domain.SerialConnectionSettings CovertToDomainEntity()
+        public Domain.SerialConnectionSettings CovertToDomainEntity()
         {
             return Fill(new UsbConnectionSettings());
         }
 
-        public static new USBSerialConnectionSettings CovertFromDomainEntity(DeviceCommunication.ConnectionSettings settings)
+        public static USBSerialConnectionSettings CovertFromDomainEntity(DeviceCommunication.ConnectionSettings settings)
         {
             return Read(new USBSerialConnectionSettings(), settings);
         }
