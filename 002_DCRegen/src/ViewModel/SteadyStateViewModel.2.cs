@@ -194,6 +194,11 @@ namespace DCRegen.ViewModel
                 OnRefresh();
             });
 
+            ApplyPvSimSelectionCommand = new RelayCommand(() =>
+            {
+                OnApplyPvSimSelection();
+            });
+
             ShowDetailsCommand = new RelayCommand(() =>
             {
                 OnShowDetails();

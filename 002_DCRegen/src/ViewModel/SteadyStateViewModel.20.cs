@@ -388,6 +388,30 @@ namespace DCRegen.ViewModel
         /// trimmed name in quotes. IsJustRead marks a selection that came from the device, so it
         /// is not sent again.
         /// </summary>
+        /// <summary>
+        /// Sends the PV operating type (steady state or profiles), the operating mode (standard or
+        /// array) and the curve type chosen in the PV view, then reads the settings again, which
+        /// shows the matching view and opens the PROFILE tab for profiles. The operating type goes
+        /// as its number; the mode and curve type go by name to a demo device and by number to a
+        /// real one, as Initialize reads them back.
+        /// </summary>
+        private void OnApplyPvSimSelection()
+        {
+            try
+            {
+                var pvSim = SelectedDevice.Module.PVSIMDeviceModel;
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimTypeSelection, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + (int)pvSim.PvSimOperatingType.ModeEnum);
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimModeSelection, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + (SelectedDevice.IsDemoDevice ? pvSim.PvSimOperatingMode.Name : ((int)pvSim.PvSimOperatingMode.ModeEnum).ToString()));
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimSelectedCurveType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + (SelectedDevice.IsDemoDevice ? pvSim.PvSimSelectedCurveType.Name : ((int)pvSim.PvSimSelectedCurveType.ModeEnum).ToString()));
+                pvSim.ProfileViewLoaded = false;
+                ReadSettings();
+            }
+            catch (Exception ee)
+            {
+                Log(LogSeverity.Warning, "Error While PvSim Selection Applied - " + ee.Message);
+            }
+        }
+
         private void SourceSelectedCurveType_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Name")

@@ -254,6 +254,7 @@ namespace DCRegen.ViewModel
         public RelayCommand RefreshFault_Command { get; set; }
         public RelayCommand LogFaultData_Command { get; set; }
         public RelayCommand RefreshSteadyStateCommand { get; set; }
+        public RelayCommand ApplyPvSimSelectionCommand { get; set; }
         public RelayCommand<string> SaveSteadyStateToDeviceCommand { get; set; }
         public RelayCommand<string> RecallSteadyStateFromDeviceCommand { get; set; }
 
