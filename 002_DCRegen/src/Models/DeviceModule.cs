@@ -1146,37 +1146,6 @@ namespace DCRegen.Models
         }
 
         /// <summary>
-        /// Explanation and actions of each system fault, by LEDBitValues name. In Actions the
-        /// two characters backslash and n separate the steps; the fault view turns them into line
-        /// breaks.
-        /// </summary>
-        private static readonly Dictionary<string, string[]> faultTexts = new Dictionary<string, string[]>()
-        {
-            { "Overvoltage Protection Fault", new[] { "The output voltage exceeded the over voltage protection (OVP) level and the output was switched off.", "Check the OVP level against the programmed voltage and the load.\\nClear the fault before switching the output on again." } },
-            { "OverCurrent Protection Fault", new[] { "The output current exceeded the over current protection (OCP) level and the output was switched off.", "Check the OCP levels against the programmed current and the load.\\nClear the fault before switching the output on again." } },
-            { "Foldback Fault", new[] { "The output reached a regulation limit and the foldback protection switched the output off.", "Check the voltage, current and power limits against the load.\\nClear the fault before switching the output on again." } },
-            { "External Shutdown", new[] { "The output was switched off by the remote inhibit (external shutdown) input.", "Check the signal at the remote inhibit input and the inhibit settings.\\nClear the fault before switching the output on again." } },
-            { "Module 1 Fault", new[] { "Power module 1 reported a fault.", "See the module faults for details.\\nClear the fault. If it persists, contact the factory." } },
-            { "Module 2 Fault", new[] { "Power module 2 reported a fault.", "See the module faults for details.\\nClear the fault. If it persists, contact the factory." } },
-            { "Module 3 Fault", new[] { "Power module 3 reported a fault.", "See the module faults for details.\\nClear the fault. If it persists, contact the factory." } },
-            { "Module 1 Over temperature fault", new[] { "Power module 1 reported an over temperature fault.", "Check the air inlets, the fans and the ambient temperature.\\nLet the unit cool down and clear the fault. If it persists, contact the factory." } },
-            { "Module 2 Over temperature fault", new[] { "Power module 2 reported an over temperature fault.", "Check the air inlets, the fans and the ambient temperature.\\nLet the unit cool down and clear the fault. If it persists, contact the factory." } },
-            { "Module 3 Over temperature fault", new[] { "Power module 3 reported an over temperature fault.", "Check the air inlets, the fans and the ambient temperature.\\nLet the unit cool down and clear the fault. If it persists, contact the factory." } },
-            { "Remote Analog Programming Error", new[] { "The external analog programming signal is out of range.", "Check the analog programming signal and its full-scale setting.\\nClear the fault." } },
-            { "AC input Line Fault", new[] { "The AC input voltage is out of the operating range of the input line.", "Check the AC input voltage and the selected input line.\\nClear the fault. If it persists, contact the factory." } },
-            { "Input Phase Missing Fault", new[] { "A phase of the AC input is missing.", "Check the AC input connection and the mains fuses.\\nClear the fault. If it persists, contact the factory." } },
-            { "Fan 1 Fault", new[] { "Fan 1 is not running as expected.", "Check that fan 1 is free to turn.\\nClear the fault. If it persists, contact the factory." } },
-            { "Fan 2 Fault", new[] { "Fan 2 is not running as expected.", "Check that fan 2 is free to turn.\\nClear the fault. If it persists, contact the factory." } },
-            { "Fan 3 Fault", new[] { "Fan 3 is not running as expected.", "Check that fan 3 is free to turn.\\nClear the fault. If it persists, contact the factory." } },
-            { "Calibration Fault", new[] { "The calibration data of the unit is missing or invalid.", "Contact the factory for calibration." } },
-            { "Remote Sense Fault", new[] { "The remote sense lines are open or reversed.", "Check the sense wiring at the load, or select local sense.\\nClear the fault." } },
-            { "Parallel Cable Fault", new[] { "The cable between the parallel chassis is missing or faulty.", "Check the parallel cables between the chassis.\\nClear the fault." } },
-            { "Paralleled System Incompitable", new[] { "The paralleled chassis do not match in rating or firmware.", "Connect only chassis of the same rating and firmware in parallel.\\nClear the fault." } },
-            { "Parallel System Fault", new[] { "A chassis of the parallel system reported a fault.", "Check the faults of each chassis.\\nClear the fault. If it persists, contact the factory." } },
-            { "Parallel chassis current sharing fault", new[] { "The chassis of the parallel system do not share the output current evenly.", "Check the parallel cables and the output wiring of each chassis.\\nClear the fault. If it persists, contact the factory." } },
-        };
-
-        /// <summary>
         /// One entry per fault bit of the status word, in the order of LEDBitValues.
         /// </summary>
         private static List<FaultItem> CreateFaultList()
@@ -1187,16 +1156,12 @@ namespace DCRegen.Models
                 if ((bit.Value & FaultBitsMask) == 0)
                     continue;
 
-                string[] text;
-                if (!faultTexts.TryGetValue(bit.Key, out text))
-                    text = new[] { bit.Key + ".", "Clear the fault. If it persists, contact the factory." };
-
                 list.Add(new FaultItem()
                 {
                     Name = bit.Key,
                     HexValue = "0x" + bit.Value.ToString("X16", CultureInfo.InvariantCulture),
-                    Explanation = text[0],
-                    Actions = text[1],
+                    Explanation = bit.Key + ".",
+                    Actions = "Clear the fault. If it persists, contact the factory.",
                 });
             }
             return list;
