@@ -88,6 +88,15 @@ public class DemoDeviceTests
     }
 
     [Fact]
+    public void TheBatteryTestElapsedTimeReadsBackAsTheSecondsTheProgramStores()
+    {
+        var service = StartDemoDevice();
+        service.communication.GetSimParameters().SimulationParameter.First(x => x.ParameterName == "BatTestTimeElapsed").Value = "12";
+
+        Assert.Equal(12, double.Parse(service.Read("batt1:test:time:elap?").DeviceValue));
+    }
+
+    [Fact]
     public void BatteryCataloguesCollectWhatIsAddedAndSaved()
     {
         var service = StartDemoDevice();

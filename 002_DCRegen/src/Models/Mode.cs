@@ -144,18 +144,14 @@ namespace DCRegen.Models
         PVSIM,
         // Modes named by code written for other device versions; added last so the values
         // above keep their numbers.
-        SINK,
         POWER_SUPPLY,
-        GENERIC,
-        BIDIRECTIONAL,
         None,
         AUTOMATIC,
         PROGRAMMING,
         OFF,
         REMOTE_CURRENT,
         SLAVE,
-        Undefined,
-        cEDIMULATION
+        Undefined
     };
 
     public enum OutputSenseEnum

@@ -1801,10 +1801,10 @@ namespace DCRegen.ViewModel
                 // of the read is skipped.
                 SelectedDevice.Module.OperatingMode = SelectedDevice.Module.OperatingModes.FirstOrDefault(x => x.Name.ToString().ToLowerInvariant().Contains(mode.ToLowerInvariant()));
 
-                if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+                if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
                 {
                     IsSourceMode = true;
-                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
                     {
                         IsSinkMode = true;
                     }
@@ -1830,7 +1830,7 @@ namespace DCRegen.ViewModel
         }
         public void CommonReadConfigurationSettings()
         {
-            if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+            if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
             {
 
                 SlewModeCommand = CommandNames.VoltSlewMode;
@@ -1897,7 +1897,7 @@ namespace DCRegen.ViewModel
             {
 
 
-                // Outside SOURCE, SINK and ELOAD, the protection limits are read. The range is set
+                // Outside SOURCE, BIDIR and ELOAD, the protection limits are read. The range is set
                 // before the value so that the value lands inside the new bounds.
                 SelectedDevice.Module.OVP.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.VoltageProtectionMin);
                 SelectedDevice.Module.OVP.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.VoltageProtectionMax);
@@ -1945,7 +1945,7 @@ namespace DCRegen.ViewModel
                 string parallelmode = ReadValue.ReadString(SelectedDevice, CommandNames.SystemParallelMode);
                 UpdateValue(parallelmode, CommandNames.SystemParallelMode);
             }
-            if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+            if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
             {
                 if (SelectedDevice.Module.MiBEAMOptionParams.AnalogProg_Applicable)
                 {
@@ -1984,10 +1984,10 @@ namespace DCRegen.ViewModel
                     if (extcurref.ToString().ToLowerInvariant() == ExtRefModeEnum.Ext.ToString().ToLowerInvariant())
                     {
 
-                        // In SINK and ELOAD modes the current reference cannot come from a current
+                        // In BIDIR and ELOAD modes the current reference cannot come from a current
                         // source, so the Curr entry is marked not applicable. SOURCE mode allows
                         // both entries.
-                        if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD)
+                        if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD)
                         {
                             SelectedDevice.Module.ExtRef.CurrExtRefSources.ForEach(x =>
                             {

@@ -81,7 +81,9 @@ namespace DCRegen.ViewModel
                     if (SCPICommand.OpeartingMode.ToLowerInvariant()
                         .Contains(SelectedDevice.Module.OperatingMode.ModeEnum.ToString().Replace('_', '-').ToLowerInvariant()))
                     {
-                        _SCPI_ToDataLog.Add(new OptionItemDataLog() { Text = SCPICommand.ScpiCommand.ToUpper(), IsChecked = true, ParamName = SCPICommand.CommandName.ToUpper() });
+                        // The table holds the name upper-cased; the log keeps the parameter's own
+                        // name, which the live commands it is looked up in carry.
+                        _SCPI_ToDataLog.Add(new OptionItemDataLog() { Text = SCPICommand.ScpiCommand.ToUpper(), IsChecked = true, ParamName = SelectedDevice.DeviceParam.SimulationParameter.First(x => x.ParameterName.ToUpper() == SCPICommand.CommandName).ParameterName });
                     }
                 }
             }

@@ -1533,6 +1533,8 @@ namespace DCRegen.ViewModel
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                   {
                       WeakReferenceMessenger.Default.Send<MessageItem>(new MessageItem() { MessageType = MessageType.Information, Data = string.Format("Device: Demo Device {0} has been connected", this.SelectedDevice.Device.DeviceNo) });
+                      // As on a live connect, the device's views read its settings once the options are in place.
+                      WeakReferenceMessenger.Default.Send(new ReadSettingsMessegeItem { deviceNo = this.SelectedDevice.Device.DeviceNo });
                   }));
 
 

@@ -32,9 +32,9 @@ namespace DCRegen.ViewModel
                 SelectedDevice.Module.Pons.Power.MinValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PONSPowerHardLimitMin);
                 SelectedDevice.Module.Pons.Power.MaxValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PONSPowerHardLimitMax);
 
-                // Any other operating mode than SINK, SOURCE or ELOAD gets only the hard limits
+                // Any other operating mode than BIDIR, SOURCE or ELOAD gets only the hard limits
                 // above.
-                if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SINK || SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE)
+                if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR || SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE)
                 {
                     SelectedDevice.Module.Pons.CurrentProtectionPositive.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMin);
                     SelectedDevice.Module.Pons.CurrentProtectionPositive.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMax);
@@ -70,9 +70,9 @@ namespace DCRegen.ViewModel
                             SelectedDevice.Module.Pons.CurrPositiveLim.IsJustRead = true;
                             SelectedDevice.Module.Pons.CurrPositiveLim.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentPositiveLimit);
 
-                            // Only SINK reads the negative current limit here. SOURCE has no
+                            // Only BIDIR reads the negative current limit here. SOURCE has no
                             // negative side in this path.
-                            if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+                            if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
                             {
                                 SelectedDevice.Module.Pons.CurrNegativeLim.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentNegativeLimitMin);
                                 SelectedDevice.Module.Pons.CurrNegativeLim.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentNegativeLimitMax);
@@ -93,12 +93,12 @@ namespace DCRegen.ViewModel
                                 SelectedDevice.Module.Pons.CurrSoftLimitLow.IsJustRead = true;
                                 SelectedDevice.Module.Pons.CurrSoftLimitLow.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentSoftLimitLow);
 
-                                // SINK bounds the current on both ends by the soft limits. SOURCE
+                                // BIDIR bounds the current on both ends by the soft limits. SOURCE
                                 // replaces only the upper bound, so its lower bound stays at the
                                 // hard-limit minimum read above. For example, with a hard minimum
-                                // of 0 and soft limits of -5 and 10, SINK gives -5 to 10 and
+                                // of 0 and soft limits of -5 and 10, BIDIR gives -5 to 10 and
                                 // SOURCE gives 0 to 10.
-                                if(SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+                                if(SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
                                 {
                                     SelectedDevice.Module.Pons.Curr.MinValue = SelectedDevice.Module.Pons.CurrSoftLimitLow.Value;
                                     SelectedDevice.Module.Pons.Curr.MaxValue = SelectedDevice.Module.Pons.CurrSoftLimitHigh.Value;
@@ -124,7 +124,7 @@ namespace DCRegen.ViewModel
                             break;
                     }
 
-                    // Inside this block the mode is SINK or SOURCE, so this test means SINK only.
+                    // Inside this block the mode is BIDIR or SOURCE, so this test means BIDIR only.
                     if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum != OperatingModeEnum.SOURCE)
                     {
                         SelectedDevice.Module.Pons.PowerPositiveLim.MinValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerPositiveLimitMin);
@@ -132,10 +132,10 @@ namespace DCRegen.ViewModel
                         SelectedDevice.Module.Pons.PowerPositiveLim.IsJustRead = true;
                         SelectedDevice.Module.Pons.PowerPositiveLim.Value = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerPositiveLimit);
                     }
-                    // The SINK-only values are read last: negative power limit, negative current
+                    // The BIDIR-only values are read last: negative power limit, negative current
                     // limit and negative protection. The negative current limit is assigned here
                     // after any earlier read in the switch, so this read is the one that stays.
-                    if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+                    if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
                     {
                         SelectedDevice.Module.Pons.PowerNegativeLim.MinValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerNegativeLimitMin);
                         SelectedDevice.Module.Pons.PowerNegativeLim.MaxValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerNegativeLimitMax);

@@ -91,6 +91,13 @@ namespace DCRegen.ViewModel
                      ReadSettingsOnConnect(item);
                  }
                  );
+            WeakReferenceMessenger.Default.Register<OperatingModeChangedMessageItem>(
+                this,
+                 (ob, item) =>
+                 {
+                     OnOperatingModeChanged(item);
+                 }
+                 );
 
             WeakReferenceMessenger.Default.Register<CloseDispatcherMessageItem>(
                 this,

@@ -383,12 +383,6 @@ namespace DCRegen.ViewModel
         }
 
         /// <summary>
-        /// Sends the source curve chosen in the steady-state view and reads the selection back,
-        /// then reads the new curve's data. A demo device takes the bare name, a real device the
-        /// trimmed name in quotes. IsJustRead marks a selection that came from the device, so it
-        /// is not sent again.
-        /// </summary>
-        /// <summary>
         /// Sends the PV operating type (steady state or profiles), the operating mode (standard or
         /// array) and the curve type chosen in the PV view, then reads the settings again, which
         /// shows the matching view and opens the PROFILE tab for profiles. The operating type goes
@@ -412,6 +406,12 @@ namespace DCRegen.ViewModel
             }
         }
 
+        /// <summary>
+        /// Sends the source curve chosen in the steady-state view and reads the selection back,
+        /// then reads the new curve's data. A demo device takes the bare name, a real device the
+        /// trimmed name in quotes. IsJustRead marks a selection that came from the device, so it
+        /// is not sent again.
+        /// </summary>
         private void SourceSelectedCurveType_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Name")

@@ -29,7 +29,7 @@ namespace DCRegen.ViewModel
                     // Each operating mode first hides every setpoint, limit and resistance field
                     // and then shows only those the regulation mode needs, so fields left over
                     // from a previous mode never stay on screen.
-                    if ((SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.BIDIRECTIONAL))
+                    if ((SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR))
                     {
 
                         SelectedDevice.Module.Volt.IsVisible = false;

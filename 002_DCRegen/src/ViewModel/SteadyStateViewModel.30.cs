@@ -56,9 +56,9 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CPCV || SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CRCV || SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CVCP || SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CVSerResistance ||
                      SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CRCC || SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CPCC)
                 {
-                    // The positive current limit applies in SINK and SOURCE. The negative limit
-                    // below applies in SINK and ELOAD, so SINK is checked in both directions.
-                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE)
+                    // The positive current limit applies in BIDIR and SOURCE. The negative limit
+                    // below applies in BIDIR and ELOAD, so BIDIR is checked in both directions.
+                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE)
                     {
                         if (SelectedDevice.Module.Curr.Measurement > SelectedDevice.Module.CurrPositiveLim.Value)
                         {
@@ -68,7 +68,7 @@ namespace DCRegen.ViewModel
                             SelectedDevice.Module.OutputState.Value = false;
                         }
                     }
-                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD)
+                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD)
                     {
                         if (SelectedDevice.Module.Curr.Measurement < SelectedDevice.Module.CurrNegativeLim.Value)
                         {
@@ -84,8 +84,8 @@ namespace DCRegen.ViewModel
                 if (SelectedDevice.Module.RegMode.ModeEnum != RegulationModeEnum.CPCV && SelectedDevice.Module.RegMode.ModeEnum != RegulationModeEnum.CPCC)
                 {
                     // The pairing follows the current checks: SOURCE uses only the positive power
-                    // limit, ELOAD only the negative one, and SINK both.
-                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK )
+                    // limit, ELOAD only the negative one, and BIDIR both.
+                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR )
                     {
                         if (SelectedDevice.Module.Power.Measurement > SelectedDevice.Module.PowerPositiveLim.Value)
                         {
@@ -95,7 +95,7 @@ namespace DCRegen.ViewModel
                             SelectedDevice.Module.OutputState.Value = false;
                         }
                     }
-                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
                     {
                         if (SelectedDevice.Module.Power.Measurement < SelectedDevice.Module.PowerNegativeLim.Value)
                         {
@@ -143,11 +143,11 @@ namespace DCRegen.ViewModel
             // view.
             if (SelectedDevice.Module.OperatingMode.IsApplicable)
             {
-                if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SINK)
+                if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
                 {
                     IsSinkMode = true;
                     IsEloadMode = false;
-                    // SINK, SOURCE and ELOAD all share the SourceMode template. They differ only
+                    // BIDIR, SOURCE and ELOAD all share the SourceMode template. They differ only
                     // by the IsSinkMode and IsEloadMode flags.
                     ContentControlDataTemplate = Application.Current.FindResource("SourceMode") as DataTemplate;                    
                     // Min and max values are reloaded only when the mode name changes, compared
@@ -258,6 +258,19 @@ namespace DCRegen.ViewModel
             // its settings.
             if (SelectedDevice.DeviceNo == item.deviceNo)
             {
+                ReadSettings();
+            }
+        }
+
+        /// <summary>
+        /// After a new operating mode is written, the old mode's tabs are removed and the settings
+        /// are read again, as the status loop does when a live device changes mode.
+        /// </summary>
+        void OnOperatingModeChanged(OperatingModeChangedMessageItem item)
+        {
+            if (SelectedDevice.DeviceNo == item.Device.DeviceNo)
+            {
+                WeakReferenceMessenger.Default.Send(new RemoveAllTabItemMessageItem() { DeviceNo = SelectedDevice.DeviceNo });
                 ReadSettings();
             }
         }

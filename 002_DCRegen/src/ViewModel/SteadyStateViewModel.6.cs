@@ -72,9 +72,9 @@ namespace DCRegen.ViewModel
         {
             List<RegulationModeEnum> ApplicableRegSettings = new List<RegulationModeEnum>();
             
-            // cEDIMULATION, SOURCE and ELOAD each offer a different voltage-side and current-side
+            // BIDIR, SOURCE and ELOAD each offer a different voltage-side and current-side
             // mode set. ELOAD alone adds the CR-based modes, and only SOURCE and ELOAD add CPCV.
-            if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.cEDIMULATION)
+            if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
             {
                 if (programmingtype == ProgrammingTypeEnum.VOLTAGE)
                 {
@@ -372,7 +372,7 @@ namespace DCRegen.ViewModel
                     UpdateIsJustRead();
                     var Operatingmode = SelectedDevice.Module.OperatingMode;
 
-                    if (Operatingmode.ModeEnum == OperatingModeEnum.SOURCE || Operatingmode.ModeEnum == OperatingModeEnum.cEDIMULATION || Operatingmode.ModeEnum == OperatingModeEnum.ELOAD)
+                    if (Operatingmode.ModeEnum == OperatingModeEnum.SOURCE || Operatingmode.ModeEnum == OperatingModeEnum.bi_DIR || Operatingmode.ModeEnum == OperatingModeEnum.ELOAD)
                     {
                         SourceModeReadSettings();
                     }

@@ -47,9 +47,9 @@ public partial class SteadyStateViewModel : ViewModelBase
         var responseState = ReadValue.ReadString(SelectedDevice, CommandNames.OutputState);
         UpdateValue(responseState, CommandNames.OutputState);
 
-        // GENERIC and SOURCE share this branch. GENERIC additionally reads the negative limits,
+        // BIDIR and SOURCE share this branch. BIDIR additionally reads the negative limits,
         // negative OCP and negative power below.
-        if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.GENERIC || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE)
+        if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR || SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE)
         {
             SelectedDevice.Module.OCP_Positive.BackgroundUpdateValue(ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrentProtectionPos));
             switch (SelectedDevice.Module.RegMode.ModeEnum)
@@ -79,9 +79,9 @@ public partial class SteadyStateViewModel : ViewModelBase
                         }
                     }
                     SelectedDevice.Module.CurrPositiveLim.BackgroundUpdateValue(ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrentPositiveLimit));
-                    // The negative current limit exists only in GENERIC mode. SOURCE reads the
+                    // The negative current limit exists only in BIDIR mode. SOURCE reads the
                     // positive side only.
-                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.GENERIC)
+                    if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
                     {
                         SelectedDevice.Module.CurrNegativeLim.BackgroundUpdateValue(ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrentNegativeLimit));
                     }
@@ -130,10 +130,10 @@ public partial class SteadyStateViewModel : ViewModelBase
             }
             else
             {
-                // GENERIC always reads the positive power limit, whatever its regulation mode.
+                // BIDIR always reads the positive power limit, whatever its regulation mode.
                 SelectedDevice.Module.PowerPositiveLim.BackgroundUpdateValue(ReadValue.ReadDouble(SelectedDevice, CommandNames.PowerPositiveLimit));
             }
-            if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.GENERIC)
+            if (SelectedDevice.Module.OperatingMode.ModeEnum == OperatingModeEnum.bi_DIR)
             {
                 // The range of OCP_Negative is set from the device before its value, so the value
                 // is written against the device's bounds.
@@ -187,7 +187,7 @@ public partial class SteadyStateViewModel : ViewModelBase
                 SelectedDevice.Module.VoltLowLim.BackgroundUpdateValue(ReadValue.ReadDouble(SelectedDevice, CommandNames.VoltageLowLim));
             }
             // Only ELOAD reads a sink resistance. The CR modes are not handled in the
-            // GENERIC/SOURCE branch.
+            // BIDIR/SOURCE branch.
             if (SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CR || SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CRCC || SelectedDevice.Module.RegMode.ModeEnum == RegulationModeEnum.CRCV)
             {
                 SelectedDevice.Module.CurrNegativeLim.BackgroundUpdateValue(ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrentNegativeLimit));
