@@ -104,6 +104,15 @@ public class DemoDeviceTests
     }
 
     [Fact]
+    public void CalibrationPointsAreAcceptedUnderTheirNumberedHeaders()
+    {
+        var service = StartDemoDevice();
+
+        Assert.True(service.Write("cal1:volt:5:poin3 1.234").IsOperationSuccessful);
+        Assert.True(service.Write("cal1:curr:5:poin5 2.5").IsOperationSuccessful);
+    }
+
+    [Fact]
     public void ProgrammingTypeSetsTheFoldMode()
     {
         var service = StartDemoDevice();

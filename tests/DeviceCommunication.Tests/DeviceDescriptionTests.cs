@@ -20,7 +20,6 @@ public class DeviceDescriptionTests
 
         var voltage = DeviceDescriptionController.GetSteadyStateSettings().Single(x => x.ID == "Voltage");
         Assert.Equal(1000, voltage.DeviceSettingRange.MaxValue);
-        Assert.Equal("V", voltage.Unit.Symbol);
         Assert.Equal("sour:volt?", voltage.DeviceCommunicationSettings.Single().ScpiQueryCommand);
         Assert.Equal(60, DeviceDescriptionController.GetHardwareLimitsSettings().Single(x => x.ID == "CurrentHardLimit").DeviceSettingRange.MaxValue);
 

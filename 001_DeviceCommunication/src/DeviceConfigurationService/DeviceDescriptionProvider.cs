@@ -17,7 +17,7 @@ namespace DeviceCommunication.DeviceConfigurationService
         public const string HardwareLimitsGroup = "HardwareLimits";
         public const string InitialGroup = "Initial";
 
-        public static string DescriptionFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "DeviceDescription");
+        public static string DescriptionFolder { get; } = Path.Combine(AppContext.BaseDirectory, "DeviceDescription");
 
         public static DeviceCore GetsDeviceCore()
         {

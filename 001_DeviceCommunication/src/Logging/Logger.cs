@@ -16,7 +16,7 @@ namespace DeviceCommunication.Logging
 
         private static readonly object syncObject = new object();
 
-        public static string LogFile { get; set; } = Path.Combine(AppContext.BaseDirectory, "DCRegen.log");
+        public static string LogFile { get; } = Path.Combine(AppContext.BaseDirectory, "DCRegen.log");
 
         public static void Log(LogSeverity severity, string message)
         {

@@ -1160,8 +1160,8 @@ namespace DCRegen.Models
                 {
                     Name = bit.Key,
                     HexValue = "0x" + bit.Value.ToString("X16", CultureInfo.InvariantCulture),
-                    Explanation = bit.Key + ".",
-                    Actions = "Clear the fault. If it persists, contact the factory.",
+                    Explanation = bit.Key,
+                    Actions = string.Empty,
                 });
             }
             return list;

@@ -30,7 +30,7 @@ namespace DCRegen.ViewModel
                     {
                         // The command takes the rising and falling values as one pair, in that
                         // order. Both are formatted to five decimals, so 0.5 is sent as "0.50000".
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewRate.Value.ToString("0.00000") + ", " + SelectedDevice.Module.Pons.FallingSlewRate.Value.ToString("0.00000"));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewRate.Value.ToString("0.00000") + "," + SelectedDevice.Module.Pons.FallingSlewRate.Value.ToString("0.00000"));
 
                         // Set before the assignment below, so the nested PropertyChanged it raises
                         // skips the write.

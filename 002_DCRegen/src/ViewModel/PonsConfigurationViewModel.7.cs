@@ -179,7 +179,7 @@ namespace DCRegen.ViewModel
                             SelectedDevice.Module.Pons.PowerSoftLimitLow.IsJustRead = true;
                             SelectedDevice.Module.Pons.PowerSoftLimitLow.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsPowerSoftLimitLow);
                             SelectedDevice.Module.Pons.Power.IsJustRead = true;
-                            SelectedDevice.Module.Pons.Power.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.Power);
+                            SelectedDevice.Module.Pons.Power.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsPower);
                             SelectedDevice.Module.Pons.CurrPositiveLim.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentPositiveLimitMin);
                             SelectedDevice.Module.Pons.CurrPositiveLim.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentPositiveLimitMax);
                             SelectedDevice.Module.Pons.CurrPositiveLim.IsJustRead = true;
@@ -235,7 +235,7 @@ namespace DCRegen.ViewModel
                                 SelectedDevice.Module.Pons.PowerSoftLimitLow.IsJustRead = true;
                                 SelectedDevice.Module.Pons.PowerSoftLimitLow.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsPowerSoftLimitLow);
                                 SelectedDevice.Module.Pons.Power.IsJustRead = true;
-                                SelectedDevice.Module.Pons.Power.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.Power);
+                                SelectedDevice.Module.Pons.Power.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsPower);
                                 SelectedDevice.Module.Pons.CurrPositiveLim.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentPositiveLimitMin);
                                 SelectedDevice.Module.Pons.CurrPositiveLim.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentPositiveLimitMax);
                                 SelectedDevice.Module.Pons.CurrPositiveLim.IsJustRead = true;
@@ -372,7 +372,7 @@ namespace DCRegen.ViewModel
                         SelectedDevice.Module.Pons.PowerSoftLimitLow.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsPowerSoftLimitLow);
                         SelectedDevice.Module.Pons.PowerSoftLimitLow.IsJustRead = false;
                         SelectedDevice.Module.Pons.Power.IsJustRead = true;
-                        SelectedDevice.Module.Pons.Power.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.Power);
+                        SelectedDevice.Module.Pons.Power.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsPower);
                         SelectedDevice.Module.Pons.Power.IsJustRead = false;
                         SelectedDevice.Module.Pons.CurrNegativeLim.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentNegativeLimitMin);
                         SelectedDevice.Module.Pons.CurrNegativeLim.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentNegativeLimitMax);

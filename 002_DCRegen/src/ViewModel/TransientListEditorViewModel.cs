@@ -6,7 +6,6 @@ using DCRegen.Utility;
 using DCRegen.Views.SubViews;
 using DeviceCommunication.Logging;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -39,12 +38,10 @@ namespace DCRegen.ViewModel
         }
 
         /// <summary>
-        /// One step of the list. Type names the kind of step for the operator and is not sent.
+        /// One step of the list.
         /// </summary>
         public class TransientListPoint : ObservableObject
         {
-            private TransientType _type;
-            public TransientType Type { get => _type; set => SetProperty(ref _type, value); }
             private double _voltage;
             public double Voltage { get => _voltage; set => SetProperty(ref _voltage, value); }
             private double _voltageSlew;
@@ -60,7 +57,6 @@ namespace DCRegen.ViewModel
         }
 
         public ObservableCollection<TransientListPoint> TransientPoints { get; set; }
-        public List<TransientType> TransientTypes { get; set; }
 
         private TransientListPoint _selectedPoint;
         public TransientListPoint SelectedPoint
@@ -120,7 +116,6 @@ namespace DCRegen.ViewModel
         {
             SelectedDevice = Device;
             TransientPoints = new ObservableCollection<TransientListPoint>();
-            TransientTypes = Enum.GetValues(typeof(TransientType)).Cast<TransientType>().ToList();
             ListCount = 1;
 
             readSettingsworker.DoWork += ReadSettingsworker_DoWork;
@@ -425,7 +420,6 @@ namespace DCRegen.ViewModel
             TransientListPoint previous = index > 0 ? TransientPoints[index - 1] : null;
             var point = new TransientListPoint
             {
-                Type = previous?.Type ?? TransientType.VoltageStep,
                 Voltage = previous?.Voltage ?? 0,
                 VoltageSlew = previous?.VoltageSlew ?? 0,
                 Current = previous?.Current ?? 0,

@@ -92,13 +92,10 @@ namespace DeviceCommunication.DeviceDescription.Entities
 
         public string Name { get; set; }
 
-        public string Symbol { get; set; }
-
         internal void ReadXml(XElement element)
         {
             ID = (string)element.Attribute("NameID");
             Name = (string)element.Attribute("Name");
-            Symbol = (string)element.Attribute("Symbol");
         }
     }
 
@@ -171,14 +168,11 @@ namespace DeviceCommunication.DeviceDescription.Entities
 
         public string ScpiQueryCommand { get; set; }
 
-        public string ScpiSetCommand { get; set; }
-
         internal void ReadXml(XElement element)
         {
             Category = (string)element.Attribute("Category");
             CanbeReadFromDevice = (bool?)element.Attribute("CanbeReadFromDevice") ?? false;
             ScpiQueryCommand = (string)element.Attribute("ScpiQueryCommand");
-            ScpiSetCommand = (string)element.Attribute("ScpiSetCommand");
         }
     }
 }
