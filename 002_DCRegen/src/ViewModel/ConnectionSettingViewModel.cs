@@ -45,6 +45,7 @@ namespace DCRegen.ViewModel
         public SimulationConnectionSettings SimulationConnectionSettings { get; set; }
         public RelayCommand UpdateValueCommand { get; set; }
         public RelayCommand StopReconnectingCommand { get; set; }
+        public RelayCommand ApplySelectedModelCommand { get; set; }
         public ObservableCollection<object> PossibleConnections { get; set; }
         public object SelectedConnection
         {
@@ -69,6 +70,21 @@ namespace DCRegen.ViewModel
 
         bool isSimulationMode = true;
 
+        /// <summary>
+        /// Whether the chosen model may be applied; off while a ramp runs
+        /// (ApplySelectedDeviceEnableMessageItem).
+        /// </summary>
+        public bool IsApplyModelEnable
+        {
+            get => isApplyModelEnable; set
+            {
+                isApplyModelEnable = value;
+                OnPropertyChanged("IsApplyModelEnable");
+            }
+        }
+
+        bool isApplyModelEnable = true;
+
         BackgroundWorker GetSystemModeSettings = new BackgroundWorker();
         #endregion
         public ConnectionSettingViewModel(DeviceModel Device)
@@ -90,9 +106,14 @@ namespace DCRegen.ViewModel
 
             UpdateValueCommand = new RelayCommand(OnUpdateValue);
             StopReconnectingCommand = new RelayCommand(OnStopReconnectCommand);
+            ApplySelectedModelCommand = new RelayCommand(OnApplySelectedModelCommand);
             WeakReferenceMessenger.Default.Register<ApplySelectedModelMessageItem>(this, (ob, item) =>
             {
                 ApplySelectedModel(item);
+            });
+            WeakReferenceMessenger.Default.Register<ApplySelectedDeviceEnableMessageItem>(this, (ob, item) =>
+            {
+                IsApplyModelEnable = item.IsApplyModelEnable;
             });
             // Defaults are set before the saved values are read, so any saved field that is empty
             // or missing keeps these values.
@@ -251,6 +272,16 @@ namespace DCRegen.ViewModel
             SelectedDevice.CanReconnect = false;
         }
 
+        /// <summary>
+        /// Sends the model chosen in the list for this device; ApplySelectedModel switches the
+        /// demo device to it.
+        /// </summary>
+        private void OnApplySelectedModelCommand()
+        {
+            if (SimulationConnectionSettings.SelectedDeviceModel != null)
+                WeakReferenceMessenger.Default.Send(new ApplySelectedModelMessageItem { DeviceModel = SimulationConnectionSettings.SelectedDeviceModel, DeviceNumber = SelectedDevice.DeviceNo });
+        }
+
         private void GetSystemModeSettings_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Runs after the refresh finishes and clears the loading state that DoWork raised.
@@ -319,11 +350,11 @@ namespace DCRegen.ViewModel
             if (SelectedDevice.DeviceNo == message.DeviceNumber)
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    // The model is set first because the model info and simulated parameters below
-                    // are read from the service after the change.
+                    // The model is set first because the simulated parameters below are read from
+                    // the service after the change; the model info is the chosen model's.
                     SelectedDevice.CommunicationService.SetPowerSeriesModel(message.DeviceModel);
 
-                    DeviceIdentificationInfo device = DeviceCommunication.DeviceConfigurationService.DeviceDescriptionController.GetModelInfo();
+                    DeviceIdentificationInfo device = message.DeviceModel.ToDeviceIndetificationInfo();
                     SelectedDevice.DeviceParam = SelectedDevice.CommunicationService.communication.GetSimParameters();
                     SelectedDevice.DeviceInfo.Model = device.Model;
                     SelectedDevice.DeviceInfo.ModelID = device.ModelID;

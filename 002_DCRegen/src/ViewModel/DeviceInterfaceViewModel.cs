@@ -1032,7 +1032,7 @@ namespace DCRegen.ViewModel
 					}
 					else
 					{
-						RadWindow.Alert(new DialogParameters
+						Application.Current.Dispatcher.Invoke(() => RadWindow.Alert(new DialogParameters
 						{
 							Content =
 								"There is an issue in Connecting the device " +
@@ -1043,7 +1043,7 @@ namespace DCRegen.ViewModel
 								Environment.NewLine +
 								"Please Check the connection.", 
 							Owner = Application.Current.MainWindow
-						});
+						}));
 						WeakReferenceMessenger.Default.Send(new MessageItem
 						{
 							MessageType = MessageType.Information,
@@ -1078,7 +1078,7 @@ namespace DCRegen.ViewModel
 					}
 					else
 					{
-						RadWindow.Alert(new DialogParameters
+						Application.Current.Dispatcher.Invoke(() => RadWindow.Alert(new DialogParameters
 						{
 							Content =
 								"There is an issue in Connecting the device " +
@@ -1089,7 +1089,7 @@ namespace DCRegen.ViewModel
 								Environment.NewLine +
 								"Please Check the connection.",
 							Owner = Application.Current.MainWindow
-						});
+						}));
 						WeakReferenceMessenger.Default.Send(new MessageItem
 						{
 							MessageType = MessageType.Information,
@@ -1122,7 +1122,7 @@ namespace DCRegen.ViewModel
 					}
 					else
 					{
-						RadWindow.Alert(new DialogParameters
+						Application.Current.Dispatcher.Invoke(() => RadWindow.Alert(new DialogParameters
 						{
 							Content =
 								"There is an issue in Connecting the device " +
@@ -1133,7 +1133,7 @@ namespace DCRegen.ViewModel
 								Environment.NewLine +
 								"Please Check the connection.", 
 							Owner = Application.Current.MainWindow
-						});
+						}));
 						WeakReferenceMessenger.Default.Send(new MessageItem
 						{
 							MessageType = MessageType.Information,

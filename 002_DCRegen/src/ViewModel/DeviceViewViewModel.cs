@@ -956,6 +956,10 @@ namespace DCRegen.ViewModel
 
         public MPPTMeasurementView MPPTMeasurementView { get; set; }
         /// <summary>
+        /// The EN50530 MPPT Test button is offered once the PV read has built the MPPT view.
+        /// </summary>
+        public bool IsMPPTTestViewAvailable => MPPTMeasurementView != null;
+        /// <summary>
         /// The MPPT view is created only for a message carrying this device's number, and only
         /// until its tab exists. After that the tab keeps the instance it was built with. Creation
         /// is put on the dispatcher because a WPF control must be built on the UI thread.
@@ -968,14 +972,14 @@ namespace DCRegen.ViewModel
                 {
                     MPPTMeasurementView = new MPPTMeasurementView();
                     MPPTMeasurementView.SetDataContext(Device.Device);
+                    RaisePropertyChanged("IsMPPTTestViewAvailable");
                 });
             }
         }
 
         /// <summary>
-        /// The tab takes whatever MPPTMeasurementView holds when first built. If no
-        /// CreateMPPTInstance message for this device has arrived yet, the tab's view is null and
-        /// stays cached that way.
+        /// The tab takes whatever MPPTMeasurementView holds when first built. The button is
+        /// offered only once a CreateMPPTInstance message for this device has built that view.
         /// </summary>
         public void OnShowMPPTTestViewCommnand()
         {

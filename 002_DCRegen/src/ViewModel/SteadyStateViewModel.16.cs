@@ -488,6 +488,9 @@ namespace DCRegen.ViewModel
         {
             if (DeviceViewdialog == null)
             {
+                //for Device pop status in mainview page
+                // Set first: the main window lets go of the view before this window takes it.
+                SelectedDevice.DevicePopUp = true;
                 DeviceViewdialog = new Views.ContentControl(userControl);
                 // The Closed handler clears the reference so the window can be opened again.
                 DeviceViewdialog.Closed += Dialog_Closed;
@@ -496,8 +499,6 @@ namespace DCRegen.ViewModel
                 DeviceViewdialog.MinHeight = 600;
                 DeviceViewdialog.MinWidth = 1080;
 
-                //for Device pop status in mainview page
-                SelectedDevice.DevicePopUp = true;
                 DeviceViewdialog.Title = "Device " + SelectedDevice.DeviceNo.ToString() + " :: " + SelectedDevice.Module.OperatingMode.Name + " Settings";
                 DeviceViewdialog.Show();
             }
@@ -506,8 +507,10 @@ namespace DCRegen.ViewModel
         private void Dialog_Closed(object sender, EventArgs e)
         {
             // Cleared on every close, whether the user closed the window or ClearOpenedWindows
-            // did, so the next command creates a new window.
+            // did, so the next command creates a new window and the main window hosts the
+            // device view again.
             DeviceViewdialog = null;
+            SelectedDevice.DevicePopUp = false;
         }
         private void ClearOpenedWindows(CloseAllDialogs item)
         {
