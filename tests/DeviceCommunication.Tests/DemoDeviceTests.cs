@@ -104,6 +104,21 @@ public class DemoDeviceTests
     }
 
     [Fact]
+    public void TheCurveCatalogueOffersACurveAndTheMinimumCurrentsAreMinusTheRating()
+    {
+        var service = StartDemoDevice();
+
+        string curve = service.Read("pvs1:sln:curv3?").DeviceValue;
+        Assert.DoesNotContain("no snl curves found", curve.ToLowerInvariant());
+        service.Write("pv1:sim:sln:curv:sel " + curve);
+        Assert.Equal(curve, service.Read("pv1:sim:sln:curv:sel?").DeviceValue, ignoreCase: true);
+
+        string rating = service.Read("sour1:curr:max?").DeviceValue;
+        Assert.Equal("-" + rating, service.Read("sour1:curr:min?").DeviceValue);
+        Assert.Equal("-" + rating, service.Read("pons1:curr:hard:lim? min").DeviceValue);
+    }
+
+    [Fact]
     public void ProgrammingTypeSetsTheFoldMode()
     {
         var service = StartDemoDevice();

@@ -556,9 +556,9 @@ namespace DCRegen.ViewModel
                                     }
                                 }
 
-                                // The demo list gets the new name added by hand, off the
+                                // The demo list gets the new name added by hand, on the
                                 // dispatcher thread, even if the reply already listed it.
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.Add(SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText.Trim());
+                                Application.Current.Dispatcher.Invoke(() => SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.Add(SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText.Trim()));
 
                                 // The new profile is selected by exact name, ignoring case.
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.Name = SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.FirstOrDefault(x => x.ToLowerInvariant() == SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText.Trim().ToLowerInvariant());

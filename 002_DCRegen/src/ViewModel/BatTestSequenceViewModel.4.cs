@@ -555,9 +555,23 @@ namespace DCRegen.ViewModel
             }
         }
 
+        /// <summary>
+        /// Deletes every profile of the current mode from the device, then reads that mode's
+        /// catalog again.
+        /// </summary>
         private void OnDeleteAllProfileCommand()
         {
+            try
+            {
+                bool isCharge = SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.ModeEnum == BatteryTestOperatingModeEnum.Charge;
+                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(isCharge ? CommandNames.BatteryChargeProfileDeleteAll : CommandNames.BatteryDischarProfileDeleteAll, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress));
 
+                getBatteryModeData();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(Logger.LogSeverity.Error, ex.Message);
+            }
         }
         #endregion  OnDeleteProfileCommand/OnCancelDeleteProfileCommand/OnConfirmationDeleteProfileFromDevice
 

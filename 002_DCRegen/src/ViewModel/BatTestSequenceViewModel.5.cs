@@ -99,9 +99,9 @@ namespace DCRegen.ViewModel
                                 if (SelectedDevice.isDemoDevice)
                                 {
                                     // In demo mode the catalog is not read back. The typed name is
-                                    // appended locally, and the first entry containing it,
-                                    // ignoring case, becomes the selected profile.
-                                    SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog.Add(SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText);
+                                    // appended locally on the UI thread, and the first entry
+                                    // containing it, ignoring case, becomes the selected profile.
+                                    System.Windows.Application.Current.Dispatcher.Invoke(() => SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog.Add(SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText));
                                     SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText.ToLowerInvariant()));
                                 }
                                 else
@@ -168,14 +168,14 @@ namespace DCRegen.ViewModel
                                 // Every current catalog entry is appended to ProfileCollection
                                 // tagged "Charge". Nothing is removed first, so repeated creates
                                 // add the same names again.
-                                SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog.ForEach(x =>
+                                System.Windows.Application.Current.Dispatcher.Invoke(() => SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog.ForEach(x =>
                                 {
                                     SelectedDevice.Module.BatteryTestDeviceModel.ProfileCollection.Add(new ProfileList
                                     {
                                         ProfileName = x,
                                         ProfileType = "Charge"
                                     });
-                                });
+                                }));
                                 LoadChargeProfileDataPoints();
                                 // The input box is cleared only after the profile has been added
                                 // and read back.
@@ -187,7 +187,7 @@ namespace DCRegen.ViewModel
                                 // the discharge catalog.
                                 if (SelectedDevice.isDemoDevice)
                                 {
-                                    SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog.Add(SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText);
+                                    System.Windows.Application.Current.Dispatcher.Invoke(() => SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog.Add(SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText));
                                     SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText.ToLowerInvariant()));
                                 }
                                 else
@@ -242,14 +242,14 @@ namespace DCRegen.ViewModel
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;
                                 // Discharge catalog entries are appended with the type
                                 // "Discharge", without clearing earlier entries.
-                                SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog.ForEach(x =>
+                                System.Windows.Application.Current.Dispatcher.Invoke(() => SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog.ForEach(x =>
                                 {
                                     SelectedDevice.Module.BatteryTestDeviceModel.ProfileCollection.Add(new ProfileList
                                     {
                                         ProfileName = x,
                                         ProfileType = "Discharge"
                                     });
-                                });
+                                }));
                                 LoadDischarProfileDataPoints();
                                 SelectedDevice.Module.BatteryTestDeviceModel.NewProfileText = string.Empty;
                             }

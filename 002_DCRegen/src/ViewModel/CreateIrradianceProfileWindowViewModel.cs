@@ -1190,10 +1190,13 @@ namespace DCRegen.ViewModel
         }
 
         /// <summary>
-        /// Locks the name to the device's currently selected irradiance profile.
+        /// Selects the "Add To Existing Profile" mode, as its radio button does, and locks the
+        /// name to the device's currently selected irradiance profile.
         /// </summary>
         private void OnUpdateProfile()
         {
+            ProfileWritingModes[0].IsChecked = false;
+            ProfileWritingModes[1].IsChecked = true;
             CanEditProfileName = false;
             ProfileName = SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name;
         }

@@ -661,7 +661,7 @@ namespace DCRegen.ViewModel
         /// <summary>
         /// Transfers the selected user-defined curve to the device: the curve is written to its
         /// file, the TFTP server is started on the user-defined curve folder, and the device is
-        /// told the file name to fetch.
+        /// told the file name to fetch. A demo device, which cannot fetch, is sent the points.
         /// </summary>
         private void OnSaveUserdefinedCurveCommand()
         {
@@ -678,7 +678,8 @@ namespace DCRegen.ViewModel
                     WriteUDCurveDataToTextFile(UDCpath);
                     if (SelectedDevice.IsDemoDevice)
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimUserDefinedCurveSave, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + newFileName);
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimUserdefinedCurveVoltageData, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + string.Join(",", SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Select(x => x.Voltage.ToString(System.Globalization.CultureInfo.InvariantCulture))));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimUserdefinedCurveCurrentData, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + string.Join(",", SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Select(x => x.Current.ToString(System.Globalization.CultureInfo.InvariantCulture))));
                     }
                     else
                     {

@@ -87,7 +87,7 @@ namespace DCRegen.ViewModel
                         }
 
                         SelectedDevice.Module.PVSIMDeviceModel.AvailableCurveList.Clear();
-                        foreach (var curve in curves.Where(x => !string.IsNullOrWhiteSpace(x)))
+                        foreach (var curve in curves.Where(x => !string.IsNullOrWhiteSpace(x) && x.Trim().ToUpperInvariant() != "NO SNL CURVES FOUND"))
                         {
                             SelectedDevice.Module.PVSIMDeviceModel.AvailableCurveList.Add(curve.Trim());
                         }
