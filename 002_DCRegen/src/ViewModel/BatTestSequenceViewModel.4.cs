@@ -557,7 +557,7 @@ namespace DCRegen.ViewModel
 
         /// <summary>
         /// Deletes every profile of the current mode from the device, then reads that mode's
-        /// catalog again.
+        /// catalog again (a demo device's list is emptied here).
         /// </summary>
         private void OnDeleteAllProfileCommand()
         {
@@ -565,6 +565,11 @@ namespace DCRegen.ViewModel
             {
                 bool isCharge = SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.ModeEnum == BatteryTestOperatingModeEnum.Charge;
                 SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(isCharge ? CommandNames.BatteryChargeProfileDeleteAll : CommandNames.BatteryDischarProfileDeleteAll, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress));
+                if (SelectedDevice.IsDemoDevice)
+                {
+                    // As for a single delete, a demo device's list is emptied locally.
+                    (isCharge ? SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog : SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog).Clear();
+                }
 
                 getBatteryModeData();
             }
