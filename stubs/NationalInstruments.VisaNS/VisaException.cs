@@ -8,8 +8,6 @@ namespace NationalInstruments.VisaNS
     /// </summary>
     public class VisaException : Exception
     {
-        /// <summary>VI_ERROR_SYSTEM_ERROR</summary>
-        internal const int SystemError = -1073807360;
         /// <summary>VI_ERROR_INV_OBJECT: the session is closed.</summary>
         internal const int InvalidObject = -1073807346;
         /// <summary>VI_ERROR_RSRC_NFOUND: no such resource, or nothing answers there.</summary>

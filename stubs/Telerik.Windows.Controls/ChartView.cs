@@ -104,10 +104,6 @@ namespace Telerik.Windows.Controls.ChartView
         public PropertyNameDataPointBinding(string propertyName) => PropertyName = propertyName;
 
         public string? PropertyName { get; set; }
-
-        /// <summary>The named property's value on the item, or null.</summary>
-        public object? GetValue(object? item)
-            => item == null || PropertyName == null ? null : item.GetType().GetProperty(PropertyName)?.GetValue(item);
     }
 
     public class PropertyNameDataPointBindingConverter : TypeConverter

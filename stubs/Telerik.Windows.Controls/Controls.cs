@@ -1,9 +1,12 @@
-// Stand-in for Telerik UI for WPF, which no registry serves here: the basic Rad* controls the program uses, each a thin subclass of the nearest WPF control with no rendering of its own.
+// Stand-in for Telerik UI for WPF, which no registry serves here: the basic Rad* controls the program uses, each a thin subclass of the nearest WPF control, shown by that control's own template.
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace Telerik.Windows
@@ -106,7 +109,10 @@ namespace Telerik.Windows.Controls
 
     public class RadButton : Button { }
 
-    /// <summary>A button with drop-down content that opens in a popup when clicked.</summary>
+    /// <summary>
+    /// A button that opens its DropDownContent in a popup below it when clicked. The popup takes the
+    /// button's DataContext and closes when IsOpen is set false or the user clicks elsewhere.
+    /// </summary>
     public class RadDropDownButton : Button
     {
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(
@@ -114,7 +120,17 @@ namespace Telerik.Windows.Controls
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public static readonly DependencyProperty DropDownContentProperty = DependencyProperty.Register(
-            nameof(DropDownContent), typeof(object), typeof(RadDropDownButton), new PropertyMetadata(null));
+            nameof(DropDownContent), typeof(object), typeof(RadDropDownButton),
+            new PropertyMetadata(null, (d, e) => ((RadDropDownButton)d).popup.Child = e.NewValue as UIElement));
+
+        private readonly Popup popup;
+
+        public RadDropDownButton()
+        {
+            popup = new Popup { PlacementTarget = this, StaysOpen = false };
+            popup.SetBinding(Popup.IsOpenProperty, new Binding(nameof(IsOpen)) { Source = this, Mode = BindingMode.TwoWay });
+            popup.SetBinding(DataContextProperty, new Binding(nameof(DataContext)) { Source = this });
+        }
 
         public bool IsOpen
         {
@@ -154,32 +170,29 @@ namespace Telerik.Windows.Controls
         protected virtual void OnSelectedColorChanged() => SelectedColorChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>Old and new value of a RadNumericUpDown change.</summary>
+    /// <summary>Arguments of RadNumericUpDown.ValueChanged; the handlers read nothing from them.</summary>
     public class RadRangeBaseValueChangedEventArgs : RadRoutedEventArgs
     {
-        public RadRangeBaseValueChangedEventArgs(RoutedEvent routedEvent, object source, double? oldValue, double? newValue)
-            : base(routedEvent, source)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public double? OldValue { get; }
-        public double? NewValue { get; }
+        public RadRangeBaseValueChangedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
     }
 
     /// <summary>
-    /// A numeric entry box reduced to its value, range and format settings and its ValueChanged
-    /// event, raised whenever Value changes.
+    /// A numeric entry box: a TextBox showing Value, which takes the number typed when Enter is
+    /// pressed or focus leaves (text that is not a number puts the old value back). ValueChanged is
+    /// raised whenever Value changes.
     /// </summary>
-    public class RadNumericUpDown : Control
+    public class RadNumericUpDown : TextBox
     {
         public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
             "ValueChanged", RoutingStrategy.Bubble, typeof(EventHandler<RadRangeBaseValueChangedEventArgs>), typeof(RadNumericUpDown));
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             nameof(Value), typeof(double?), typeof(RadNumericUpDown),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                (d, e) => ((RadNumericUpDown)d).RaiseEvent(new RadRangeBaseValueChangedEventArgs(ValueChangedEvent, d, (double?)e.OldValue, (double?)e.NewValue))));
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) =>
+            {
+                var box = (RadNumericUpDown)d;
+                box.Text = Convert.ToString(e.NewValue, CultureInfo.CurrentCulture);
+                box.RaiseEvent(new RadRangeBaseValueChangedEventArgs(ValueChangedEvent, d));
+            }));
 
         public double? Value { get => (double?)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
 
@@ -187,6 +200,25 @@ namespace Telerik.Windows.Controls
         {
             add => AddHandler(ValueChangedEvent, value);
             remove => RemoveHandler(ValueChangedEvent, value);
+        }
+
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            base.OnPreviewKeyDown(e);
+            if (e.Key == Key.Enter) TakeText();
+        }
+
+        protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            base.OnLostKeyboardFocus(e);
+            TakeText();
+        }
+
+        /// <summary>Sets Value from the text when it is a number, and shows Value again.</summary>
+        private void TakeText()
+        {
+            if (double.TryParse(Text, NumberStyles.Float, CultureInfo.CurrentCulture, out double number)) Value = number;
+            Text = Convert.ToString(Value, CultureInfo.CurrentCulture);
         }
     }
 }

@@ -1,75 +1,59 @@
-// Stand-in for Telerik UI for WPF, which no registry serves here: RadGridView and its columns and event arguments, as a selector over its items with no rendering of its own.
+// Stand-in for Telerik UI for WPF, which no registry serves here: RadGridView and its columns and event arguments, as a WPF DataGrid showing one DataGrid column per grid column.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Telerik.Windows.Controls.GridView;
 
 namespace Telerik.Windows.Controls
 {
-    /// <summary>Items added to and removed from a RadGridView selection.</summary>
+    /// <summary>Arguments of RadGridView.SelectionChanged; the handlers read the grid's selection itself.</summary>
     public class SelectionChangeEventArgs : RadRoutedEventArgs
     {
-        public SelectionChangeEventArgs(RoutedEvent routedEvent, IList<object> addedItems, IList<object> removedItems)
-            : base(routedEvent)
-        {
-            AddedItems = addedItems;
-            RemovedItems = removedItems;
-        }
-
-        public IList<object> AddedItems { get; }
-        public IList<object> RemovedItems { get; }
+        public SelectionChangeEventArgs(RoutedEvent routedEvent) : base(routedEvent) { }
     }
 
-    /// <summary>The grid's current cell: the row item and the column.</summary>
+    /// <summary>The grid's current cell: its row item.</summary>
     public class GridViewCellInfo
     {
-        public GridViewCellInfo(object? item, GridViewColumn? column)
-        {
-            Item = item;
-            Column = column;
-        }
+        public GridViewCellInfo(object? item) => Item = item;
 
         public object? Item { get; }
-        public GridViewColumn? Column { get; }
     }
 
-    /// <summary>A grid column: header, cell template and a unique name. Not a visual.</summary>
+    /// <summary>A grid column showing its CellTemplate, whose own controls edit the row. Not a visual: the grid shows it as a DataGrid column.</summary>
     public class GridViewColumn : FrameworkContentElement
     {
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(
             nameof(Header), typeof(object), typeof(GridViewColumn), new PropertyMetadata(null));
         public static readonly DependencyProperty CellTemplateProperty = DependencyProperty.Register(
             nameof(CellTemplate), typeof(DataTemplate), typeof(GridViewColumn), new PropertyMetadata(null));
-        public static readonly DependencyProperty UniqueNameProperty = DependencyProperty.Register(
-            nameof(UniqueName), typeof(string), typeof(GridViewColumn), new PropertyMetadata(string.Empty));
 
         public object? Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public DataTemplate? CellTemplate { get => (DataTemplate?)GetValue(CellTemplateProperty); set => SetValue(CellTemplateProperty, value); }
-        public virtual string UniqueName { get => (string)GetValue(UniqueNameProperty); set => SetValue(UniqueNameProperty, value); }
+        public virtual string UniqueName => string.Empty;
+
+        /// <summary>The DataGrid column that shows this column: the template's cells are not put in edit mode.</summary>
+        internal virtual DataGridColumn ToDataGridColumn()
+            => new DataGridTemplateColumn { Header = Header, CellTemplate = CellTemplate, IsReadOnly = true };
     }
 
-    /// <summary>A column showing the member named by DataMemberBinding; its UniqueName defaults to that member's path.</summary>
+    /// <summary>A column showing the member named by DataMemberBinding as text, edited in a text box; its UniqueName is that member's path.</summary>
     public class GridViewDataColumn : GridViewColumn
     {
         public Binding? DataMemberBinding { get; set; }
 
-        public override string UniqueName
-        {
-            get
-            {
-                string name = base.UniqueName;
-                return string.IsNullOrEmpty(name) ? DataMemberBinding?.Path?.Path ?? string.Empty : name;
-            }
-            set => base.UniqueName = value;
-        }
+        public override string UniqueName => DataMemberBinding?.Path?.Path ?? string.Empty;
+
+        internal override DataGridColumn ToDataGridColumn()
+            => CellTemplate != null || DataMemberBinding == null
+                ? base.ToDataGridColumn()
+                : new DataGridTextColumn { Header = Header, Binding = DataMemberBinding };
     }
 
     public class GridViewColumnCollection : ObservableCollection<GridViewColumn> { }
@@ -107,19 +91,15 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>
-    /// A data grid reduced to its data side: items, selection, current item and column definitions.
-    /// It raises SelectionChanged (with SelectionChangeEventArgs), DataLoaded once after its data
-    /// changes, and PropertyChanged for its selection, current item and items source.
+    /// A DataGrid showing one column per GridViewColumn (in Columns), with single-row selection
+    /// unless SelectionMode says Extended, and no new-item row. A text cell can be edited unless its
+    /// member is read-only; committing it raises CellValidating, and an invalid value keeps the cell
+    /// in edit mode with the error message as tooltip. It raises SelectionChanged (with
+    /// SelectionChangeEventArgs), DataLoaded once after its data changes, and PropertyChanged for
+    /// its selection, current item and items source.
     /// </summary>
-    public class RadGridView : MultiSelector, INotifyPropertyChanged
+    public class RadGridView : DataGrid, INotifyPropertyChanged
     {
-        public static readonly DependencyProperty AutoGenerateColumnsProperty = DependencyProperty.Register(
-            nameof(AutoGenerateColumns), typeof(bool), typeof(RadGridView), new PropertyMetadata(true));
-        public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register(
-            nameof(SelectionMode), typeof(SelectionMode), typeof(RadGridView),
-            new PropertyMetadata(SelectionMode.Single, (d, e) => ((RadGridView)d).CanSelectMultipleItems = (SelectionMode)e.NewValue != SelectionMode.Single));
-        public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register(
-            nameof(CurrentItem), typeof(object), typeof(RadGridView), new PropertyMetadata(null));
         public static new readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent(
             "SelectionChanged", RoutingStrategy.Bubble, typeof(EventHandler<SelectionChangeEventArgs>), typeof(RadGridView));
 
@@ -128,17 +108,20 @@ namespace Telerik.Windows.Controls
 
         public RadGridView()
         {
+            SelectionMode = DataGridSelectionMode.Single;
+            CanUserAddRows = false;
             Columns = new GridViewColumnCollection();
+            Columns.CollectionChanged += (_, _) =>
+            {
+                base.Columns.Clear();
+                foreach (GridViewColumn column in Columns) base.Columns.Add(column.ToDataGridColumn());
+            };
         }
 
-        public GridViewColumnCollection Columns { get; }
-
-        public bool AutoGenerateColumns { get => (bool)GetValue(AutoGenerateColumnsProperty); set => SetValue(AutoGenerateColumnsProperty, value); }
-        public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
-        public object? CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
+        public new GridViewColumnCollection Columns { get; }
 
         /// <summary>The current item, with no particular column.</summary>
-        public GridViewCellInfo CurrentCellInfo => new GridViewCellInfo(CurrentItem, null);
+        public GridViewCellInfo CurrentCellInfo => new GridViewCellInfo(CurrentItem);
 
         /// <summary>The grid's items, with a public CollectionChanged.</summary>
         public new DataItemCollection Items => items ??= new DataItemCollection(base.Items);
@@ -153,24 +136,36 @@ namespace Telerik.Windows.Controls
         public event EventHandler<GridViewCellValidatingEventArgs>? CellValidating;
         public event PropertyChangedEventHandler? PropertyChanged;
 
-        /// <summary>Brings the row at the index into view (nothing to scroll in the stand-in).</summary>
-        public void ScrollIndexIntoView(int index) { }
+        /// <summary>Brings the row at the index into view.</summary>
+        public void ScrollIndexIntoView(int index)
+        {
+            if (index >= 0 && index < base.Items.Count) ScrollIntoView(base.Items[index]);
+        }
 
-        /// <summary>Brings the row of the item into view (nothing to scroll in the stand-in).</summary>
-        public void ScrollIntoView(object item) { }
+        /// <summary>A text cell opens for editing only when its row's member can be written.</summary>
+        protected override void OnBeginningEdit(DataGridBeginningEditEventArgs e)
+        {
+            if (e.Column is DataGridTextColumn { Binding: Binding binding })
+                e.Cancel |= TypeDescriptor.GetProperties(e.Row.Item).Find(binding.Path.Path, false)?.IsReadOnly != false;
+            base.OnBeginningEdit(e);
+        }
 
-        /// <summary>Raises CellValidating; editors (none in the stand-in) would call this.</summary>
-        protected virtual void OnCellValidating(GridViewCellValidatingEventArgs e) => CellValidating?.Invoke(this, e);
+        /// <summary>Raises CellValidating for a committed text cell; an invalid value cancels the commit.</summary>
+        protected override void OnCellEditEnding(DataGridCellEditEndingEventArgs e)
+        {
+            base.OnCellEditEnding(e);
+            if (e.Cancel || e.EditAction != DataGridEditAction.Commit || e.EditingElement is not TextBox editor) return;
+            var args = new GridViewCellValidatingEventArgs(new GridViewCell(Columns[base.Columns.IndexOf(e.Column)]), editor.Text);
+            CellValidating?.Invoke(this, args);
+            e.Cancel = !args.IsValid;
+            editor.ToolTip = args.IsValid ? null : args.ErrorMessage;
+        }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
             CurrentItem = SelectedItem;
-            var added = new List<object>();
-            var removed = new List<object>();
-            foreach (object item in e.AddedItems) added.Add(item);
-            foreach (object item in e.RemovedItems) removed.Add(item);
-            RaiseEvent(new SelectionChangeEventArgs(SelectionChangedEvent, added, removed));
+            RaiseEvent(new SelectionChangeEventArgs(SelectionChangedEvent));
         }
 
         protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
@@ -208,32 +203,25 @@ namespace Telerik.Windows.Controls
 
 namespace Telerik.Windows.Controls.GridView
 {
-    /// <summary>A cell being edited: its column and row item.</summary>
+    /// <summary>The cell being validated: its column.</summary>
     public class GridViewCell
     {
-        public GridViewCell(GridViewColumn column, object? dataItem)
-        {
-            Column = column;
-            DataItem = dataItem;
-        }
+        public GridViewCell(GridViewColumn column) => Column = column;
 
         public GridViewColumn Column { get; }
-        public object? DataItem { get; }
     }
 
-    /// <summary>Arguments of RadGridView.CellValidating: set IsValid false (and ErrorMessage) to reject NewValue.</summary>
+    /// <summary>Arguments of RadGridView.CellValidating: set IsValid false (and ErrorMessage) to reject NewValue, the text entered.</summary>
     public class GridViewCellValidatingEventArgs : EventArgs
     {
-        public GridViewCellValidatingEventArgs(GridViewCell cell, object? oldValue, object? newValue)
+        public GridViewCellValidatingEventArgs(GridViewCell cell, object? newValue)
         {
             Cell = cell;
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
         public GridViewCell Cell { get; }
-        public object? OldValue { get; }
-        public object? NewValue { get; set; }
+        public object? NewValue { get; }
         public bool IsValid { get; set; } = true;
         public string? ErrorMessage { get; set; }
     }

@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 namespace Telerik.Windows.Controls
 {
     /// <summary>Base view model: raises INotifyPropertyChanged by name or by a property expression.</summary>
-    public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
+    public abstract class ViewModelBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler? PropertyChanged;
 
@@ -25,14 +25,6 @@ namespace Telerik.Windows.Controls
 
         /// <summary>Same as <see cref="OnPropertyChanged(string)"/>.</summary>
         public void RaisePropertyChanged(string propertyName) => OnPropertyChanged(propertyName);
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing) { }
     }
 }
 
@@ -45,8 +37,5 @@ namespace Telerik.Windows.Core
 
         protected virtual void OnPropertyChanged(string propertyName)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanged(PropertyChangedEventArgs args)
-            => PropertyChanged?.Invoke(this, args);
     }
 }

@@ -8,27 +8,15 @@ namespace Tftp.Net
 {
     /// <summary>
     /// A TFTP server (RFC 1350, octet mode; netascii is served as octet). It listens on UDP port 69
-    /// (or the given port) of every IPv4 address once started, and raises OnReadRequest or
-    /// OnWriteRequest for each request; each transfer then runs on its own UDP port.
+    /// of every IPv4 address once started, and raises OnReadRequest or OnWriteRequest for each
+    /// request; each transfer then runs on its own UDP port.
     /// </summary>
-    public class TftpServer : IDisposable
+    public class TftpServer
     {
         public const int DefaultServerPort = 69;
 
-        private readonly int port;
         private readonly object sync = new object();
         private UdpClient socket;
-        private bool disposed;
-
-        public TftpServer()
-            : this(DefaultServerPort)
-        {
-        }
-
-        public TftpServer(int port)
-        {
-            this.port = port;
-        }
 
         public event TftpServerEventHandler OnReadRequest;
 
@@ -42,32 +30,13 @@ namespace Tftp.Net
         {
             lock (sync)
             {
-                if (disposed)
-                {
-                    throw new ObjectDisposedException(nameof(TftpServer));
-                }
                 if (socket != null)
                 {
                     return;
                 }
-                socket = new UdpClient(new IPEndPoint(IPAddress.Any, port));
-                Thread listener = new Thread(Listen) { IsBackground = true, Name = "TftpServer:" + port };
+                socket = new UdpClient(new IPEndPoint(IPAddress.Any, DefaultServerPort));
+                Thread listener = new Thread(Listen) { IsBackground = true, Name = "TftpServer:" + DefaultServerPort };
                 listener.Start(socket);
-            }
-        }
-
-        /// <summary>
-        /// Stops listening. Transfers already running go on until they end.
-        /// </summary>
-        public void Dispose()
-        {
-            lock (sync)
-            {
-                disposed = true;
-                if (socket != null)
-                {
-                    socket.Dispose();
-                }
             }
         }
 
