@@ -91,7 +91,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>
-    /// A DataGrid showing one column per GridViewColumn (in Columns), with single-row selection
+    /// A DataGrid showing one column per GridViewColumn (in Columns, made when the grid is initialized), with single-row selection
     /// unless SelectionMode says Extended, and no new-item row. A text cell can be edited unless its
     /// member is read-only; committing it raises CellValidating, and an invalid value keeps the cell
     /// in edit mode with the error message as tooltip. It raises SelectionChanged (with
@@ -110,15 +110,16 @@ namespace Telerik.Windows.Controls
         {
             SelectionMode = DataGridSelectionMode.Single;
             CanUserAddRows = false;
-            Columns = new GridViewColumnCollection();
-            Columns.CollectionChanged += (_, _) =>
-            {
-                base.Columns.Clear();
-                foreach (GridViewColumn column in Columns) base.Columns.Add(column.ToDataGridColumn());
-            };
         }
 
-        public new GridViewColumnCollection Columns { get; }
+        public new GridViewColumnCollection Columns { get; } = new GridViewColumnCollection();
+
+        /// <summary>Makes the DataGrid columns once XAML has set every column's properties.</summary>
+        protected override void OnInitialized(EventArgs e)
+        {
+            foreach (GridViewColumn column in Columns) base.Columns.Add(column.ToDataGridColumn());
+            base.OnInitialized(e);
+        }
 
         /// <summary>The current item, with no particular column.</summary>
         public GridViewCellInfo CurrentCellInfo => new GridViewCellInfo(CurrentItem);
