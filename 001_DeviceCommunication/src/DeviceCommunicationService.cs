@@ -193,6 +193,10 @@ namespace DeviceCommunication
                     // One round trip for every setting. The reply is expected as values separated
                     // by ';' in the same order as the query parts, e.g. "1.5;0.2".
                     var res = Read(QueryCommand);
+                    if (!res.IsOperationSuccessful || res.DeviceValue == null)
+                    {
+                        return settings;
+                    }
                     var DataArray = res.DeviceValue.Split(';');
 
                     var CommandArray = QueryCommand.Split(';');
