@@ -1,4 +1,5 @@
 using DeviceCommunication.DeviceDescription.Entities;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -31,16 +32,24 @@ namespace DeviceCommunication.DeviceConfigurationService
 
             if (PowerDevice == null)
             {
-                // Only "MIB" loads a description here, so any other value leaves PowerDevice null
-                // on a first call and the next line throws.
+                // A value naming a known range loads its description; any other value leaves
+                // PowerDevice null and sets no default model.
+                ProductRangeName range;
                 if (defaultRange == "MIB")
                 {
                     PowerDevice = DeviceDescriptionProvider.GetsDeviceDescription(ProductRangeName.MIB);
                 }
+                else if (Enum.TryParse(defaultRange, true, out range))
+                {
+                    PowerDevice = DeviceDescriptionProvider.GetsDeviceDescription(range);
+                }
               
                 // Runs only while no range description was loaded, so a later Initialize never
                 // resets a model chosen afterwards.
-                deviceModel = PowerDevice.DefualtDeviceMode;
+                if (PowerDevice != null)
+                {
+                    deviceModel = PowerDevice.DefualtDeviceMode;
+                }
             }
         }
 
@@ -157,10 +166,16 @@ namespace DeviceCommunication.DeviceConfigurationService
        
 
         /// <summary>
-        /// Ignores productRangeId and returns the models of whichever range was loaded last.
+        /// Returns the models of the given range, or of whichever range was loaded last when
+        /// productRangeId names no known range.
         /// </summary>
         public static List<DeviceModel> GetDeviceModelsByProductRangeID(string productRangeId)
         {
+            ProductRangeName range;
+            if (Enum.TryParse(productRangeId, true, out range))
+            {
+                return DeviceDescriptionProvider.GetsDeviceDescription(range).DeviceModels;
+            }
             return PowerDevice.DeviceModels;
         }
 
