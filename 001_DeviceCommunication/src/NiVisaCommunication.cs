@@ -759,6 +759,14 @@ namespace DeviceCommunication
                     }
                     catch (VisaException)
                     { }
+                    finally
+                    {
+                        if (deviceSession != null)
+                        {
+                            deviceSession.Dispose();
+                            deviceSession = null;
+                        }
+                    }
                 }
 
             }
@@ -768,8 +776,7 @@ namespace DeviceCommunication
             }
             finally
             {
-                // This disposes only the session held in the variable, which is the last one
-                // opened.
+                // This disposes any session still held in the variable.
                 if (deviceSession != null)
                 {
                     deviceSession.Dispose();
@@ -1335,7 +1342,14 @@ namespace DeviceCommunication
                             // session is closed.
                             mbSession.Dispose();
                             mbSession = null;
+                            this.mbSession = null;
                         }
+                    }
+                    else
+                    {
+                        mbSession.Dispose();
+                        mbSession = null;
+                        this.mbSession = null;
                     }
                 }
             }
@@ -1399,6 +1413,11 @@ namespace DeviceCommunication
                             mbSession.Dispose();
                             mbSession = null;
                         }
+                    }
+                    else
+                    {
+                        mbSession.Dispose();
+                        mbSession = null;
                     }
                 }
             }
