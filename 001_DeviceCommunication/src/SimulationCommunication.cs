@@ -93,7 +93,7 @@ namespace DeviceCommunication
                         // instance index and removed, so "sour1:volt?" is looked up as
                         // "sour:volt?". The loop repeats until no digit precedes the first colon,
                         // because only the first colon is checked each pass.
-                        if (dataToRead.Contains(":") && char.IsDigit(dataToRead[dataToRead.IndexOf(':') - 1]))
+                        if (dataToRead.IndexOf(':') > 0 && char.IsDigit(dataToRead[dataToRead.IndexOf(':') - 1]))
                         {
 
                             // For array mode commands every digit anywhere in the string is
@@ -494,7 +494,7 @@ namespace DeviceCommunication
                 }
                 else
                 {
-                    if (Char.IsDigit(data[data.IndexOf(':') - 1]))
+                    if (data.IndexOf(':') > 0 && Char.IsDigit(data[data.IndexOf(':') - 1]))
                     {
                         data = data.Remove(data.IndexOf(':') - 1, 1);
                     }

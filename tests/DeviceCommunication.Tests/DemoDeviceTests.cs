@@ -38,6 +38,7 @@ public class DemoDeviceTests
 
         service.Write("outp1:stat ON");
         Assert.Equal("48", service.Read("meas1:volt?").DeviceValue);
+        Assert.Equal("48", service.Read(":meas:volt?").DeviceValue);
         double current = double.Parse(service.Read("meas1:curr?").DeviceValue);
         Assert.InRange(current, 10, 10.2);
         double power = double.Parse(service.Read("meas1:pow?").DeviceValue);
