@@ -99,7 +99,7 @@ namespace DeviceCommunication
         /// <returns>String Response</returns>
         public string SocketQuery(string datatoRead, bool TermChar)
         {
-            File.AppendAllText(@"d:\socketissue.txt", "Query Command - " + datatoRead + "\n");
+            this.AppendSocketLog("Query Command - " + datatoRead + "\n");
 
             this.mbSession.Send(Encoding.ASCII.GetBytes(datatoRead));
             var flag = !TermChar;
@@ -107,12 +107,16 @@ namespace DeviceCommunication
             do
             {
                 var buffer = new byte[this.mbSession.ReceiveBufferSize];
-                this.mbSession.Receive(buffer);
+                int received = this.mbSession.Receive(buffer);
+                if (received == 0)
+                {
+                    throw new SocketException((int)SocketError.ConnectionReset);
+                }
 
                 int totalBytes = Array.FindLastIndex(buffer, b => b != 0);
                 Array.Resize(ref buffer, totalBytes + 1);
 
-                File.AppendAllText(@"d:\socketissue.txt", "Data Received - " + Encoding.ASCII.GetString(buffer.ToArray()) + "\n");
+                this.AppendSocketLog("Data Received - " + Encoding.ASCII.GetString(buffer.ToArray()) + "\n");
 
                 for (int i = 0; i < buffer.Length; i++)
                 {
@@ -140,9 +144,9 @@ namespace DeviceCommunication
             List<byte> socketResult = new List<byte>();
 
             var buffer = new byte[this.mbSession.ReceiveBufferSize];
-            this.mbSession.Receive(buffer);
+            int received = this.mbSession.Receive(buffer);
 
-            for (int i = 0; i < buffer.Length; i++)
+            for (int i = 0; i < received; i++)
             {
                 if (buffer[i] == 10)
                 {
@@ -332,6 +336,17 @@ namespace DeviceCommunication
         {
         }
 
+        private void AppendSocketLog(string text)
+        {
+            try
+            {
+                File.AppendAllText(@"d:\socketissue.txt", text);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         /// <summary>
         /// Waits for operation to complete
         /// </summary>
@@ -357,7 +372,7 @@ namespace DeviceCommunication
         /// <param name="data">Data to be set in device</param>
         public void WriteString(string data, bool errorCheck = false)
         {
-            this._writeSemaphore.Wait();
+            this._readSemaphore.Wait();
 
             string error = string.Empty;
             string errors = string.Empty;
@@ -378,7 +393,7 @@ namespace DeviceCommunication
                         command = !command.EndsWith("\n") ? command + "\n" : command;
                         this.mbSession.Send(Encoding.ASCII.GetBytes(command));
 
-                        File.AppendAllText(@"d:\socketissue.txt", "Write Command - " + command + "\n");
+                        this.AppendSocketLog("Write Command - " + command + "\n");
 
                         if (command.ToLowerInvariant().StartsWith("*rst"))
                         {
@@ -406,7 +421,7 @@ namespace DeviceCommunication
                                 bool flag = false;
                                 do
                                 {
-                                    string result = this.QueryString("SYST:ERR?", false);
+                                    string result = this.SocketQuery("SYST:ERR?\n", true);
 
                                     if (result.ToLowerInvariant().Contains("no error"))
                                     {
@@ -446,7 +461,7 @@ namespace DeviceCommunication
             }
             finally
             {
-                this._writeSemaphore.Release();
+                this._readSemaphore.Release();
             }
         }
 
