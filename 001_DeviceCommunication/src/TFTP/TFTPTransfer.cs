@@ -92,7 +92,7 @@ namespace DeviceCommunication.TFTP
                 return;
             }
             OutputTransferStatus(transfer, "Accepting request from " + client);
-            this.firmwareFile = new FileStream(file.FullName, FileMode.Open);
+            this.firmwareFile = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
             StartTransfer(transfer, firmwareFile);
         }
 
@@ -106,6 +106,8 @@ namespace DeviceCommunication.TFTP
             transfer.OnProgress += new TftpProgressHandler(transfer_OnProgress);
             transfer.OnError += new TftpErrorHandler(transfer_OnError);
             transfer.OnFinished += new TftpEventHandler(transfer_OnFinished);
+            transfer.OnFinished += t => stream.Dispose();
+            transfer.OnError += (t, e) => stream.Dispose();
             transfer.Start(stream);
         }
 
