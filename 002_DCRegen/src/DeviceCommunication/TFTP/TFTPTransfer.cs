@@ -125,7 +125,7 @@ namespace DeviceCommunication.TFTP
             }
 
             OutputTransferStatus(transfer, "Accepting request from " + client);
-            StartTransfer(transfer, new FileStream(file.FullName, FileMode.Open));
+            StartTransfer(transfer, new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read));
         }
 
         /// <summary>
@@ -150,6 +150,8 @@ namespace DeviceCommunication.TFTP
             transfer.OnProgress += transfer_OnProgress;
             transfer.OnError += transfer_OnError;
             transfer.OnFinished += transfer_OnFinished;
+            transfer.OnFinished += t => stream.Dispose();
+            transfer.OnError += (t, e) => stream.Dispose();
             transfer.Start(stream);
         }
 
