@@ -417,8 +417,7 @@ namespace DCRegen.Models
             FultCommandList = new List<FultCommandItem>();
             FaultDataLimitList = new List<FaultDataLimitItem>();
             // This must run before getDebugFault_Mod1/2/3 further down. Those methods look up each
-            // fault's limit in FaultDataLimitList, and a fault with no matching row throws on
-            // FirstOrDefault().
+            // fault's limit in FaultDataLimitList, and a fault with no matching row gets no limit.
             getLimitsData();
             DebugFault_Data_Mod1 = new ObservableCollection<DebugFaultItem>();
             DebugFault_Data_Mod2 = new ObservableCollection<DebugFaultItem>();
@@ -781,9 +780,9 @@ namespace DCRegen.Models
                         }
                     }
 
-                    // The list is rebuilt only when the new set contains a hex value that was
-                    // absent from the previous list. If the new set is equal to the old one or is
-                    // a subset of it, the list is left as it was.
+                    // The list is rebuilt when the new set contains a hex value that was absent
+                    // from the previous list, or when the number of faults changed. If the new set
+                    // is equal to the old one, the list is left as it was.
                     foreach (var fault in CurrentFaultData)
                     {
                         if (oldFaultData.FirstOrDefault(x => x.HexValue.ToString() == fault.HexValue.ToString()) == null)
@@ -791,6 +790,8 @@ namespace DCRegen.Models
                             updateFauts = true;
                         }
                     }
+                    if (CurrentFaultData.Count != oldFaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         Faults.Clear();
@@ -877,13 +878,15 @@ namespace DCRegen.Models
                     }
                     foreach (var fault in CurrentModuleFaultData)
                     {
-                        // Change detection compares rows by mask only. A change in which modules
-                        // report a fault that is already listed does not trigger a rebuild.
-                        if (oldModuleFaultData.FirstOrDefault(x => x.HexValue.ToString() == fault.HexValue.ToString()) == null)
+                        // Change detection compares rows by mask and by each module column, so a
+                        // change in which modules report a listed fault triggers a rebuild.
+                        if (oldModuleFaultData.FirstOrDefault(x => x.HexValue.ToString() == fault.HexValue.ToString() && x.Module_1_Fault == fault.Module_1_Fault && x.Module_2_Fault == fault.Module_2_Fault && x.Module_3_Fault == fault.Module_3_Fault) == null)
                         {
                             updateFauts = true;
                         }
                     }
+                    if (CurrentModuleFaultData.Count != oldModuleFaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         ModuleFaults.Clear();
@@ -954,8 +957,8 @@ namespace DCRegen.Models
                     }
 
 
-                    // Same rebuild rule as GetFaults: the list is refreshed only when a mask
-                    // appears that was not shown before.
+                    // Same rebuild rule as GetFaults: the list is refreshed when a mask appears
+                    // that was not shown before, or when the number of faults changed.
                     foreach (var fault in CurrentModuleFaultData)
                     {
                         if (oldModuleFaultData.FirstOrDefault(x => x.HexValue.ToString() == fault.HexValue.ToString()) == null)
@@ -963,6 +966,8 @@ namespace DCRegen.Models
                             updateFauts = true;
                         }
                     }
+                    if (CurrentModuleFaultData.Count != oldModuleFaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         Module_1_Faults.Clear();
@@ -1030,6 +1035,8 @@ namespace DCRegen.Models
                             updateFauts = true;
                         }
                     }
+                    if (CurrentModuleFaultData.Count != oldModuleFaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         Module_2_Faults.Clear();
@@ -1097,6 +1104,8 @@ namespace DCRegen.Models
                             updateFauts = true;
                         }
                     }
+                    if (CurrentModuleFaultData.Count != oldModuleFaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         Module_3_Faults.Clear();
@@ -1243,6 +1252,8 @@ namespace DCRegen.Models
                             updateFauts = true;
                         }
                     }
+                    if (CurrentModuleFaultData.Count != oldModuleFaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         Module_OTP_Faults_1.Clear();
@@ -1311,6 +1322,8 @@ namespace DCRegen.Models
                             updateFauts = true;
                         }
                     }
+                    if (CurrentModuleFaultData.Count != oldModuleFaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         Module_OTP_Faults_2.Clear();
@@ -1377,6 +1390,8 @@ namespace DCRegen.Models
                             updateFauts = true;
                         }
                     }
+                    if (CurrentModuleFaultData.Count != oldModuleFaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         Module_OTP_Faults_3.Clear();
@@ -1450,6 +1465,8 @@ namespace DCRegen.Models
                             updateFauts = true;
                         }
                     }
+                    if (CurrentRegulation_FaultData.Count != oldRegulation_FaultData.Count)
+                        updateFauts = true;
                     if (updateFauts)
                     {
                         Regulation_Faults.Clear();
@@ -2355,22 +2372,22 @@ namespace DCRegen.Models
             }
             foreach (var item in DebugModule1_Fault)
             {
-                // "NA" rows get "-" as their limit. Every other row must have a CSV row with the
+                // "NA" rows get "-" as their limit. Every other row should have a CSV row with the
                 // same FaultType (matching FaultName) and FaultName (matching Explanation),
                 // compared without regard to case. Otherwise FirstOrDefault returns null and the
-                // property access throws.
+                // limit is left empty.
                 if (item.DataName.ToLower() != "NA".ToLower())
                 {
                     // Both "High Line" and "HighLine" select the high-line column, and any other
                     // text selects low line. ACInputLineStatus must not be null.
                     if (selectedDevice.Module.ACInputLineStatus.ToLower() == "High Line".ToLower() || selectedDevice.Module.ACInputLineStatus.ToLower() == "HighLine".ToLower())
                     {
-                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault().HighLineLimit;
+                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault()?.HighLineLimit;
 
                     }
                     else
                     {
-                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault().LowLineLimit;
+                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault()?.LowLineLimit;
                     }
 
                 }
@@ -2624,12 +2641,12 @@ namespace DCRegen.Models
 
                     if (selectedDevice.Module.ACInputLineStatus.ToLower() == "High Line".ToLower() || selectedDevice.Module.ACInputLineStatus.ToLower() == "HighLine".ToLower())
                     {
-                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault().HighLineLimit;
+                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault()?.HighLineLimit;
 
                     }
                     else
                     {
-                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault().LowLineLimit;
+                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault()?.LowLineLimit;
                     }
 
                 }
@@ -2664,12 +2681,12 @@ namespace DCRegen.Models
                 {
                     if (selectedDevice.Module.ACInputLineStatus.ToLower() == "High Line".ToLower() || selectedDevice.Module.ACInputLineStatus.ToLower() == "HighLine".ToLower())
                     {
-                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault().HighLineLimit;
+                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault()?.HighLineLimit;
 
                     }
                     else
                     {
-                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault().LowLineLimit;
+                        item.Limit = FaultDataLimitList.Where(y => y.FaultType.ToLower() == item.FaultName.ToLower() && y.FaultName.Trim().ToLowerInvariant() == item.Explanation.Trim().ToLowerInvariant()).FirstOrDefault()?.LowLineLimit;
                     }
 
                 }
