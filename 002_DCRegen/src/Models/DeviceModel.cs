@@ -456,9 +456,10 @@ namespace DCRegen.Models
 
                 // Reads the error queue until the instrument reports "No error", logging each
                 // entry on the way. This empties the queue before the power query, so an old error
-                // cannot be confused with the reply. The loop has no upper bound and only ends on
-                // a "No error" reply.
+                // cannot be confused with the reply. The loop ends on a "No error" reply, an empty
+                // reply, or after 100 reads.
                 bool error;
+                int reads = 0;
                 do
                 {
                     // Uses the read that does not update the bus monitor, so these drain queries
@@ -469,14 +470,15 @@ namespace DCRegen.Models
                     Thread.Sleep(5);
                     // Compares without regard to case, so both "No error" and "NO ERROR" replies
                     // end the loop.
-                    if (Err.DeviceValue.ToLowerInvariant().Contains("No error".ToLowerInvariant()))
+                    string errValue = Err?.DeviceValue;
+                    if (string.IsNullOrEmpty(errValue) || errValue.ToLowerInvariant().Contains("No error".ToLowerInvariant()))
                     {
                         error = false;
                     }
                     else
                     {
-                        Logger.Log(Logger.LogSeverity.Information, Err.DeviceValue);
-                        error = true;
+                        Logger.Log(Logger.LogSeverity.Information, errValue);
+                        error = ++reads < 100;
                     }
 
                 } while (error == true);
