@@ -207,7 +207,7 @@ namespace DCRegen.Models
                 Value = this.Value,
                 minValue = this.MinValue,
                 maxValue = this.MaxValue,
-                measurement = this.Value,
+                Measurement = this.measurement,
                 IsJustRead = this.IsJustRead,
                 Name = this.Name,
                 Unit = this.Unit,
