@@ -257,7 +257,7 @@ namespace DCRegen.Models
                 Value = this.Value,
                 minValue = this.MinValue,
                 maxValue = this.MaxValue,
-                measurement = this.Value,
+                Measurement = this.measurement,
                 IsBackgroundUpdate = this.IsBackgroundUpdate,
                 Name = this.Name,
                 Unit = this.Unit,
