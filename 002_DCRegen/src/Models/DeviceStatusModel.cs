@@ -72,7 +72,7 @@ namespace DCRegen.Models
 
             BitValues.Add("Fan 1 Fault", 0x0000200000000000);
             BitValues.Add("Fan 2 Fault", 0x0000400000000000);
-            BitValues.Add("Fan 3 Fault", 0x0000600000000000);
+            BitValues.Add("Fan 3 Fault", 0x0000800000000000);
             BitValues.Add("Calibration Fault", 0x0001000000000000);
             BitValues.Add("Remote Sense Fault", 0x0002000000000000);
             // Bits 50 to 55 have no entry.
