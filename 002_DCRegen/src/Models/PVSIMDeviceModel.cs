@@ -881,7 +881,7 @@ namespace DCRegen.Models
             set
             {
                 pvsimConfigArrayIVDataCollection = value;
-                OnPropertyChanged("PvSimArrayIVDataCollection");
+                OnPropertyChanged("PvSimConfigArrayIVDataCollection");
             }
         }
 
