@@ -170,9 +170,9 @@ namespace DCRegen.ViewModel
                     // IsJustRead stays set while the name taken from the device is assigned, so
                     // the change-handler does not send it straight back to the device.
                     SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.IsJustRead = true;
-                    // The device's name is matched against catalogue entries by substring,
+                    // The device's name is matched exactly against catalogue entries, trimmed and
                     // ignoring case. If nothing matches, Name becomes null.
-                    SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.Name = SelectedDevice.Module.BatterySimDeviceModel.BatterySimCatalogue.FirstOrDefault(x => x.ToLowerInvariant().Contains(profName.ToLowerInvariant()));
+                    SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.Name = SelectedDevice.Module.BatterySimDeviceModel.BatterySimCatalogue.FirstOrDefault(x => x.ToLowerInvariant().Trim() == profName.ToLowerInvariant().Trim());
                     SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.IsJustRead = false;
                     SelectedDevice.Module.BatterySimDeviceModel.IsProfileSelected = true;
                     BatterySimModeReadSettings();
@@ -293,7 +293,7 @@ namespace DCRegen.ViewModel
                 var res = ReadValue.ReadString(SelectedDevice, CommandNames.BatSimProfileSelect);
                 // Guards the reassignment below so it does not re-enter this handler.
                 SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.IsJustRead = true;
-                SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.Name = SelectedDevice.Module.BatterySimDeviceModel.BatterySimCatalogue.FirstOrDefault(x => x.ToLowerInvariant().Contains(res.ToLowerInvariant()));
+                SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.Name = SelectedDevice.Module.BatterySimDeviceModel.BatterySimCatalogue.FirstOrDefault(x => x.ToLowerInvariant().Trim() == res.ToLowerInvariant().Trim());
                 batteryProfileSelected = SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.Name;
                 Task.Run(() =>
                 {
@@ -389,7 +389,7 @@ namespace DCRegen.ViewModel
         }
         /// <summary>
         /// Fetches the SOC, OCV and resistance points as comma-separated replies. Surrounding
-        /// quotes are trimmed from each value, which is parsed with the current culture. Both the
+        /// quotes are trimmed from each value, which is parsed with the invariant culture. Both the
         /// array and the list copy are filled.
         /// </summary>
         public void LoadProfileGraphDataPoints()
@@ -408,8 +408,8 @@ namespace DCRegen.ViewModel
                     vals[i] = vals[i].Trim('"');
                     // double.Parse throws on a non-numeric field, and the exception reaches the
                     // caller.
-                    SOCValue[i] = double.Parse(vals[i]);
-                    SOCValue1.Add(double.Parse(vals[i]));
+                    SOCValue[i] = double.Parse(vals[i], CultureInfo.InvariantCulture);
+                    SOCValue1.Add(double.Parse(vals[i], CultureInfo.InvariantCulture));
                 }
             }
             response = ReadValue.ReadString(SelectedDevice, CommandNames.BatSimTableOCVPoints);
@@ -422,8 +422,8 @@ namespace DCRegen.ViewModel
                 for (int i = 0; i < response.Split(',').Length; i++)
                 {
                     vals[i] = vals[i].Trim('"');
-                    OCVValue[i] = double.Parse(vals[i]);
-                    OCVValue1.Add(double.Parse(vals[i]));
+                    OCVValue[i] = double.Parse(vals[i], CultureInfo.InvariantCulture);
+                    OCVValue1.Add(double.Parse(vals[i], CultureInfo.InvariantCulture));
                 }
             }
             response = ReadValue.ReadString(SelectedDevice, CommandNames.BatSimTableResistancePoints);
@@ -436,8 +436,8 @@ namespace DCRegen.ViewModel
                 for (int i = 0; i < response.Split(',').Length; i++)
                 {
                     vals[i] = vals[i].Trim('"');
-                    SeriesResValue[i] = double.Parse(vals[i]);
-                    SeriesResValue1.Add(double.Parse(vals[i]));
+                    SeriesResValue[i] = double.Parse(vals[i], CultureInfo.InvariantCulture);
+                    SeriesResValue1.Add(double.Parse(vals[i], CultureInfo.InvariantCulture));
 
                 }
             }
@@ -695,7 +695,7 @@ namespace DCRegen.ViewModel
                 // 100 rows, first SOC 0, last SOC 100, ascending, no repeats.
                 if (SelectedDevice.Module.BatterySimDeviceModel.BatSimGraphParamsCollection.Count() <= 100)
                 {
-                    if (SelectedDevice.Module.BatterySimDeviceModel.BatSimGraphParamsCollection[0].SOC == 0)
+                    if (SelectedDevice.Module.BatterySimDeviceModel.BatSimGraphParamsCollection.Count > 0 && SelectedDevice.Module.BatterySimDeviceModel.BatSimGraphParamsCollection[0].SOC == 0)
                     {
                         if (SelectedDevice.Module.BatterySimDeviceModel.BatSimGraphParamsCollection[source.Count - 1].SOC == 100)
                         {
@@ -841,14 +841,15 @@ namespace DCRegen.ViewModel
         }
         /// <summary>
         /// Creates a profile on a pool thread under the loading indicator. Dialogs are marshalled
-        /// to the dispatcher. The loading state is cleared at the end on every path that does not
-        /// throw.
+        /// to the dispatcher. The loading state is cleared at the end on every path.
         /// </summary>
         void OnCreateNewProfileCommand()
         {
             try
             {
                 Task.Run(() => {
+                    try
+                    {
                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = true, CanDemoDeviceLoad = false });
                     // The catalogue is capped at 15 profiles, so a new one is refused once 15 are
                     // listed.
@@ -981,7 +982,15 @@ namespace DCRegen.ViewModel
                             });
                         });
                     }
-                    WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log(Logger.LogSeverity.Error, ex.Message);
+                    }
+                    finally
+                    {
+                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
+                    }
                 });
             }
             catch (Exception ex)
@@ -1036,7 +1045,7 @@ namespace DCRegen.ViewModel
         }
         /// <summary>
         /// Writes one "SOC,OCV,resistance" line per row, using default number formatting in the
-        /// current culture. The writer runs on the dispatcher because the rows are bound to the
+        /// invariant culture. The writer runs on the dispatcher because the rows are bound to the
         /// grid.
         /// </summary>
         public void WriteUDCurveDataToTextFileNew(string FileName, bool bAppend)
@@ -1051,11 +1060,11 @@ namespace DCRegen.ViewModel
 
                     foreach (BatSimGraphParams curve in SelectedDevice.Module.BatterySimDeviceModel.BatSimGraphParamsCollection)
                     {
-                        toWrite.Append(curve.SOC);
+                        toWrite.Append(curve.SOC.ToString(CultureInfo.InvariantCulture));
                         toWrite.Append(",");
-                        toWrite.Append(curve.OCV);
+                        toWrite.Append(curve.OCV.ToString(CultureInfo.InvariantCulture));
                         toWrite.Append(",");
-                        toWrite.Append(curve.SeriesResistance);
+                        toWrite.Append(curve.SeriesResistance.ToString(CultureInfo.InvariantCulture));
                         writer.WriteLine(toWrite.ToString());
                         toWrite.Clear();
                     }
@@ -1103,9 +1112,9 @@ namespace DCRegen.ViewModel
 
                         batSimGraphParams.Add(new BatSimGraphParams
                         {
-                            SOC = Convert.ToDouble(read[0]),
-                            OCV = Convert.ToDouble(read[1]),
-                            SeriesResistance = Convert.ToDouble(read[2]),
+                            SOC = Convert.ToDouble(read[0], CultureInfo.InvariantCulture),
+                            OCV = Convert.ToDouble(read[1], CultureInfo.InvariantCulture),
+                            SeriesResistance = Convert.ToDouble(read[2], CultureInfo.InvariantCulture),
                             Index = index
                         }); 
                         index++;
