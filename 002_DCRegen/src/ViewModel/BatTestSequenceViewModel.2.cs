@@ -71,10 +71,9 @@ namespace DCRegen.ViewModel
                     IsSequenceSelected = false;
                     return;
                 }
-                // A catalogue entry is chosen if it contains the device reply, with case ignored,
-                // so a short reply can match a longer name. For example, "Seq1" matches "Seq10" if
-                // that entry comes first.
-                var seqActive = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => x.ToLowerInvariant().Contains(selectedSeq.ToLowerInvariant()));
+                // A catalogue entry is chosen if it equals the device reply, with case and
+                // surrounding quotes ignored.
+                var seqActive = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => string.Equals(x.Trim('"'), selectedSeq.Trim().Trim('"'), StringComparison.OrdinalIgnoreCase));
                 if (seqActive != null)
                 {
                     SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead = true;
@@ -153,9 +152,8 @@ namespace DCRegen.ViewModel
                 // than from the user.
                 SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.IsJustRead = true;
                 SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestModes.ForEach(x => { x.IsJustRead = true; });
-                // FirstOrDefault returns null when no mode name contains the reply, and then
-                // IsJustRead on SequenceBatteryTestMode in the next lines throws.
-                SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode = SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestModes.FirstOrDefault(x => x.ModeEnum.ToString().ToLowerInvariant().Contains(res.ToLowerInvariant()));
+                // When no mode name contains the reply, the current mode is kept.
+                SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode = SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestModes.FirstOrDefault(x => x.ModeEnum.ToString().ToLowerInvariant().Contains(res.ToLowerInvariant())) ?? SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode;
                 SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestModes.ForEach(x => { x.IsJustRead = false; });
 
                 SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.IsJustRead = false;
@@ -450,14 +448,20 @@ namespace DCRegen.ViewModel
                     Task.Run(() =>
                     {
                         WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
-                        LoadBatteryProfileData();
-                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                        try
+                        {
+                            LoadBatteryProfileData();
+                        }
+                        finally
+                        {
+                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                        }
                     });
                     return;
                 }
                 else
                 {
-                    var seqActive = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => x.ToLowerInvariant().Contains(selectedSeq.ToLowerInvariant()));
+                    var seqActive = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => string.Equals(x.Trim('"'), selectedSeq.Trim().Trim('"'), StringComparison.OrdinalIgnoreCase));
                     if (seqActive != null)
                     {
                         SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead = true;
