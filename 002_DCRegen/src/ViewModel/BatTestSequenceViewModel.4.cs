@@ -35,6 +35,8 @@ namespace DCRegen.ViewModel
                 // this will ensure that only 1 modules can write data to the device
                 // other modules cannot write data as long as thsi function is in progress
                 WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = true, CanDemoDeviceLoad = false });
+                    try
+                    {
                     #region Charge
                     if (SelectedDevice.Module.BatteryTestDeviceModel.SequenceBatteryTestMode.Name.ToString().ToLowerInvariant() == "Charge".ToLowerInvariant())
                     {
@@ -97,8 +99,8 @@ namespace DCRegen.ViewModel
 
                                 foreach (ChargePRofileGraphParams tempvar in SelectedDevice.Module.BatteryTestDeviceModel.ChargeGraphParamsCollection)
                                 {
-                                    samplevoltValue = tempvar.ProfileBattteryVoltage.ToString().ToString(CultureInfo.InvariantCulture);
-                                    samplecurrValue = tempvar.ProfileChargeCurrent.ToString().ToString(CultureInfo.InvariantCulture);
+                                    samplevoltValue = tempvar.ProfileBattteryVoltage.ToString(CultureInfo.InvariantCulture);
+                                    samplecurrValue = tempvar.ProfileChargeCurrent.ToString(CultureInfo.InvariantCulture);
                                     // Builds a comma-separated list with no leading comma, e.g.
                                     // "3.2,3.6,4.1". The current list on line 94 is built the same
                                     // way, in the same point order, so both lists have one entry
@@ -297,8 +299,8 @@ namespace DCRegen.ViewModel
 
                                 foreach (DischargePRofileGraphParams tempvar in SelectedDevice.Module.BatteryTestDeviceModel.DischargeGraphParamsCollection)
                                 {
-                                    samplevoltValue = tempvar.ProfileBattteryVoltage.ToString().ToString(CultureInfo.InvariantCulture);
-                                    samplecurrValue = tempvar.ProfileDischargeCurrent.ToString().ToString(CultureInfo.InvariantCulture);
+                                    samplevoltValue = tempvar.ProfileBattteryVoltage.ToString(CultureInfo.InvariantCulture);
+                                    samplecurrValue = tempvar.ProfileDischargeCurrent.ToString(CultureInfo.InvariantCulture);
 
                                     if (tempvoltvalue.Length >= 1)
                                     {
@@ -428,6 +430,12 @@ namespace DCRegen.ViewModel
                     // this will again allow demo device to get loaded from 1st to finish UI
                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
                     #endregion Discharge
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log(Logger.LogSeverity.Error, ex.Message);
+                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
+                    }
                 });
             }
             catch (Exception ex)
