@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Globalization;
 using System.Windows;
 using Telerik.Windows.Controls;
 using DCRegen.Models;
@@ -64,8 +65,8 @@ namespace DCRegen.ViewModel
         /// </summary>
         private void OnSaveSequenceCommand()
         {
-            // This try only covers starting the task. Exceptions thrown inside the task are not
-            // caught or logged here.
+            // This try only covers starting the task. Exceptions thrown inside the task are logged
+            // by the continuation, which also clears the loading indicator.
             try
             {
                 Task.Run(() =>
@@ -93,10 +94,10 @@ namespace DCRegen.ViewModel
 
                     SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatTestSeqSave, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress));
 
-                    // The indicator is cleared only after the last write. An exception before this
-                    // point leaves it set.
+                    // The indicator is cleared after the last write. An exception before this
+                    // point is cleared by the continuation below.
                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
-                });
+                }).ContinueWith(t => { Logger.Log(Logger.LogSeverity.Error, t.Exception.GetBaseException().Message); WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true }); }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
@@ -219,12 +220,11 @@ namespace DCRegen.ViewModel
                                 string res = ReadValue.ReadString(SelectedDevice, CommandNames.BatTestSeqSelect);
 
                                 SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead = true;
-                                // This picks the first catalog entry that contains the device's
-                                // reply, ignoring case. It is a substring match, so a reply of
-                                // "Seq1" also matches "Seq10" if that entry comes first. When
+                                // This picks the first catalog entry that equals the device's
+                                // reply, ignoring case and surrounding quotes. When
                                 // nothing matches, Name becomes null and the step data is not
                                 // reloaded.
-                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => x.ToLowerInvariant().Contains(res.ToLowerInvariant()));
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => string.Equals(x.Trim('"'), res.Trim().Trim('"'), StringComparison.OrdinalIgnoreCase));
 
                                 if (SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name != null)
                                 {
@@ -268,7 +268,7 @@ namespace DCRegen.ViewModel
                                             // indicator, even when reading a step fails.
                                             WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
                                         }
-                                    });
+                                    }).ContinueWith(t => Logger.Log(Logger.LogSeverity.Error, t.Exception.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
                                 }
                                 else
                                 {
@@ -279,7 +279,7 @@ namespace DCRegen.ViewModel
                                 // selection result was.
                                 WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
 
-                            });
+                            }).ContinueWith(t => { Logger.Log(Logger.LogSeverity.Error, t.Exception.GetBaseException().Message); WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true }); }, TaskContinuationOptions.OnlyOnFaulted);
                         }
                     }
                     else
@@ -472,8 +472,8 @@ namespace DCRegen.ViewModel
                         {
                             SelectedDevice.Module.BatteryTestDeviceModel.SequenceDataParamsCollection.Add(new PRofileGraphParams()
                             {
-                                BatteryCurrent = Convert.ToDouble(dataBatteryCurrent[i]),
-                                StopVoltage = Convert.ToDouble(dataStopVoltage[i])
+                                BatteryCurrent = Convert.ToDouble(dataBatteryCurrent[i], CultureInfo.InvariantCulture),
+                                StopVoltage = Convert.ToDouble(dataStopVoltage[i], CultureInfo.InvariantCulture)
                             });
                         }
                     }
@@ -545,8 +545,8 @@ namespace DCRegen.ViewModel
                             {
                                 SelectedDevice.Module.BatteryTestDeviceModel.ProfileGraphParamsCollection.Add(new PRofileGraphParams()
                                 {
-                                    BatteryCurrent = Convert.ToDouble(dataBatteryCurrent[i]),
-                                    StopVoltage = Convert.ToDouble(dataStopVoltage[i])
+                                    BatteryCurrent = Convert.ToDouble(dataBatteryCurrent[i], CultureInfo.InvariantCulture),
+                                    StopVoltage = Convert.ToDouble(dataStopVoltage[i], CultureInfo.InvariantCulture)
                                 });
                             }
                         }
