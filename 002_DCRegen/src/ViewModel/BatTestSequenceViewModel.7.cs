@@ -4,6 +4,7 @@ using DeviceCommunication.Logging;
 using SimpleTCP;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Telerik.Windows.Controls;
@@ -100,8 +101,8 @@ namespace DCRegen.ViewModel
 
                                     chargeProfileGraphParams.Add(new ChargePRofileGraphParams()
                                     {
-                                        ProfileBattteryVoltage = Convert.ToDouble(arrYInput[1]),
-                                        ProfileChargeCurrent = Convert.ToDouble(arrYInput[0])
+                                        ProfileBattteryVoltage = Convert.ToDouble(arrYInput[1], CultureInfo.InvariantCulture),
+                                        ProfileChargeCurrent = Convert.ToDouble(arrYInput[0], CultureInfo.InvariantCulture)
                                     });
                                 }
 
@@ -167,8 +168,8 @@ namespace DCRegen.ViewModel
 
                                     dischargeProfileGraphParams.Add(new DischargePRofileGraphParams()
                                     {
-                                        ProfileBattteryVoltage = Convert.ToDouble(arrYInput[1]),
-                                        ProfileDischargeCurrent = Convert.ToDouble(arrYInput[0])
+                                        ProfileBattteryVoltage = Convert.ToDouble(arrYInput[1], CultureInfo.InvariantCulture),
+                                        ProfileDischargeCurrent = Convert.ToDouble(arrYInput[0], CultureInfo.InvariantCulture)
                                     });
                                 }
 
@@ -316,9 +317,9 @@ namespace DCRegen.ViewModel
 
                     foreach (ChargePRofileGraphParams row in SelectedDevice.Module.BatteryTestDeviceModel.ChargeGraphParamsCollection)
                     {
-                        recordLogStr.Append(row.ProfileChargeCurrent);
+                        recordLogStr.Append(row.ProfileChargeCurrent.ToString(CultureInfo.InvariantCulture));
                         recordLogStr.Append(",");
-                        recordLogStr.Append(row.ProfileBattteryVoltage);
+                        recordLogStr.Append(row.ProfileBattteryVoltage.ToString(CultureInfo.InvariantCulture));
                         recordLogStream.WriteLine(recordLogStr.ToString());
                         recordLogStr.Clear();
                     }
@@ -347,9 +348,9 @@ namespace DCRegen.ViewModel
 
                     foreach (DischargePRofileGraphParams row in SelectedDevice.Module.BatteryTestDeviceModel.DischargeGraphParamsCollection)
                     {
-                        recordLogStr.Append(row.ProfileDischargeCurrent);
+                        recordLogStr.Append(row.ProfileDischargeCurrent.ToString(CultureInfo.InvariantCulture));
                         recordLogStr.Append(",");
-                        recordLogStr.Append(row.ProfileBattteryVoltage);
+                        recordLogStr.Append(row.ProfileBattteryVoltage.ToString(CultureInfo.InvariantCulture));
                         recordLogStream.WriteLine(recordLogStr.ToString());
                         recordLogStr.Clear();
                     }
@@ -508,9 +509,9 @@ namespace DCRegen.ViewModel
                 for (int i = 0; i < response.Split(',').Length; i++)
                 {
                     responseData[i] = responseData[i].Trim('"');
-                    // double.Parse uses the current culture. A non-numeric item throws out of this
+                    // double.Parse uses the invariant culture. A non-numeric item throws out of this
                     // method.
-                    ChargeCurrentPoints[i] = double.Parse(responseData[i]);
+                    ChargeCurrentPoints[i] = double.Parse(responseData[i], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -525,7 +526,7 @@ namespace DCRegen.ViewModel
                 for (int i = 0; i < response.Split(',').Length; i++)
                 {
                     responseData[i] = responseData[i].Trim('"');
-                    ChargeVoltagePoints[i] = double.Parse(responseData[i]);
+                    ChargeVoltagePoints[i] = double.Parse(responseData[i], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -567,7 +568,7 @@ namespace DCRegen.ViewModel
                 for (int i = 0; i < response.Split(',').Length; i++)
                 {
                     responseData[i] = responseData[i].Trim('"');
-                    DischargeCurrentPoints[i] = double.Parse(responseData[i]);
+                    DischargeCurrentPoints[i] = double.Parse(responseData[i], CultureInfo.InvariantCulture);
                 }
             }
 
@@ -582,7 +583,7 @@ namespace DCRegen.ViewModel
                 for (int i = 0; i < response.Split(',').Length; i++)
                 {
                     responseData[i] = responseData[i].Trim('"');
-                    DischargeVoltagePoints[i] = double.Parse(responseData[i]);
+                    DischargeVoltagePoints[i] = double.Parse(responseData[i], CultureInfo.InvariantCulture);
                 }
             }
 
