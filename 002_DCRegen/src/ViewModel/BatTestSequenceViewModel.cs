@@ -517,6 +517,7 @@ namespace DCRegen.ViewModel
         bool Profilefound;
 
         private bool _testSeqState;
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, BatTestSequenceViewModel> _deviceOwners = new System.Runtime.CompilerServices.ConditionalWeakTable<object, BatTestSequenceViewModel>();
         /// <summary>
         /// Builds the view-model for one device and its view. Command bindings, timer wiring and
         /// handler subscriptions are all done here, so the device's battery test model must already
@@ -647,8 +648,15 @@ namespace DCRegen.ViewModel
             // The sequence timer ticks once per second; TestEngagedTime is shown as "--:--:--"
             // until the first tick updates it.
             SelectedDevice.Module.BatteryTestDeviceModel.SequenceTimer.Interval = new TimeSpan(0, 0, 1);
-            // This handler is added with no matching removal, so building a second view-model for
-            // the same device adds a second handler to the same timer.
+            // The view-model built last for a device owns its handlers; an earlier one's are removed.
+            BatTestSequenceViewModel previousOwner;
+            if (!_deviceOwners.TryGetValue(SelectedDevice.Module.BatteryTestDeviceModel, out previousOwner))
+            {
+                previousOwner = this;
+            }
+            _deviceOwners.Remove(SelectedDevice.Module.BatteryTestDeviceModel);
+            _deviceOwners.Add(SelectedDevice.Module.BatteryTestDeviceModel, this);
+            SelectedDevice.Module.BatteryTestDeviceModel.SequenceTimer.Tick -= previousOwner.TestSeqTimer_Tick;
             SelectedDevice.Module.BatteryTestDeviceModel.SequenceTimer.Tick += TestSeqTimer_Tick;
 
             ProfileTypes = new ObservableCollectionEx<OptionItem>()
@@ -673,20 +681,20 @@ namespace DCRegen.ViewModel
             ProfileTypes.ItemPropertyChanged += ProfileTypes_ItemPropertyChanged;
 
 
-            // Handlers are removed before they are added so that a repeated subscription on the
-            // same device model objects does not fire them twice. Removing a handler that was
-            // never added has no effect.
-            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.PropertyChanged -= ChargeProfVoltLimit_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.PropertyChanged -= ChargeProfTermCurrent_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.PropertyChanged -= ChargeProfLimitCapacity_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.PropertyChanged -= ChargeProfLimitTime_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.PropertyChanged -= BatDisCharProfVoltLimit_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.PropertyChanged -= DischargeProfLimitCapacity_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.PropertyChanged -= DischargeProfLimitTime_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.PropertyChanged -= SelectedChargeProfile_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.PropertyChanged -= SelectedDischargeProfile_PropertyChanged;
+            // The earlier view-model's handlers for this device are removed before these are
+            // added, so the same device model objects do not fire them twice. Removing a handler
+            // that was never added has no effect.
+            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.PropertyChanged -= previousOwner.ChargeProfVoltLimit_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.PropertyChanged -= previousOwner.ChargeProfTermCurrent_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.PropertyChanged -= previousOwner.ChargeProfLimitCapacity_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.PropertyChanged -= previousOwner.ChargeProfLimitTime_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.PropertyChanged -= previousOwner.BatDisCharProfVoltLimit_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.PropertyChanged -= previousOwner.DischargeProfLimitCapacity_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.PropertyChanged -= previousOwner.DischargeProfLimitTime_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.PropertyChanged -= previousOwner.SelectedChargeProfile_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.PropertyChanged -= previousOwner.SelectedDischargeProfile_PropertyChanged;
 
-            SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.PropertyChanged -= SelectedSequence_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.PropertyChanged -= previousOwner.SelectedSequence_PropertyChanged;
 
 
 
