@@ -156,9 +156,9 @@ namespace DCRegen.ViewModel
                             {
                                 row = 0;
                             }
-                            SelectedDevice.Module.BatteryTestDeviceModel.TestSequenceTableParams[row - 1].Status = "Done";
                             if (row >= 1)
                             {
+                                SelectedDevice.Module.BatteryTestDeviceModel.TestSequenceTableParams[row - 1].Status = "Done";
                                 for (int i = 1; i < row; i++)
                                 {
                                     SelectedDevice.Module.BatteryTestDeviceModel.TestSequenceTableParams[i - 1].Status = "Done";
@@ -362,9 +362,9 @@ namespace DCRegen.ViewModel
                 {
                     x.IsJustRead = true;
                 });
-                // The mode is looked up in the simulator's mode list by enum name, ignoring case.
+                // The mode is looked up in the test mode list by enum name, ignoring case.
                 // The result is null when no mode matches.
-                SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatus = SelectedDevice.Module.BatterySimDeviceModel.BatterySimSOCStatusModes.FirstOrDefault(x => x.ModeEnum.ToString().ToUpper() == batStatus.ToUpper());
+                SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatus = SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatusModes.FirstOrDefault(x => x.ModeEnum.ToString().ToUpper() == batStatus.ToUpper());
                 SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatusModes.ForEach((x) =>
                 {
                     x.IsJustRead = false;
@@ -396,14 +396,14 @@ namespace DCRegen.ViewModel
                 // colon is kept.
                 string Proftype = rows[1].Split(":")[1].ToString().Trim();
                 string profname = rows[2].Split(":")[1].ToString().Trim();
-                double voltage = Convert.ToDouble(rows[4].Split(":")[1].ToString().Trim());
+                double voltage = Convert.ToDouble(rows[4].Split(":")[1].ToString().Trim(), CultureInfo.InvariantCulture);
                 string currval = rows[5].Split(":")[1].Trim(trim);
                 string stopVolt = rows[6].Split(":")[1].Trim(trim);
-                double termcurr = Convert.ToDouble(rows[7].Split(":")[1].Trim());
+                double termcurr = Convert.ToDouble(rows[7].Split(":")[1].Trim(), CultureInfo.InvariantCulture);
                 // A flag of "1" means CC/CV, and any other value means CC.
                 string chaty = rows[8].Split(":")[1].Trim().ToLowerInvariant() == "1".ToLowerInvariant() ? "CC/CV" : "CC";
-                double capa = Convert.ToDouble(rows[9].Split(":")[1].Trim());
-                double time = Convert.ToDouble(rows[10].Split(":")[1].Trim());
+                double capa = Convert.ToDouble(rows[9].Split(":")[1].Trim(), CultureInfo.InvariantCulture);
+                double time = Convert.ToDouble(rows[10].Split(":")[1].Trim(), CultureInfo.InvariantCulture);
                 SelectedDevice.Module.BatteryTestDeviceModel.BatTestSeqProfileDataCollection.Add(new ProfileData
                 {
                     Voltage = voltage,
@@ -421,11 +421,11 @@ namespace DCRegen.ViewModel
             {
                 string Proftype = rows[1].Split(":")[1].ToString().Trim();
                 string profname = rows[2].Split(":")[1].ToString().Trim();
-                double voltage = Convert.ToDouble(rows[4].Split(":")[1].ToString().Trim());
+                double voltage = Convert.ToDouble(rows[4].Split(":")[1].ToString().Trim(), CultureInfo.InvariantCulture);
                 string currval = rows[5].Split(":")[1].Trim(trim);
                 string stopVolt = rows[6].Split(":")[1].Trim(trim);
-                double capa = Convert.ToDouble(rows[7].Split(":")[1].Trim());
-                double time = Convert.ToDouble(rows[8].Split(":")[1].Trim());
+                double capa = Convert.ToDouble(rows[7].Split(":")[1].Trim(), CultureInfo.InvariantCulture);
+                double time = Convert.ToDouble(rows[8].Split(":")[1].Trim(), CultureInfo.InvariantCulture);
                 SelectedDevice.Module.BatteryTestDeviceModel.BatTestSeqProfileDataCollection.Add(new ProfileData
                 {
                     Voltage = voltage,
