@@ -473,9 +473,9 @@ namespace DCRegen.ViewModel
                 try
                 {
                     // The point number and the meter reading are added to the command with a space
-                    // between them, e.g. "...3 1.234". The reading uses the current culture's
+                    // between them, e.g. "...3 1.234". The reading uses the invariant culture's
                     // number format. IsCalibrated is set only if Write does not throw.
-                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.CalCurr_5Point, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + PointNoCurr + " " + MeasuredValue);
+                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.CalCurr_5Point, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + PointNoCurr + " " + MeasuredValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     calibrationDataCurrent.IsCalibrated = true;
                 }
                 catch (Exception ex)
@@ -492,7 +492,7 @@ namespace DCRegen.ViewModel
                 var PointNoVolt = calibrationDataVolt.Description.Split(' ')[1];
                 try
                 {
-                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.CalVolt_5Point, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + PointNoVolt + " " + MeasuredValue);
+                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.CalVolt_5Point, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + PointNoVolt + " " + MeasuredValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     calibrationDataVolt.IsCalibrated = true;
                 }
                 catch (Exception ex)
@@ -531,7 +531,7 @@ namespace DCRegen.ViewModel
                     }
                     catch (Exception ex)
                     {
-
+                        calibrationDataItem.IsChecked = false;
                     }
                 }
                 else if (calibrationDataItem != null && calibrationDataItem.CalType == "current" && calibrationDataItem.IsChecked == true)
@@ -543,7 +543,7 @@ namespace DCRegen.ViewModel
                         SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.CalCurrentPercentage, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + calibrationDataItem.PercentageValue);
                     }
                     catch (Exception ex)
-                    { }
+                    { calibrationDataItem.IsChecked = false; }
                 }
                 else if (outputItem != null)
                 {
