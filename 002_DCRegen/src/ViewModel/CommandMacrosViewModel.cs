@@ -900,18 +900,19 @@ namespace DCRegen.ViewModel
                                     }
                                 case "#SAVE":
                                     {
-                                        if (MacroCommands[1] != null)
+                                        if (MacroCommands.Length > 2)
                                         {
                                             // "#SAVE" queries the second argument and appends the
                                             // command followed by the returned text to the file
                                             // named by the first argument. The file is created if
                                             // it does not exist.
+                                            ResponseString = string.Empty;
                                             readValue = SendCommandMacroToDevice(MacroCommands[2].TrimEnd(')'));
                                             using (var WS = new FileStream(MacroCommands[1], FileMode.Append, FileAccess.Write))
                                             {
                                                 using (var sr = new StreamWriter(WS))
                                                 {
-                                                    sr.WriteLine(MacroCommands[2].TrimEnd(')')+readValue);
+                                                    sr.WriteLine(MacroCommands[2].TrimEnd(')')+ResponseString);
                                                 }
                                             }
                                             if (bStopOnError)
@@ -959,9 +960,12 @@ namespace DCRegen.ViewModel
             string[] MacroCommands = null;
 
             string readValue = string.Empty;
-            // The stop flag is reset on every call, so a "#STOP" only lasts for the step that sets
-            // it when commands are sent one at a time.
-            bStopOnError = false;
+            // The stop flag is reset on every call when commands are sent one at a time, so a
+            // "#STOP" only lasts for the step that sets it. During a run it is kept for the pass.
+            if (IsControlsEnabled)
+            {
+                bStopOnError = false;
+            }
 
 
             if (SelectedCommand != null)
@@ -1066,14 +1070,15 @@ namespace DCRegen.ViewModel
                             }
                         case "#SAVE":
                             {
-                                if (MacroCommands[1] != null)
+                                if (MacroCommands.Length > 2)
                                 {
+                                    ResponseString = string.Empty;
                                     readValue = SendCommandMacroToDevice(MacroCommands[2].TrimEnd(')'));
                                     using (var WS = new FileStream(MacroCommands[1], FileMode.Append, FileAccess.Write))
                                     {
                                         using (var sr = new StreamWriter(WS))
                                         {
-                                            sr.WriteLine(MacroCommands[2].TrimEnd(')')+readValue);
+                                            sr.WriteLine(MacroCommands[2].TrimEnd(')')+ResponseString);
                                         }
                                     }
                                     if (bStopOnError)
