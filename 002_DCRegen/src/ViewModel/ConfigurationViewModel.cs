@@ -699,11 +699,13 @@ namespace DCRegen.ViewModel
                     isolationrelay = IsolationRelayEnum.ENABLE;
                 }
 
+                var previousIsolationRelay = SelectedDevice.Module.IsolationRelay;
                 SelectedDevice.Module.IsolationRelay.IsJustRead = true;
                 SelectedDevice.Module.IsolationRelayList.FirstOrDefault(x => x.ModeEnum == isolationrelay).IsJustRead = true;
                 SelectedDevice.Module.IsolationRelay = SelectedDevice.Module.IsolationRelayList.FirstOrDefault(x => x.ModeEnum == isolationrelay);
                 SelectedDevice.Module.IsolationRelayList.FirstOrDefault(x => x.ModeEnum == isolationrelay).IsJustRead = false;
                 SelectedDevice.Module.IsolationRelay.IsJustRead = false;
+                previousIsolationRelay.IsJustRead = false;
             }
             if (command == CommandNames.OutputSense)
             {
@@ -919,7 +921,7 @@ namespace DCRegen.ViewModel
                         // Rising and falling are always sent as a pair, each with five decimals,
                         // for example "0.50000,1.20000". Editing one of them also sends the
                         // current value of the other.
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.RaisingSlewRate.Value.ToString("0.00000") + "," + SelectedDevice.Module.FallingSlewRate.Value.ToString("0.00000"));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.RaisingSlewRate.Value.ToString("0.00000", CultureInfo.InvariantCulture) + "," + SelectedDevice.Module.FallingSlewRate.Value.ToString("0.00000", CultureInfo.InvariantCulture));
 
                         SelectedDevice.Module.RaisingSlewRate.IsJustRead = true;
                         var resp = ReadValue.ReadString(SelectedDevice, SlewCommand);
@@ -948,7 +950,7 @@ namespace DCRegen.ViewModel
                 {
                     try
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.RaisingSlewRate.Value.ToString("0.00000") + "," + SelectedDevice.Module.FallingSlewRate.Value.ToString("0.00000"));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.RaisingSlewRate.Value.ToString("0.00000", CultureInfo.InvariantCulture) + "," + SelectedDevice.Module.FallingSlewRate.Value.ToString("0.00000", CultureInfo.InvariantCulture));
 
                         SelectedDevice.Module.FallingSlewRate.IsJustRead = true;
                         var resp = ReadValue.ReadString(SelectedDevice, SlewCommand);
@@ -1790,9 +1792,8 @@ namespace DCRegen.ViewModel
             try
             {
                 // Every watched flag is raised before the bulk read, so the values assigned during
-                // the read fire no write-back handlers. If an exception is thrown, the catch skips
-                // UpdateIsJustRead(false), and the flags reset earlier stay false only where
-                // individual blocks cleared them.
+                // the read fire no write-back handlers. If an exception is thrown, the catch also
+                // calls UpdateIsJustRead(false), so the flags are lowered on every path.
                 UpdateIsJustRead(true);
                 string mode = ReadValue.ReadString(SelectedDevice, CommandNames.SystemMode);
                 // The mode is matched by substring against the option names. A null or empty
@@ -1826,6 +1827,7 @@ namespace DCRegen.ViewModel
             catch (Exception ex)
             {
                 DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Read Settings  - " + ex.Message);
+                UpdateIsJustRead(false);
             }
         }
         public void CommonReadConfigurationSettings()
