@@ -118,14 +118,19 @@ namespace DCRegen.ViewModel
         public void OnApplyGrouping()
         {
             ObservableCollection<int> NewlyCreatedGroupNumbers = new ObservableCollection<int>();
+            var oldGroupDevices = DeviceList.Where(x => x.Device.IsGroupDevice).ToList();
+            foreach (DCRegenDevice oldGroupDevice in oldGroupDevices)
+                DeviceList.Remove(oldGroupDevice);
             foreach (DeviceGroupConfigItem item in DeviceGroupConfigItems)
             {
+                if (!DeviceList.Any(x => x.Device.DeviceNo == item.DeviceNumber) && oldGroupDevices.Any(x => x.Device.DeviceNo == item.DeviceNumber))
+                    continue;
                 // Every unit's group is written, including -1, so ungrouping a unit takes effect
                 // here. First throws if no device in the list has the item's number.
                 DeviceList.First(x => x.Device.DeviceNo == item.DeviceNumber).Device.GroupNumber = item.SelectedGroupNumber;
                 // A group device is made once per group number, and only when at least two items
-                // share that number. This list is local, so the once-only rule holds within a
-                // single apply.
+                // share that number. Group devices from an earlier apply are removed first, so each
+                // apply rebuilds them from the current selection.
                 if (item.SelectedGroupNumber != -1 && !NewlyCreatedGroupNumbers.Contains(item.SelectedGroupNumber) && DeviceGroupConfigItems.Where(x=>x.SelectedGroupNumber == item.SelectedGroupNumber).Count()>1)
                     {
                     NewlyCreatedGroupNumbers.Add(item.SelectedGroupNumber);
