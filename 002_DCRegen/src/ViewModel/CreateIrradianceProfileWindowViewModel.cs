@@ -1057,6 +1057,10 @@ namespace DCRegen.ViewModel
                     {
                         IrradianceListItems.Insert(0, new IrradianceListItem());
                         IrradianceListItems[0].LineNumber = 1;
+                        foreach (var row in IrradianceListItems)
+                        {
+                            row.LineNumber = IrradianceListItems.IndexOf(row) + 1;
+                        }
                         View.IrradianceListEditor.SelectedItem = IrradianceListItems[0];
                         SelectedListItem = IrradianceListItems[0];
                         CanAddRow = true;
@@ -1141,6 +1145,7 @@ namespace DCRegen.ViewModel
                         item.GoToLine = 0;
                         item.RepeatCycles = 0;
                     }
+                    OnPlotCommand();
                 }
             }
             catch (Exception)
