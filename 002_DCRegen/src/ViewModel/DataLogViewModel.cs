@@ -88,10 +88,11 @@ namespace DCRegen.ViewModel
                 }
             }
 
-            // Only the count is compared: a saved list of the same length is kept even if its
-            // entries differ, while a different length replaces it with the freshly built,
-            // all-checked list.
-            if (SelectedDevice.SCPI_ToDataLog.Count != _SCPI_ToDataLog.Count)
+            // A saved list with the same readings in the same order is kept, while any difference
+            // replaces it with the freshly built, all-checked list.
+            if (SelectedDevice.SCPI_ToDataLog.Count != _SCPI_ToDataLog.Count
+                || !SelectedDevice.SCPI_ToDataLog.Select(x => (x.Text, x.ParamName))
+                    .SequenceEqual(_SCPI_ToDataLog.Select(x => (x.Text, x.ParamName))))
             {
                 SelectedDevice.SCPI_ToDataLog.Clear();
                 _SCPI_ToDataLog.ForEach(x =>
