@@ -408,6 +408,10 @@ namespace DCRegen.ViewModel
                                         throw new Exception("Data is empty");
                                     }
                                 }
+                                else
+                                {
+                                    throw new Exception("Read failed");
+                                }
                             }
                             catch (Exception ex)
                             {
@@ -723,10 +727,13 @@ namespace DCRegen.ViewModel
                   }), null);
             }
             // BackgroundWorker.RunWorkerAsync throws InvalidOperationException if the worker is
-            // still busy. The reconnect loop must have finished before another loss is handled.
+            // still busy, so a loss reported while the reconnect loop runs is left to that loop.
             // When called from another thread, the worker starts before the queued state reset has
             // necessarily run.
-            ReconnectToDeviceWorker.RunWorkerAsync();
+            if (!ReconnectToDeviceWorker.IsBusy)
+            {
+                ReconnectToDeviceWorker.RunWorkerAsync();
+            }
         }
 
         private void OnTabRemoved(string item, int deviceno)
@@ -1032,8 +1039,11 @@ namespace DCRegen.ViewModel
                         (SettingView?.View as SettingView)?.viewmodel.ConnectionSettingViewModel.UpdateConnectionDetails();
                         DeviceIdentificationInfo devconInfo = SelectedDevice.CommunicationService.Connect(SelectedDevice.ConnectionParam, SelectedDevice.DeviceInfo.ChassisAddress);
                         SelectedDevice.UpdateDevice(devconInfo);
-                        // With no ConnectionParam the option decoding is skipped, but the device
-                        // is still marked connected below.
+                        // ChassisCount is read here, before the chassis-type block, because that
+                        // block's "more than one chassis" checks depend on it.
+                        SelectedDevice.Module.ChassisCount = ReadValue.ReadDoubleLiveUpdate(SelectedDevice, CommandNames.ChassisCount, System.Threading.CancellationToken.None);
+                        // With no ConnectionParam nothing is connected or decoded, and the demo
+                        // device is only marked connected again.
                         string MiBEAMOption = "";
                         /////MiBEAMOptions Parameter
                         if (Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController) >= 5.072 &&
@@ -1056,6 +1066,10 @@ namespace DCRegen.ViewModel
                                         {
                                             throw new Exception("Data is empty");
                                         }
+                                    }
+                                    else
+                                    {
+                                        throw new Exception("Read failed");
                                     }
                                 }
                                 catch (Exception ex)
@@ -1198,6 +1212,14 @@ namespace DCRegen.ViewModel
                             SelectedDevice.Module.MiBEAMOptionParams.ChassisType_Applicable = false;
                         }
                     }
+                    else
+                    {
+                        // A device without connection parameters is the demo device, and it
+                        // comes back as one.
+                        SelectedDevice.IsConnected = true;
+                        SelectedDevice.Module.ConnectionStatusMode = ConnectionStatusEnum.DEMODEVICE;
+                        return;
+                    }
 
                     // The device is marked connected and live only after the option decoding has
                     // finished. Any exception above skips these steps and leaves the connected
@@ -1206,10 +1228,6 @@ namespace DCRegen.ViewModel
                     SimpleOperationResult.IsOperationSuccessful = true;
                     SelectedDevice.Module.ConnectionStatusMode = ConnectionStatusEnum.LIVE;
                     SelectedDevice.IsDemoDevice = false;
-                    // In this path ChassisCount is read after the chassis-type block, so that
-                    // block's "more than one chassis" checks use the value already stored on the
-                    // module.
-                    SelectedDevice.Module.ChassisCount = ReadValue.ReadDoubleLiveUpdate(SelectedDevice, CommandNames.ChassisCount, System.Threading.CancellationToken.None);
                     // Other views for this device number reload their settings once the link and
                     // options are in place.
                     WeakReferenceMessenger.Default.Send(new ReadSettingsMessegeItem { deviceNo = SelectedDevice.DeviceNo });
