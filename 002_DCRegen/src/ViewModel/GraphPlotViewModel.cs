@@ -15,6 +15,7 @@ using Telerik.Windows.Diagrams.Core;
 using System.Windows.Markup;
 using System.Collections.Generic;
 using System.Text.Json;
+using System.Globalization;
 
 namespace DCRegen.ViewModel
 {
@@ -405,9 +406,8 @@ namespace DCRegen.ViewModel
         public RelayCommand ClearAxisCommand { get; set; }
         #region Constructor
         /// <summary>
-        /// Needs at least one device in the collection: SelectedDevice is taken from the first
-        /// entry and dereferenced a few lines below to read the simulation parameters, so an empty
-        /// collection throws here.
+        /// SelectedDevice is taken from the first entry of the collection. With an empty
+        /// collection it stays null and so does DeviceParam.
         /// </summary>
         public GraphPlotViewModel(ObservableCollection<DCRegenDevice> Device, GraphPlot graphPlot)
         {
@@ -426,7 +426,7 @@ namespace DCRegen.ViewModel
             // This runs before the commands, titles and plot collections are created. It fills
             // GraphParams and the UIGraphParams copies from every device already connected.
             AddDevices(Device);
-            DeviceParam = SelectedDevice.CommunicationService.communication.GetSimParameters();
+            DeviceParam = SelectedDevice?.CommunicationService.communication.GetSimParameters();
             IsGraphVisible = false;
             ConfigGraphCommand = new RelayCommand(() => { onConfigureGraph(); });
             PlotGraphCommand = new RelayCommand(() => { onPlotGraph(); });
@@ -477,6 +477,7 @@ namespace DCRegen.ViewModel
             {
                 isLoaded = true;
                 GraphParams.Clear();
+                UpdateDevices.Clear();
                 foreach (DCRegenDevice dev in DevicesConnected)
                 {
 
@@ -585,9 +586,10 @@ namespace DCRegen.ViewModel
                             UpdateDevices.Add(dev);
                             SelectedDevice = dev.Device;
                             // Unlike VariablestoPlotGraph, this variant does not clear the
-                            // device's GraphParams first. It appends to whatever that list already
-                            // holds.
-                            VariablestoPlotGraph1();
+                            // device's GraphParams first, so it is called only when that list is
+                            // still empty.
+                            if (SelectedDevice.Module.MeasurementsDeviceModel.GraphParams.Count == 0)
+                                VariablestoPlotGraph1();
                             foreach (var i in SelectedDevice.Module.MeasurementsDeviceModel.GraphParams)
                             {
                                 if (i.OpeartingMode != null)
@@ -801,6 +803,7 @@ namespace DCRegen.ViewModel
         public void OnCloseWindow()
         {
             _timer.Stop();
+            DevicesConnected.CollectionChanged -= DevicesConnected_CollectionChanged;
             IsWindowClosed = true;
 
         }
@@ -813,6 +816,7 @@ namespace DCRegen.ViewModel
             if (item.DeviceNo == View.TabIndex)
             {
                 _timer.Stop();
+                DevicesConnected.CollectionChanged -= DevicesConnected_CollectionChanged;
             }
         }
 
@@ -841,25 +845,25 @@ namespace DCRegen.ViewModel
                             YAxis1_IsVisible = true;
                             UpdateLegends = true;
                         }
-                        if (plotIndex == 1)
+                        else if (plotIndex == 1)
                         {
                             Plot2_MeasParamsCollection.Add(GraphData(2));
                             plotIndex += 1;
-                            YAxis2_IsVisible = true;
+                            YAxis2_IsVisible = !LineSeries2_IsVisible;
                             UpdateLegends = true;
                         }
-                        if (plotIndex == 2)
+                        else if (plotIndex == 2)
                         {
                             Plot3_MeasParamsCollection.Add(GraphData(3));
                             plotIndex += 1;
-                            YAxis3_IsVisible = true;
+                            YAxis3_IsVisible = !LineSeries3_IsVisible;
                             UpdateLegends = true;
                         }
-                        if (plotIndex == 3)
+                        else if (plotIndex == 3)
                         {
                             Plot4_MeasParamsCollection.Add(GraphData(4));
                             plotIndex += 1;
-                            YAxis4_IsVisible = true;
+                            YAxis4_IsVisible = !LineSeries4_IsVisible;
                             UpdateLegends = true;
                         }
                     }
@@ -927,7 +931,10 @@ namespace DCRegen.ViewModel
                     }
                 }
 
-                measg.YAxis = Convert.ToDouble(value); 
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double yValue))
+                {
+                    measg.YAxis = yValue;
+                }
             }
             // The time stamp is set even when no value is checked. In that case YAxis keeps its
             // default.
