@@ -3,6 +3,7 @@ using DCRegen.ViewModel;
 using DeviceCommunication;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Telerik.Windows.Controls;
@@ -302,19 +303,19 @@ namespace DCRegen.ViewModel
             if (SelectedSamLib != null)
             {
                 addDetailsToProfile();
-                SelectedDevice.Module.PVSIMDeviceModel.Voc.Value = Convert.ToDouble(SelectedSamLib.Voc);
-                SelectedDevice.Module.PVSIMDeviceModel.Isc.Value = Convert.ToDouble(SelectedSamLib.Isc);
-                SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value = Convert.ToDouble(SelectedSamLib.Vmp);
-                SelectedDevice.Module.PVSIMDeviceModel.Imp.Value = Convert.ToDouble(SelectedSamLib.Imp);
+                SelectedDevice.Module.PVSIMDeviceModel.Voc.Value = Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
+                SelectedDevice.Module.PVSIMDeviceModel.Isc.Value = Convert.ToDouble(SelectedSamLib.Isc, CultureInfo.InvariantCulture);
+                SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value = Convert.ToDouble(SelectedSamLib.Vmp, CultureInfo.InvariantCulture);
+                SelectedDevice.Module.PVSIMDeviceModel.Imp.Value = Convert.ToDouble(SelectedSamLib.Imp, CultureInfo.InvariantCulture);
                 // Fill factor = (Imp*Vmp)/(Voc*Isc), e.g. (8*30)/(37*8.5) ≈ 0.763.
                 SelectedDevice.Module.PVSIMDeviceModel.FillFactor.Value = (SelectedDevice.Module.PVSIMDeviceModel.Imp.Value * SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value) / (SelectedDevice.Module.PVSIMDeviceModel.Voc.Value * SelectedDevice.Module.PVSIMDeviceModel.Isc.Value);
                 // Beta divided by Voc times 100 gives a percent-per-degree value, e.g.
                 // -0.12/37*100 ≈ -0.324. The same value is written to both βv and βp.
-                SelectedDevice.Module.PVSIMDeviceModel.βv.Value = (100) * Convert.ToDouble(SelectedSamLib.Beta) / Convert.ToDouble(SelectedSamLib.Voc);
-                SelectedDevice.Module.PVSIMDeviceModel.βp.Value = (100) * Convert.ToDouble(SelectedSamLib.Beta) / Convert.ToDouble(SelectedSamLib.Voc);
+                SelectedDevice.Module.PVSIMDeviceModel.βv.Value = (100) * Convert.ToDouble(SelectedSamLib.Beta, CultureInfo.InvariantCulture) / Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
+                SelectedDevice.Module.PVSIMDeviceModel.βp.Value = (100) * Convert.ToDouble(SelectedSamLib.Beta, CultureInfo.InvariantCulture) / Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
                 // Voc*(1+0.3*(ln E/ln 1000 - 1)); at E = 1000 the log ratio is 1, so the result is
                 // just Voc.
-                SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionVoltage.Value = Convert.ToDouble(SelectedSamLib.Voc) * (1 + 0.3 * (Math.Log(SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionE.Value) / Math.Log(1000) - 1));
+                SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionVoltage.Value = Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture) * (1 + 0.3 * (Math.Log(SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionE.Value) / Math.Log(1000) - 1));
                 // IsJustRead is held true only while Name is set, then cleared, so whatever the
                 // curve type does on a name change can tell this apart from a user edit.
                 SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = true;
