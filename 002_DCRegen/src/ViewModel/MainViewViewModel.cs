@@ -990,6 +990,10 @@ namespace DCRegen.ViewModel
                                     throw new System.Exception("Data is empty");
                                 }
                             }
+                            else
+                            {
+                                throw new System.Exception("Read failed");
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -1196,9 +1200,17 @@ namespace DCRegen.ViewModel
                                       }
                                       this.SelectedDevice.Device.Module.ChassisTypeStatus = "Series";
                                       // read the property for series mode (grounded / nongnd
-                                      string SeriesStatus = this.ReadValue.ReadStringLiveUpdate(this.SelectedDevice.Device, CommandNames.PONSSeriesMode, CancellationToken.None);
+                                      string SeriesStatus = "";
+                                      try
+                                      {
+                                          SeriesStatus = this.ReadValue.ReadStringLiveUpdate(this.SelectedDevice.Device, CommandNames.PONSSeriesMode, CancellationToken.None);
+                                      }
+                                      catch (Exception ex)
+                                      {
+                                          DeviceCommunication.Logging.Logger.Log(Logger.LogSeverity.Debug, ex.Message);
+                                      }
                                       // Only a case-insensitive "grounded" gives Grounded. Any
-                                      // other reply is shown as non-grounded.
+                                      // other reply, or none, is shown as non-grounded.
                                       if (SeriesStatus.ToLowerInvariant() == "grounded")
                                       {
                                           this.SelectedDevice.Device.Module.SeriesModeStatus = "Grounded";
@@ -1222,7 +1234,15 @@ namespace DCRegen.ViewModel
                                       
                                       this.SelectedDevice.Device.Module.ChassisTypeStatus = "Series Split Ph";
                                       // read the property for series mode (grounded / nongnd
-                                      string SeriesStatus = this.ReadValue.ReadStringLiveUpdate(this.SelectedDevice.Device, CommandNames.PONSSeriesMode, CancellationToken.None);
+                                      string SeriesStatus = "";
+                                      try
+                                      {
+                                          SeriesStatus = this.ReadValue.ReadStringLiveUpdate(this.SelectedDevice.Device, CommandNames.PONSSeriesMode, CancellationToken.None);
+                                      }
+                                      catch (Exception ex)
+                                      {
+                                          DeviceCommunication.Logging.Logger.Log(Logger.LogSeverity.Debug, ex.Message);
+                                      }
                                       if (SeriesStatus.ToLowerInvariant() == "grounded")
                                       {
                                           this.SelectedDevice.Device.Module.SeriesModeStatus = "Grounded";
