@@ -115,9 +115,9 @@ namespace DCRegen.ViewModel
 
             ConnectedDevices = loadedDevices;
             ConnectedDevices.CollectionChanged += ConnectedDevices_CollectionChanged;
-            // Throws if loadedDevices is empty, because FirstOrDefault returns null and .Device is
-            // then read.
-            this.SelectedDevice = loadedDevices.FirstOrDefault().Device;
+            // Leaves SelectedDevice null if loadedDevices is empty, because FirstOrDefault returns
+            // null then.
+            this.SelectedDevice = loadedDevices.FirstOrDefault()?.Device;
             Views = new ObservableCollection<UserControl>();
             TabIndex = new ObservableCollection<int>();
             UpdateDevices = new ObservableCollection<DCRegen.Models.DCRegenDevice>();
@@ -188,10 +188,10 @@ namespace DCRegen.ViewModel
         {
             ConfigTableParameters.Clear();
             UITableParameters.Clear();
+            UpdateDevices.Clear();
             foreach (var device in ConnectedDevices)
             {
-                // Devices are added without clearing UpdateDevices first, so each mode change adds
-                // them again.
+                // UpdateDevices is cleared first, so each mode change lists every device once.
                 UpdateDevices.Add(device);
                 SelectedDevice = device.Device; ;
 
@@ -544,7 +544,7 @@ namespace DCRegen.ViewModel
 
             // Only stops the timer when the message concerns the device currently held in
             // SelectedDevice, which after each tick is the last connected device.
-            if (item.DeviceNo == SelectedDevice.DeviceNo)
+            if (item.DeviceNo == SelectedDevice?.DeviceNo)
             {
                 _timer.Stop();
             }
