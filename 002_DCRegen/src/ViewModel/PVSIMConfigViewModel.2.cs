@@ -97,6 +97,7 @@ namespace DCRegen.ViewModel
                     }
                     else if (SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileSelectedCurveType.ModeEnum.ToString().ToLowerInvariant() == "Userdefined".ToLowerInvariant())
                     {
+                        ReadUserdefinedSettings();
                     }
 
                     else if (SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileSelectedCurveType.ModeEnum.ToString().ToLowerInvariant() == "en50530".ToLowerInvariant())
@@ -308,26 +309,26 @@ namespace DCRegen.ViewModel
                             SNLSelected = true;
                             // A name the user has already chosen takes priority if it equals the
                             // device's answer. Otherwise the device's answer picks the entry.
-                            // Matching is a case-insensitive "contains", so the first list entry
-                            // holding the name wins, and Name becomes null if none does.
+                            // Matching is case-insensitive: an equal entry wins, else the first
+                            // entry holding the name, and Name becomes null if none does.
                             if (selectCurve == selectedCurveType)
                             {
                                 // IsJustRead is set before the assignment so the change is treated
                                 // as a read from the device rather than as a user edit.
                                 SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = true;
-                                SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(selectedCurveType.ToLowerInvariant()));
+                                SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.Trim().ToLowerInvariant() == selectedCurveType.Trim().ToLowerInvariant()) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(selectedCurveType.ToLowerInvariant()));
                             }
                             else
                             {
                                 SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = true;
-                                SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(selectCurve.ToLowerInvariant()));
+                                SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.Trim().ToLowerInvariant() == selectCurve.Trim().ToLowerInvariant()) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(selectCurve.ToLowerInvariant()));
                             }
 
                         }
                         else
                         {
                             SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = true;
-                            SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(selectCurve.ToLowerInvariant()));
+                            SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.Trim().ToLowerInvariant() == selectCurve.Trim().ToLowerInvariant()) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(selectCurve.ToLowerInvariant()));
                         }
 
 
