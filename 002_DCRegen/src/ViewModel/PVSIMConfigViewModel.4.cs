@@ -53,12 +53,12 @@ namespace DCRegen.ViewModel
                         {
                             var curveset = SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvSimSLNCurveSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " +"\"" + SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name.Trim()+"\"");
                         }
-                        // The device's reply is taken as the real selection. The list entry
-                        // containing it, case-insensitively, becomes the name, and a reply with no
-                        // match leaves the name null.
+                        // The device's reply is taken as the real selection. The list entry equal
+                        // to it, or else containing it, case-insensitively, becomes the name, and a
+                        // reply with no match leaves the name null.
                         string readData = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimSLNCurveSelect);
                         SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = true;
-                        SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(readData.ToLowerInvariant()));
+                        SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.Trim().ToLowerInvariant() == readData.Trim().ToLowerInvariant()) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(readData.ToLowerInvariant()));
                         selectedCurveType = SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name;
                         // Which points get loaded depends on the simulator mode: SNL reads the
                         // model curve, and user-defined reads its data points.
@@ -152,7 +152,7 @@ namespace DCRegen.ViewModel
                         }
                         string readData = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimSLNCurveSelect);
                         SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = true;
-                        SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(readData.ToLowerInvariant()));
+                        SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.Trim().ToLowerInvariant() == readData.Trim().ToLowerInvariant()) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.ToLowerInvariant().Contains(readData.ToLowerInvariant()));
                         selectedCurveType = SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name;
                         Task.Run(() =>
                         {
@@ -173,10 +173,11 @@ namespace DCRegen.ViewModel
                             }
                             finally
                             {
-                                // Unlike the property handler, the finally block sends no
-                                // loading-off message, so an exception leaves only the catch path
-                                // without the final clear of the loading state.
+                                // As in the property handler, the finally block sends the
+                                // loading-off message, so an exception still clears the loading
+                                // state.
                                 SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = false;
+                                WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
                             }
                         });
                     }
@@ -331,9 +332,9 @@ namespace DCRegen.ViewModel
                         }
                         // Read the selected curve
                         string readData1 = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimSLNCurveSelect);
-                        // The device's current selection is matched by substring. A name that
-                        // contains another name can pick the wrong entry.
-                        SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.Trim().ToLowerInvariant().Contains(readData1.Trim().ToLowerInvariant()));
+                        // The device's current selection is matched by equal name first, and by
+                        // substring only when no entry equals it.
+                        SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.Trim().ToLowerInvariant() == readData1.Trim().ToLowerInvariant()) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableConfigCurveList.FirstOrDefault(x => x.Trim().ToLowerInvariant().Contains(readData1.Trim().ToLowerInvariant()));
                         SNLSelected = true;
                     }
                     // The input box is cleared after every accepted name, even when the demo path
@@ -376,8 +377,8 @@ namespace DCRegen.ViewModel
                 {
                     for (int i = 0; i < SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection.Count; i++)
                     {
-                        var voltage = Convert.ToDouble(VoltageValue[i]);
-                        var current = Convert.ToDouble(CurrentValue[i]);
+                        var voltage = Convert.ToDouble(VoltageValue[i], System.Globalization.CultureInfo.InvariantCulture);
+                        var current = Convert.ToDouble(CurrentValue[i], System.Globalization.CultureInfo.InvariantCulture);
                         var item = SelectedDevice.Module.PVSIMDeviceModel.PvSimSNLCurveGraphParamsCollection[i];
                         if (voltage != item.Voltage || current != item.Current)
                         {
@@ -396,8 +397,8 @@ namespace DCRegen.ViewModel
                     for (int i = 0; i < VoltageValue.Length; i++)
                     {
 
-                        var voltage = Convert.ToDouble(VoltageValue[i]);
-                        var current = Convert.ToDouble(CurrentValue[i]);
+                        var voltage = Convert.ToDouble(VoltageValue[i], System.Globalization.CultureInfo.InvariantCulture);
+                        var current = Convert.ToDouble(CurrentValue[i], System.Globalization.CultureInfo.InvariantCulture);
                         var power = voltage * current;
 
                         // Keeps only the last point's power.
