@@ -112,7 +112,7 @@ namespace DCRegen.ViewModel
                 SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(techlist.ToUpperInvariant()));
 
                 // A change of technology type changes the instrument's coefficient set, so all
-                // coefficients are read back. That method leaves their IsJustRead flags set.
+                // coefficients are read back. That method clears their IsJustRead flags when done.
                 getStandardCoefficients();
             }
             // This runs on every exit, including the re-entrant call raised by the assignment
@@ -408,6 +408,17 @@ namespace DCRegen.ViewModel
             catch (Exception exception)
             {
                 Logger.Log(Logger.LogSeverity.Error, exception.Message);
+            }
+            finally
+            {
+                SelectedDevice.Module.PVSIMDeviceModel.FFU.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.FFI.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.CG.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.CV.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.CR.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.VL2H.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.Alpha.IsJustRead = false;
+                SelectedDevice.Module.PVSIMDeviceModel.Beta.IsJustRead = false;
             }
 
 
