@@ -36,8 +36,8 @@ namespace DCRegen.ViewModel
                 {
                     for (int i = 0; i < SelectedDevice.Module.PVSIMDeviceModel.PvSimENCurveGraphParamsCollection.Count; i++)
                     {
-                        double refVoltage = Convert.ToDouble(VoltageValue[i]);
-                        double refCurrent = Convert.ToDouble(CurrentValue[i]);
+                        double refVoltage = Convert.ToDouble(VoltageValue[i], System.Globalization.CultureInfo.InvariantCulture);
+                        double refCurrent = Convert.ToDouble(CurrentValue[i], System.Globalization.CultureInfo.InvariantCulture);
                         PvSimENCurveGraphParams data = SelectedDevice.Module.PVSIMDeviceModel.PvSimENCurveGraphParamsCollection[i];
                         if (refVoltage != data.ENCurveVoltage || refCurrent != data.ENCurveCurrent)
                         {
@@ -58,8 +58,8 @@ namespace DCRegen.ViewModel
 
                     for (int j = 0; j < VoltageValue.Length; j++)
                     {
-                        double ConVoltage = Convert.ToDouble(VoltageValue[j]);
-                        double ConCurrent = Convert.ToDouble(CurrentValue[j]);
+                        double ConVoltage = Convert.ToDouble(VoltageValue[j], System.Globalization.CultureInfo.InvariantCulture);
+                        double ConCurrent = Convert.ToDouble(CurrentValue[j], System.Globalization.CultureInfo.InvariantCulture);
                         // Power is derived per point, for example 30 V and 8 A give 240.
                         double Result = ConVoltage * ConCurrent;
                         // After the loop, PowerValue holds the power of the last point only.
@@ -109,16 +109,16 @@ namespace DCRegen.ViewModel
                     // OnListArraySelectionChanged does not treat it as a user pick, save it again
                     // and reload the profile.
                     SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = true;
-                    // Matching is a case-insensitive substring test, and the first hit wins. A
-                    // remembered name "arr" would select "array1" if that name comes first.
-                    SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName.ToLowerInvariant()));
+                    // Matching is case-insensitive: an equal name wins, else the first name
+                    // holding the remembered one.
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => string.Equals(x, SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName, StringComparison.OrdinalIgnoreCase)) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName.ToLowerInvariant()));
                     SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = false;
                     SelectedDevice.Module.PVSIMDeviceModel.ArraySelected = true;
                 }
                 else if (!string.IsNullOrEmpty(SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName))
                 {
                     SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = true;
-                    SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName.ToLowerInvariant()));
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => string.Equals(x, SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName, StringComparison.OrdinalIgnoreCase)) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName.ToLowerInvariant()));
                     SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = false;
                     // ArraySelected is true only when the remembered name still matches a profile
                     // file.
@@ -419,9 +419,9 @@ namespace DCRegen.ViewModel
         {
             if (!SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead)
             {
-                // The displayed name is swapped for the first listed name that contains it,
+                // The displayed name is swapped for the listed name that equals it,
                 // ignoring case.
-                SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name.ToLowerInvariant()));
+                SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => string.Equals(x, SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name, StringComparison.OrdinalIgnoreCase));
                 selectedArrayProfile = SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name;
 
                 SelectedDevice.Module.PVSIMDeviceModel.PreviousSlectedArrayName = selectedArrayProfile;
@@ -451,7 +451,7 @@ namespace DCRegen.ViewModel
                 }
 
                 SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = true;
-                SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.PVSIMDeviceModel.NewArrayText.ToLowerInvariant()));
+                SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => string.Equals(x, SelectedDevice.Module.PVSIMDeviceModel.NewArrayText, StringComparison.OrdinalIgnoreCase)) ?? SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.FirstOrDefault(x => x.ToLowerInvariant().Contains(SelectedDevice.Module.PVSIMDeviceModel.NewArrayText.ToLowerInvariant()));
                 SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = false;
 
                 SelectedDevice.Module.PVSIMDeviceModel.ArraySelected = true;
@@ -539,8 +539,13 @@ namespace DCRegen.ViewModel
                 if (e.DialogResult == true)
                 {
                     SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.IsJustRead = true;
-                    // Only the list entry is removed here. The .arr file in the profile folder is
-                    // not touched by this code.
+                    // The profile's .arr file in the device's folder is deleted and its list
+                    // entry removed.
+                    var deletedArrayFile = Path.Combine(ArrayDirectory, SelectedDevice.DeviceInfo.SerialNo, $"{SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name}.arr");
+                    if (File.Exists(deletedArrayFile))
+                    {
+                        File.Delete(deletedArrayFile);
+                    }
                     SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.Remove(SelectedDevice.Module.PVSIMDeviceModel.SelectedArrayType.Name);
                     if (SelectedDevice.Module.PVSIMDeviceModel.AvailableArrayList.Count > 0)
                     {
@@ -829,7 +834,14 @@ namespace DCRegen.ViewModel
                     foreach (var line in lines.Skip(1))
                     {
                         // An empty curve name leaves an empty field, so the positions stay fixed.
+                        // Extra fields from a curve name containing spaces are joined back into
+                        // the name.
                         var values = line.Split(' ');
+                        if (values.Length > 7)
+                        {
+                            var curveName = string.Join(" ", values, 2, values.Length - 6);
+                            values = values.Take(2).Concat(new[] { curveName }).Concat(values.Skip(values.Length - 4)).ToArray();
+                        }
                         SelectedDevice.Module.PVSIMDeviceModel.PvsimArrayConfigurationTable.Add(new PvsimArrayConfigurationTable()
                         {
                             StringValue = Convert.ToDouble(values[0]),
