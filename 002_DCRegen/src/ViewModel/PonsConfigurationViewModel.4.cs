@@ -21,8 +21,7 @@ namespace DCRegen.ViewModel
             {
                 try
                 {
-                    // This handler checks the flag inside the try, and it has no reset after the
-                    // catch.
+                    // This handler checks the flag inside the try, and the catch resets it.
                     if (!SelectedDevice.Module.Pons.ExtRef.ExtOvpFsc.IsJustRead)
                     {
                        
@@ -51,6 +50,7 @@ namespace DCRegen.ViewModel
                     // Only the message is logged, and the exception does not propagate, so the
                     // on-screen value stays at what the user entered if the write or read failed.
                     DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, "Error While ExtOVPFsc Changed - " + ex.Message);
+                    SelectedDevice.Module.Pons.ExtRef.ExtOvpFsc.IsJustRead = false;
                 }
               
             }
@@ -96,6 +96,7 @@ namespace DCRegen.ViewModel
                 {
                     DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.Error, "Error While ExtCurrFsc Changed - " + ex.Message);
                 }
+                SelectedDevice.Module.Pons.ExtRef.ExtCurrFsc.IsJustRead = false;
               
             }
         }
