@@ -468,13 +468,15 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.Pons.CurrPositiveLim.IsJustRead = false;
 
                     SelectedDevice.Module.Pons.VoltHighLim.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.VoltageHighLimMax);
-                    // In this branch the voltage limit flags are raised but never cleared within
-                    // this method.
+                    // In this branch the voltage limit flags are raised for each read and cleared
+                    // after it.
                     SelectedDevice.Module.Pons.VoltHighLim.IsJustRead = true;
                     SelectedDevice.Module.Pons.VoltHighLim.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageHighLim);
+                    SelectedDevice.Module.Pons.VoltHighLim.IsJustRead = false;
 
                     SelectedDevice.Module.Pons.VoltLowLim.IsJustRead = true;
                     SelectedDevice.Module.Pons.VoltLowLim.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageLowLim);
+                    SelectedDevice.Module.Pons.VoltLowLim.IsJustRead = false;
 
                     // The limits are tied to each other: the high limit may not drop below the
                     // current low value, and the low limit may rise as far as the high limit's
