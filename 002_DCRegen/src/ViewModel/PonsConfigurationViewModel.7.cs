@@ -23,8 +23,8 @@ namespace DCRegen.ViewModel
             // SelectedDevice.Module.Pons, because every branch below depends on it.
             try
             {
-                // Marks the whole screen as being filled from the device. It is switched back only
-                // at the end of the try block, after every read has succeeded.
+                // Marks the whole screen as being filled from the device. It is switched back at
+                // the end of the try block, or in the catch block if a read fails.
                 IsJustRead(true);
                 IsSourceMode = true;
                 // The hardware ratings are read first. Later steps use them as bounds; for
@@ -409,12 +409,13 @@ namespace DCRegen.ViewModel
                     }
                 }
                 // Reached only when every read above has succeeded. If a read throws, the
-                // exception leaves the method before this line runs.
+                // catch below clears the flag instead.
                 IsJustRead(false);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                IsJustRead(false);
+                throw;
             }
         }
     }
