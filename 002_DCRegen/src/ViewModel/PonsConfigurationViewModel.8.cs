@@ -19,8 +19,9 @@ namespace DCRegen.ViewModel
         {
             try
             {
-                // The flag is raised for the whole read and lowered only after the last
-                // assignment, so every property set in between is set while it is on.
+                // The flag is raised for the whole read and lowered after the last assignment,
+                // or in finally if a read fails, so every property set in between is set while
+                // it is on.
                 IsJustRead(true);
                 // These hard limits are only the starting bounds. The mode branches below may
                 // replace Volt and Curr bounds with soft limits read afterwards.
@@ -223,11 +224,15 @@ namespace DCRegen.ViewModel
                 }
                     IsJustRead(false);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failed read ends the method at that point and passes the exception on.
                 // Fields already assigned keep the values read so far.
-                throw ex;
+                throw;
+            }
+            finally
+            {
+                IsJustRead(false);
             }
         }
     }
