@@ -48,6 +48,7 @@ namespace DCRegen.ViewModel
                         {
                             RadWindow.Alert(new DialogParameters { Content = "Selected Operating Mode is not Applicable in Series Mode" + Environment.NewLine + "Change Chassis Type to Parallel and select again.", Owner = Application.Current.MainWindow });
                         });
+                        response = ReadValue.ReadString(SelectedDevice, CommandNames.PonsOperatingMode);
                     }
                 }
                 else
@@ -395,9 +396,9 @@ namespace DCRegen.ViewModel
                             string slewReadResult = ReadValue.ReadString(SelectedDevice, SlewCommand);
 
                             SelectedDevice.Module.Pons.RaisingSlewRate.IsJustRead = true;
-                            SelectedDevice.Module.Pons.RaisingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[0]);
+                            SelectedDevice.Module.Pons.RaisingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[0], CultureInfo.InvariantCulture);
                             SelectedDevice.Module.Pons.FallingSlewRate.IsJustRead = true;
-                            SelectedDevice.Module.Pons.FallingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[1]);
+                            SelectedDevice.Module.Pons.FallingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[1], CultureInfo.InvariantCulture);
                         }
                         else if (SelectedDevice.Module.Pons.SlewType.ModeEnum == SlewTypeEnum.SLEWTIME)
                         {
@@ -412,9 +413,9 @@ namespace DCRegen.ViewModel
                             string slewReadResult = ReadValue.ReadString(SelectedDevice, SlewCommand);
 
                             SelectedDevice.Module.Pons.RaisingSlewTime.IsJustRead = true;
-                            SelectedDevice.Module.Pons.RaisingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[0]);
+                            SelectedDevice.Module.Pons.RaisingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[0], CultureInfo.InvariantCulture);
                             SelectedDevice.Module.Pons.FallingSlewTime.IsJustRead = true;
-                            SelectedDevice.Module.Pons.FallingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[1]);
+                            SelectedDevice.Module.Pons.FallingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[1], CultureInfo.InvariantCulture);
                         }
                     }
                 }
@@ -468,9 +469,9 @@ namespace DCRegen.ViewModel
                             string slewReadResult = ReadValue.ReadString(SelectedDevice, SlewCommand);
 
                             SelectedDevice.Module.Pons.RaisingSlewRate.IsJustRead = true;
-                            SelectedDevice.Module.Pons.RaisingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[0]);
+                            SelectedDevice.Module.Pons.RaisingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[0], CultureInfo.InvariantCulture);
                             SelectedDevice.Module.Pons.FallingSlewRate.IsJustRead = true;
-                            SelectedDevice.Module.Pons.FallingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[1]);
+                            SelectedDevice.Module.Pons.FallingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[1], CultureInfo.InvariantCulture);
                         }
                         else if (SelectedDevice.Module.Pons.SlewType.ModeEnum == SlewTypeEnum.SLEWTIME)
                         {
@@ -485,9 +486,9 @@ namespace DCRegen.ViewModel
                             string slewReadResult = ReadValue.ReadString(SelectedDevice, SlewCommand);
 
                             SelectedDevice.Module.Pons.RaisingSlewTime.IsJustRead = true;
-                            SelectedDevice.Module.Pons.RaisingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[0]);
+                            SelectedDevice.Module.Pons.RaisingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[0], CultureInfo.InvariantCulture);
                             SelectedDevice.Module.Pons.FallingSlewTime.IsJustRead = true;
-                            SelectedDevice.Module.Pons.FallingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[1]);
+                            SelectedDevice.Module.Pons.FallingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[1], CultureInfo.InvariantCulture);
                         }
                     }
                 }
@@ -541,9 +542,9 @@ namespace DCRegen.ViewModel
                 string slewReadResult = ReadValue.ReadString(SelectedDevice, SlewCommand);
 
                 SelectedDevice.Module.Pons.RaisingSlewRate.IsJustRead = true;
-                SelectedDevice.Module.Pons.RaisingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[0]);
+                SelectedDevice.Module.Pons.RaisingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[0], CultureInfo.InvariantCulture);
                 SelectedDevice.Module.Pons.FallingSlewRate.IsJustRead = true;
-                SelectedDevice.Module.Pons.FallingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[1]);
+                SelectedDevice.Module.Pons.FallingSlewRate.Value = Convert.ToDouble(slewReadResult.Split(',')[1], CultureInfo.InvariantCulture);
             }
             else if (SelectedDevice.Module.Pons.SlewType.ModeEnum == SlewTypeEnum.SLEWTIME)
             {
@@ -557,9 +558,9 @@ namespace DCRegen.ViewModel
                 string slewReadResult = ReadValue.ReadString(SelectedDevice, SlewCommand);
 
                 SelectedDevice.Module.Pons.RaisingSlewTime.IsJustRead = true;
-                SelectedDevice.Module.Pons.RaisingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[0]);
+                SelectedDevice.Module.Pons.RaisingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[0], CultureInfo.InvariantCulture);
                 SelectedDevice.Module.Pons.FallingSlewTime.IsJustRead = true;
-                SelectedDevice.Module.Pons.FallingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[1]);
+                SelectedDevice.Module.Pons.FallingSlewTime.Value = Convert.ToDouble(slewReadResult.Split(',')[1], CultureInfo.InvariantCulture);
             }
 
         }
