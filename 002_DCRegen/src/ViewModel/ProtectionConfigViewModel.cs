@@ -270,12 +270,14 @@ namespace DCRegen.ViewModel
                 {
                     isolationrelay = IsolationRelayEnum.ENABLE;
                 }
-                // The flag is raised on the current and the new selection, but only the new
-                // selection's flag is cleared afterwards.
+                // The flag is raised on the current and the new selection, and both flags are
+                // cleared afterwards.
+                var previousIsolationRelay = SelectedDevice!.Module!.IsolationRelay;
                 SelectedDevice!.Module!.IsolationRelay!.IsJustRead = true;
                 SelectedDevice!.Module!.IsolationRelayList!.FirstOrDefault(x => x.ModeEnum == isolationrelay)!.IsJustRead = true;
                 SelectedDevice!.Module!.IsolationRelay = SelectedDevice!.Module!.IsolationRelayList!.FirstOrDefault(x => x.ModeEnum == isolationrelay);
                 SelectedDevice!.Module!.IsolationRelay!.IsJustRead = false;
+                previousIsolationRelay!.IsJustRead = false;
             }
             if (command == CommandNames.OutputSense)
             {
@@ -289,11 +291,13 @@ namespace DCRegen.ViewModel
                 {
                     sense = OutputSenseEnum.REMOTE;
                 }
+                var previousOutputSense = SelectedDevice!.Module!.OutputSense;
                 SelectedDevice!.Module!.OutputSense!.IsJustRead = true;
                 SelectedDevice!.Module!.OutputSenses!.FirstOrDefault(x => x.ModeEnum == sense)!.IsJustRead = true;
                 SelectedDevice!.Module!.OutputSense = SelectedDevice!.Module!.OutputSenses!.FirstOrDefault(x => x.ModeEnum == sense);
                 SelectedDevice!.Module!.OutputSenses!.FirstOrDefault(x => x.ModeEnum == sense)!.IsJustRead = false;
                 SelectedDevice!.Module!.OutputSense!.IsJustRead = false;
+                previousOutputSense!.IsJustRead = false;
             }
 
 
