@@ -386,7 +386,10 @@ namespace DCRegen.ViewModel
                             SlewTypeCommand = CommandNames.CurrSlewType;
                         }
                         string slewType = ReadValue.ReadString(SelectedDevice, SlewTypeCommand);
-                        SelectedDevice.Module.SlewType.IsJustRead = true;
+                        if (SelectedDevice.Module.SlewType != null)
+                        {
+                            SelectedDevice.Module.SlewType.IsJustRead = true;
+                        }
                         // Matched case-insensitively against the enum names. If the reply matches
                         // none, SlewType becomes null.
                         SelectedDevice.Module.SlewType = SelectedDevice.Module.SlewTypes.FirstOrDefault(x =>
@@ -397,14 +400,14 @@ namespace DCRegen.ViewModel
                         SelectedDevice.Module.CurrSlew.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrSlewRateMin);
                         SelectedDevice.Module.CurrSlew.IsJustRead = true;
                         string currslew = ReadValue.ReadString(SelectedDevice, CommandNames.CurrSlew);
-                        SelectedDevice.Module.CurrSlew.Value = Convert.ToDouble(currslew.Split(",")[0]);
+                        SelectedDevice.Module.CurrSlew.Value = Convert.ToDouble(currslew.Split(",")[0], System.Globalization.CultureInfo.InvariantCulture);
 
                         //voltage slew
                         SelectedDevice.Module.VoltSlew.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.VoltSlewRateMax);
                         SelectedDevice.Module.VoltSlew.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.VoltSlewRateMin);
                         SelectedDevice.Module.VoltSlew.IsJustRead = true;
                         string voltslew = ReadValue.ReadString(SelectedDevice, CommandNames.VoltSlew);
-                        SelectedDevice.Module.VoltSlew.Value = Convert.ToDouble(voltslew.Split(",")[0]);
+                        SelectedDevice.Module.VoltSlew.Value = Convert.ToDouble(voltslew.Split(",")[0], System.Globalization.CultureInfo.InvariantCulture);
 
 
 
@@ -1283,13 +1286,14 @@ namespace DCRegen.ViewModel
 
                     // Before the output is switched on, the user must agree to power being
                     // applied. The answer arrives through OnConfirmationWindowClosed, which sets
-                    // CanInItRamp. The check below reads whatever value CanInItRamp holds at that
-                    // moment.
+                    // CanInItRamp. It is cleared while the dialog is open, and a yes runs this
+                    // method again, so this call stops after showing the dialog.
                     if (SelectedDevice.Module.OutputState.Value == false) //if the output state is off
                     {
                         string alertContent = "Output State is not \"ON\". Running this test" + Environment.NewLine +
                                               "will cause the output state to \"ON\" and power will" + Environment.NewLine +
                                               "be applied to the EUT. Do you wish to continue?";
+                        CanInItRamp = false;
                         DialogParameters confirmationwindowParameters = new DialogParameters();
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -1298,9 +1302,11 @@ namespace DCRegen.ViewModel
                             confirmationwindowParameters.OkButtonContent = "Yes";
                             confirmationwindowParameters.CancelButtonContent = "No";
                             confirmationwindowParameters.Closed += OnConfirmationWindowClosed;
+                            confirmationwindowParameters.Closed += (s, args) => { if (CanInItRamp) OnInitializeCurrRamp(); };
                             confirmationwindowParameters.Owner = Application.Current.MainWindow;
                             RadWindow.Confirm(confirmationwindowParameters);
                         }, System.Windows.Threading.DispatcherPriority.Send);
+                        return;
                     }
                     else
                     {
@@ -1400,6 +1406,7 @@ namespace DCRegen.ViewModel
                         string alertContent = "Output State is not \"ON\". Running this test" + Environment.NewLine +
                                               "will cause the output state to \"ON\" and power will" + Environment.NewLine +
                                               "be applied to the EUT. Do you wish to continue?";
+                        CanInItRamp = false;
                         DialogParameters confirmationwindowParameters = new DialogParameters();
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -1408,9 +1415,11 @@ namespace DCRegen.ViewModel
                             confirmationwindowParameters.OkButtonContent = "Yes";
                             confirmationwindowParameters.CancelButtonContent = "No";
                             confirmationwindowParameters.Closed += OnConfirmationWindowClosed;
+                            confirmationwindowParameters.Closed += (s, args) => { if (CanInItRamp) OnInitializeVoltRamp(); };
                             confirmationwindowParameters.Owner = Application.Current.MainWindow;
                             RadWindow.Confirm(confirmationwindowParameters);
                         }, System.Windows.Threading.DispatcherPriority.Send);
+                        return;
                     }
                     else
                     {
