@@ -34,7 +34,7 @@ namespace DCRegen.ViewModel
                         // The voltage protection query returns a comma-separated reply, and the
                         // accepted value is taken from its second field. A reply with no comma
                         // makes the index throw, and the catch below only logs it.
-                        double Volt = Convert.ToDouble(ReadValue.ReadString(SelectedDevice, CommandNames.VoltageProtection).ToString().Split(",")[1]);
+                        double Volt = Convert.ToDouble(ReadValue.ReadString(SelectedDevice, CommandNames.VoltageProtection).ToString().Split(",")[1], System.Globalization.CultureInfo.InvariantCulture);
 
                         // Storing the read-back through BackgroundUpdateValue raises this handler
                         // again. The IsBackgroundUpdate check above turns that second call into a
