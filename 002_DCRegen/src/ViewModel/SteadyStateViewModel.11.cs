@@ -286,7 +286,7 @@ namespace DCRegen.ViewModel
                     });
                     // Matching ignores case because the device reply casing may differ from the
                     // enum names.
-                    SelectedDevice.Module.RegMode = SelectedDevice.Module.RegModes.FirstOrDefault(x => x.Name.ToString().ToLower() == readValue.ToLower());
+                    SelectedDevice.Module.RegMode = SelectedDevice.Module.RegModes.FirstOrDefault(x => x.Name.ToString().ToLower() == readValue.Trim().ToLower()) ?? SelectedDevice.Module.RegMode;
                     SelectedDevice.Module.RegModes.ForEach(x =>
                     {
                         x.IsJustRead = false;
@@ -314,8 +314,12 @@ namespace DCRegen.ViewModel
                 // Contains lets a shortened device reply match the full enum name. The regulation
                 // settings are updated before ProgrammingType changes, so they are ready when the
                 // selection's handlers run.
-                UpdateRegulationSettings(SelectedDevice.Module.ProgrammingTypes.FirstOrDefault(x => x.ModeEnum.ToString().ToLower().Contains(readValue.ToLower())).ModeEnum);
-                SelectedDevice.Module.ProgrammingType = SelectedDevice.Module.ProgrammingTypes.FirstOrDefault(x => x.ModeEnum.ToString().ToLower().Contains(readValue.ToLower()));
+                var progType = SelectedDevice.Module.ProgrammingTypes.FirstOrDefault(x => x.ModeEnum.ToString().ToLower().Contains(readValue.ToLower()));
+                if (progType != null)
+                {
+                    UpdateRegulationSettings(progType.ModeEnum);
+                    SelectedDevice.Module.ProgrammingType = progType;
+                }
                 SelectedDevice.Module.ProgrammingTypes.ForEach(x =>
                 {
                     x.IsJustRead = false;
