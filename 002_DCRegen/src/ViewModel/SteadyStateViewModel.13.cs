@@ -122,7 +122,7 @@ namespace DCRegen.ViewModel
             sb.AppendLine();
             sb.Append("\t");
 
-            if (SelectedDevice.Module.DeviceFault.IsModuleOTP_Fault)
+            if (SelectedDevice.Module.DeviceFault.IsRegulationFault)
             {
                 foreach (var item in SelectedDevice.Module.DeviceFault.Regulation_Faults)
                 {
@@ -251,7 +251,7 @@ namespace DCRegen.ViewModel
                     sb.Append("\tChassis -" + ChassisNumber + "  Regulation Fault \t");
                     sb.AppendLine();
                     sb.Append("\t");
-                    if (SelectedDevice.Module.DeviceFault.IsModuleOTP_Fault)
+                    if (SelectedDevice.Module.DeviceFault.IsRegulationFault)
                     {
                         foreach (var item1 in SelectedDevice.Module.DeviceFault.Regulation_Faults)
                         {
