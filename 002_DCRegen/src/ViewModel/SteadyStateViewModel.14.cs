@@ -487,13 +487,15 @@ namespace DCRegen.ViewModel
                                     SelectedDevice.Module.BatterySimDeviceModel.BatSimConfigTypes[1].IsChecked = true;
                                     SelectedDevice.Module.BatterySimDeviceModel.IsProfileSelected = true;
                                     // Runs only if everything above succeeded. After an exception
-                                    // the loading state is not cleared here.
+                                    // the catch below clears the loading state.
                                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
                                 }
-                                catch
+                                catch (Exception error)
                                 {
-                                    // The exception is rethrown into the task and is not logged
-                                    // here.
+                                    // The exception is logged and the loading state is cleared
+                                    // before it is rethrown into the task.
+                                    Logger.Log(Logger.LogSeverity.Error, "Error While Battery Simulation Profile Reload - " + error.Message);
+                                    WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
                                     throw;
                                 }
                                 finally
