@@ -74,14 +74,14 @@ namespace DCRegen.ViewModel
                                 {
                                     // Linear interpolation of OCV between the two table rows that
                                     // bracket InitialSOC, written as slope times SOC plus
-                                    // intercept. The slope here is the OCV difference multiplied
-                                    // by the SOC span over 100, and the intercept is fitted at the
+                                    // intercept. The slope here is the OCV difference divided
+                                    // by the SOC span, and the intercept is fitted at the
                                     // upper row. Example: rows (SOC 20, OCV 10) and (SOC 40, OCV
-                                    // 12) give SOCS = 2 * 0.2 = 0.4 and device = 12 - 0.4 * 40 =
-                                    // -4, so InitialSOC 30 yields 0.4 * 30 - 4 = 8.
+                                    // 12) give SOCS = 2 / 20 = 0.1 and device = 12 - 0.1 * 40 =
+                                    // 8, so InitialSOC 30 yields 0.1 * 30 + 8 = 11.
                                     double SOCS = SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].OCV - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index].OCV;
 
-                                    SOCS *= (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index].SOC) / 100d;
+                                    SOCS /= (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index].SOC);
 
                                     double device = SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].OCV - (SOCS * SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].SOC);
 
@@ -96,7 +96,7 @@ namespace DCRegen.ViewModel
                                     // applied to SeriesResistance.
                                     double ResS = SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].SeriesResistance - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index].SeriesResistance;
 
-                                    ResS *= (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index].SOC) / 100d;
+                                    ResS /= (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index].SOC);
 
                                     double Resdevice = SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].SeriesResistance - (ResS * SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[index + 1].SOC);
 
