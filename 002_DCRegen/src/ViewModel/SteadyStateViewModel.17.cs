@@ -222,9 +222,9 @@ namespace DCRegen.ViewModel
                     for (int i = 0; i < Value.Split(',').Length; i++)
                     {
                         resultValue[i] = resultValue[i].Trim('\"');
-                        // double.Parse uses the current culture. Under a culture that uses a
-                        // decimal comma, the text "3.7" does not parse as 3.7.
-                        SOCValue[i] = double.Parse(resultValue[i]);
+                        // double.Parse uses the invariant culture. Under a culture that uses a
+                        // decimal comma, the text "3.7" still parses as 3.7.
+                        SOCValue[i] = double.Parse(resultValue[i], CultureInfo.InvariantCulture);
                     }
                 }
 
@@ -236,7 +236,7 @@ namespace DCRegen.ViewModel
                     for (int i = 0; i < Value.Split(',').Length; i++)
                     {
                         resultValue[i] = resultValue[i].Trim('\"');
-                        OCVValue[i] = double.Parse(resultValue[i]);
+                        OCVValue[i] = double.Parse(resultValue[i], CultureInfo.InvariantCulture);
                     }
                 }
                 Value = ReadValue.ReadString(SelectedDevice, CommandNames.BatSimTableResistancePoints);
@@ -247,7 +247,7 @@ namespace DCRegen.ViewModel
                     for (int i = 0; i < Value.Split(',').Length; i++)
                     {
                         resultValue[i] = resultValue[i].Trim('\"');
-                        SeriesResValue[i] = double.Parse(resultValue[i]);
+                        SeriesResValue[i] = double.Parse(resultValue[i], CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -307,7 +307,7 @@ namespace DCRegen.ViewModel
                     for (int i = 0; i < Value.Split(',').Length; i++)
                     {
                         resultValue[i] = resultValue[i].Trim('\"');
-                        SOCValue[i] = double.Parse(resultValue[i]);
+                        SOCValue[i] = double.Parse(resultValue[i], CultureInfo.InvariantCulture);
                     }
                 }
 
@@ -319,7 +319,7 @@ namespace DCRegen.ViewModel
                     for (int i = 0; i < Value.Split(',').Length; i++)
                     {
                         resultValue[i] = resultValue[i].Trim('\"');
-                        OCVValue[i] = double.Parse(resultValue[i]);
+                        OCVValue[i] = double.Parse(resultValue[i], CultureInfo.InvariantCulture);
                     }
                 }
                 Value = ReadValue.ReadString(SelectedDevice, CommandNames.BatSimPackESR);
@@ -330,7 +330,7 @@ namespace DCRegen.ViewModel
                     for (int i = 0; i < Value.Split(',').Length; i++)
                     {
                         resultValue[i] = resultValue[i].Trim('\"');
-                        SeriesResValue[i] = double.Parse(resultValue[i]);
+                        SeriesResValue[i] = double.Parse(resultValue[i], CultureInfo.InvariantCulture);
                     }
                 }
             }
