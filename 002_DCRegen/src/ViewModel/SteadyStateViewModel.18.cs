@@ -318,7 +318,7 @@ namespace DCRegen.ViewModel
                     // re-entry ends by clearing it, so the next field would otherwise be sent to
                     // the device again.
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
-                    SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.TotalHours;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Minutes;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
@@ -342,7 +342,7 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryStopTime));
 
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
-                    SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.TotalHours;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Minutes;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
@@ -366,7 +366,7 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryStopTime));
 
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
-                    SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.TotalHours;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Minutes;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
@@ -398,6 +398,8 @@ namespace DCRegen.ViewModel
 
                     // Loading on, demo-device loading off, until all five limits have been read.
                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                    try
+                    {
 
                     // Each limit's flag is set before its value is assigned, so filling the field
                     // does not send the value back to the device.
@@ -415,8 +417,12 @@ namespace DCRegen.ViewModel
 
                     this.SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.IsJustRead = true;
                     this.SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryCapacityLimit);
-                    // Sent only when every read completes. If a read throws on the worker thread,
-                    // this message is never sent.
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log(Logger.LogSeverity.Error, "Error While Reading Battery Test Configurations - " + ex.Message);
+                    }
+                    // Sent whether or not every read completes, so the loading indicator is always cleared.
                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
 
                 });
@@ -466,6 +472,8 @@ namespace DCRegen.ViewModel
                 Task.Run(() =>
                 {
                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                    try
+                    {
                     // No load command is sent unless a profile is selected. Otherwise the user is
                     // told to select one.
                     if (SelectedDevice.Module.BatteryTestDeviceModel.IsProfileSelected)
@@ -568,7 +576,20 @@ namespace DCRegen.ViewModel
                             });
                         });
                     }
-                    // Sent on every path that does not throw, including the failure alerts.
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Log(Logger.LogSeverity.Error, "Error While Loading Battery Test Profile - " + ex.Message);
+                        Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            RadWindow.Alert(new DialogParameters
+                            {
+                                Content = "Battery profile not loaded.!",
+                                Owner = Application.Current.MainWindow
+                            });
+                        });
+                    }
+                    // Sent on every path, including the failure alerts.
                     WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
                 });
             }
