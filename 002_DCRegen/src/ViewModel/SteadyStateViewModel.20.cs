@@ -159,7 +159,7 @@ namespace DCRegen.ViewModel
                                             // numbers.
                                             for (int k = 0; k < Voltage1.Length; k++)
                                             {
-                                                double volt = Convert.ToDouble(Voltage1[k]), cur = Convert.ToDouble(Current[k]), power = volt * cur / ReferenceIrradiance;
+                                                double volt = Convert.ToDouble(Voltage1[k], CultureInfo.InvariantCulture), cur = Convert.ToDouble(Current[k], CultureInfo.InvariantCulture), power = volt * cur / ReferenceIrradiance;
                                                 PvSimSourceGraphParams.Add(new()
                                                 {
                                                     Voltage = volt,
@@ -188,7 +188,7 @@ namespace DCRegen.ViewModel
                                         Thread.Sleep(3);
                                         for (int k = 0; k < Voltages.Length; k++)
                                         {
-                                            double volt = Convert.ToDouble(Voltages[k]), cur = Convert.ToDouble(Currents[k]), power = volt * cur / ReferenceIrradiance;
+                                            double volt = Convert.ToDouble(Voltages[k], CultureInfo.InvariantCulture), cur = Convert.ToDouble(Currents[k], CultureInfo.InvariantCulture), power = volt * cur / ReferenceIrradiance;
                                             PvSimSourceGraphParams.Add(new()
                                             {
                                                 Voltage = volt,
@@ -267,9 +267,9 @@ namespace DCRegen.ViewModel
                         string[] Current = ReadValue.ReadString(SelectedDevice, CommandNames.PvSimUserdefinedCurveCurrentData).Split(',');
                         for (int i = 0; i < Voltage.Length; i++)
                         {
-                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[i].Voltage = Convert.ToDouble(Voltage[i]);
-                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[i].Current = Convert.ToDouble(Current[i]);
-                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[i].Power = Convert.ToDouble(Voltage[i]) * Convert.ToDouble(Current[i]) / ReferenceIrradiance;
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[i].Voltage = Convert.ToDouble(Voltage[i], CultureInfo.InvariantCulture);
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[i].Current = Convert.ToDouble(Current[i], CultureInfo.InvariantCulture);
+                            SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[i].Power = Convert.ToDouble(Voltage[i], CultureInfo.InvariantCulture) * Convert.ToDouble(Current[i], CultureInfo.InvariantCulture) / ReferenceIrradiance;
                         }
                     });
 
@@ -839,7 +839,7 @@ namespace DCRegen.ViewModel
                 double retValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimSourceENCurveRatedPower);
                 SelectedDevice.Module.PVSIMDeviceModel.SourceRatedPower.Value = retValue;
 
-                if (!SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.Name.ToLowerInvariant().Contains("dynamic".ToLowerInvariant()))
+                if (!(SelectedDevice.Module.PVSIMDeviceModel.PvSimOperatingType.ModeEnum == PvSimOperatingTypesEnum.SteadyState ? SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTestType.Name : SelectedDevice.Module.PVSIMDeviceModel.ProfileSelectedTestType.Name).ToLowerInvariant().Contains("dynamic".ToLowerInvariant()))
                 {
                     SelectedDevice.Module.PVSIMDeviceModel.SourceRatedPowerDisplay.IsJustRead = true;
                     // For non-dynamic types, the display value is the device value scaled back up
