@@ -222,9 +222,14 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceArrayConfigurationTable.Clear();
                     foreach (var sss in ArraysStringArray)
                     {
-                        // Fields are separated by single spaces. Repeated spaces produce empty
-                        // fields and shift the column indexes.
+                        // Fields are separated by single spaces. Extra fields from a curve name
+                        // containing spaces are joined back into the name.
                         ArrayCurveData = sss.Split(" ");
+                        if (ArrayCurveData.Length > 7)
+                        {
+                            var curveName = string.Join(" ", ArrayCurveData, 2, ArrayCurveData.Length - 6);
+                            ArrayCurveData = ArrayCurveData.Take(2).Concat(new[] { curveName }).Concat(ArrayCurveData.Skip(ArrayCurveData.Length - 4)).ToArray();
+                        }
                         // A line with at most two fields is the header: the first field is the
                         // string count and the second is the modules per string. IsJustRead wraps
                         // each assignment so these loaded values do not trigger change handling.
@@ -320,8 +325,8 @@ namespace DCRegen.ViewModel
             double AreaCorrectionfactor = 0.30;
 
 
-            // Irradiance is clamped to 0..1999. At 0, Math.Log gives negative infinity, so the
-            // voltage factor is infinite and the current factor is zero.
+            // Irradiance is clamped to 0..1999. At 0, both the voltage factor and the current
+            // factor are set to zero, so the curve is all zeros.
             if (Irradiance > 1999)
             {
                 Irradiance = 1999;
@@ -343,10 +348,18 @@ namespace DCRegen.ViewModel
             // device-level βv (% per degree), multiplied by a logarithmic irradiance term weighted
             // by 0.30. Example with Ee=500, ReferenceIrradiance=1000 and temperature at reference:
             // ln500/ln1000 ≈ 0.8997, so SS_Bp ≈ 1 + 0.3 × (−0.1003) ≈ 0.970.
-            SS_Bp = (((Temp - ReferenceTemperature) * SelectedDevice.Module.PVSIMDeviceModel.βv.Value / 100) + 1) * (1 + AreaCorrectionfactor * ((Math.Log(Ee) / Math.Log(ReferenceIrradiance)) - 1));
-            // This is the current scale. It is divided by SS_Bp so that the power scales with
-            // Ee/ReferenceIrradiance and the βp term. In the example above: 0.5 / 0.970 ≈ 0.516.
-            SS_Correction = (((Temp - ReferenceTemperature) * SelectedDevice.Module.PVSIMDeviceModel.βp.Value / 100) + 1) * (Ee / ReferenceIrradiance) / SS_Bp;
+            if (Ee > 0)
+            {
+                SS_Bp = (((Temp - ReferenceTemperature) * SelectedDevice.Module.PVSIMDeviceModel.βv.Value / 100) + 1) * (1 + AreaCorrectionfactor * ((Math.Log(Ee) / Math.Log(ReferenceIrradiance)) - 1));
+                // This is the current scale. It is divided by SS_Bp so that the power scales with
+                // Ee/ReferenceIrradiance and the βp term. In the example above: 0.5 / 0.970 ≈ 0.516.
+                SS_Correction = (((Temp - ReferenceTemperature) * SelectedDevice.Module.PVSIMDeviceModel.βp.Value / 100) + 1) * (Ee / ReferenceIrradiance) / SS_Bp;
+            }
+            else
+            {
+                SS_Bp = 0;
+                SS_Correction = 0;
+            }
 
             PvSimSourArrayCurveIVCollection.Clear();
             try
