@@ -383,9 +383,14 @@ namespace DCRegen.ViewModel
                 SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceArrayConfigurationTable.Clear();
                 foreach (string s in readText)
                 {
-                    // Fields are split on single spaces. A curve name containing a space would
-                    // shift every later column.
+                    // Fields are split on single spaces. Extra fields from a curve name containing
+                    // spaces are joined back into the name.
                     sRecord = s.Split(' ');
+                    if (sRecord.Length > 13)
+                    {
+                        var curveName = string.Join(" ", sRecord, 2, sRecord.Length - 12);
+                        sRecord = sRecord.Take(2).Concat(new[] { curveName }).Concat(sRecord.Skip(sRecord.Length - 10)).ToArray();
+                    }
                     // A line with two fields or fewer is read as the string and module count
                     // header. Any longer line is read as an array row.
                     if (sRecord.Length <= 2)
@@ -546,7 +551,8 @@ namespace DCRegen.ViewModel
                     }
                     else
                     {
-                        string[] fileList = Directory.GetFiles(SelectedDevice.DataLoggingFolderpath);
+                        string DatalogFoldername = Path.Combine(SelectedDevice.DataLoggingFolderpath, SelectedDevice.Module.OperatingMode.Name);
+                        string[] fileList = Directory.Exists(DatalogFoldername) ? Directory.GetFiles(DatalogFoldername) : new string[0];
                         // An empty folder gets a new file. The loop then simply does not run.
                         if (fileList.Length == 0)
                         {
@@ -556,9 +562,13 @@ namespace DCRegen.ViewModel
                         foreach (string file in fileList)
                         {
                             // Relies on names created by CreateDataLogFile,
-                            // "Log_<serial>-CH<n>-yyyyMMdd-HHmmss.ext". IndexOf returns -1 when
-                            // "Log" is absent, so Remove then throws.
-                            var datalog = file.Remove(0, file.IndexOf("Log"));
+                            // "Log_<serial>-CH<n>-yyyyMMdd-HHmmss.ext". Files whose names do not
+                            // start with "Log" are skipped.
+                            var datalog = Path.GetFileName(file);
+                            if (!datalog.StartsWith("Log"))
+                            {
+                                continue;
+                            }
                             string[] sNameString = datalog.Split('-');
                             // Only names that split into exactly four dash-separated parts are
                             // parsed. A serial number containing a dash is therefore skipped.
