@@ -22,7 +22,6 @@ namespace DCRegen.ViewModel
         {
             try
             {
-                Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController);
                 if (SelectedDevice.IsDemoDevice)
                 {
                     // A demo device has no instrument state, so the displayed regulation mode and
