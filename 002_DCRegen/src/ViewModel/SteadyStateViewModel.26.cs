@@ -219,8 +219,8 @@ namespace DCRegen.ViewModel
                             // capacity shrinking.
                             if (SelectedDevice.Module.BatterySimDeviceModel.InitialSOC.Value >= 50)
                             {
-                                // The current sign is flipped on every tick of a rising SOC, so
-                                // the sign shown alternates from tick to tick.
+                                // UpdateStatus reads the current from the device right before
+                                // this call, so each tick negates a fresh reading once.
                                 SelectedDevice.Module.Curr.Measurement = -SelectedDevice.Module.Curr.Measurement;
                                 DemoCapacity = DemoCapacity + timestampSec;
                                 // SOC is derived from DemoCapacity as a percentage of the
@@ -251,19 +251,19 @@ namespace DCRegen.ViewModel
                                             if (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SOC >= demoSOC &&
                                                 SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC < demoSOC)
                                             {
-                                                // The slope is the OCV difference multiplied by the
-                                                // SOC span divided by 100. The intercept below is
+                                                // The slope is the OCV difference divided by the
+                                                // SOC span. The intercept below is
                                                 // then worked out from the upper row, so the line
                                                 // always passes through that row's OCV.
                                                 double slope = (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].OCV - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].OCV)
-                                                                    * ((SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC) / 100);
+                                                                    / (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC);
                                                 double intercept = SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].OCV
                                                                     - (slope * SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SOC);
 
                                                 demoVoltage = (slope * demoSOC) + intercept;
 
                                                 double slope2 = (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SeriesResistance - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SeriesResistance)
-                                                                                    * ((SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC) / 100);
+                                                                                    / (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC);
                                                 //Interpolating the Sereistance corressponding to the SOC
 
                                                 double intercept2 = SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SeriesResistance - slope2 * SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count + 1].SOC;
@@ -298,20 +298,19 @@ namespace DCRegen.ViewModel
                                     try
                                     {
                                         // This loop starts at 1 and compares each row with the row
-                                        // before it. Because it stops at Count() - 1, the last row
-                                        // never acts as the upper bound of a segment.
-                                        for (int count = 1; count < SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection.Count() - 1; count++)
+                                        // before it, up to and including the last row.
+                                        for (int count = 1; count < SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection.Count(); count++)
                                         {
                                             if (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC >= demoSOC && SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count - 1].SOC < demoSOC)
                                             {
                                                 double slope = (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].OCV - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count - 1].OCV)
-                                                                    * ((SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count - 1].SOC) / 100);
+                                                                    / (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count - 1].SOC);
                                                 double intercept = SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].OCV - (slope * SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC);
 
                                                 demoVoltage = (slope * demoSOC) + intercept;
 
                                                 double slope2 = (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SeriesResistance - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count - 1].SeriesResistance)
-                                                                                    * ((SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count - 1].SOC) / 100);
+                                                                                    / (SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC - SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count - 1].SOC);
                                                 //Interpolating the Sereistance corressponding to the SOC
 
                                                 double intercept2 = SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SeriesResistance - (slope2 * SelectedDevice.Module.BatterySimDeviceModel.BatSimPackedTableCollection[count].SOC);
@@ -329,11 +328,9 @@ namespace DCRegen.ViewModel
                             }
 
                             DemoElapsedTime = DemoElapsedTime + 1;
-                            // The power is added and then the whole running total is divided by
-                            // 3600 on every tick, so earlier energy is divided down again each
-                            // tick.
-                            DemoEnergy = DemoEnergy + SelectedDevice.Module.Power.Measurement;
-                            DemoEnergy /= 3600;
+                            // The power for this one-second tick is divided by 3600 and added
+                            // to the running total.
+                            DemoEnergy = DemoEnergy + SelectedDevice.Module.Power.Measurement / 3600;
 
                             //Check any cut-off conditions reach
                             if (SelectedDevice.Module.BatterySimDeviceModel.SOC.Value <= 100)
