@@ -24,7 +24,6 @@ public partial class SteadyStateViewModel : ViewModelBase
         {
             if (SelectedDevice.Module.OperatingMode.ModeEnum is OperatingModeEnum.PVSIM)
             {
-                _ = Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController);
                 if (!SelectedDevice.IsDemoDevice)
                 {
                     // The tracking value is rounded down on midpoints, so 1.235 becomes 1.23. Demo
@@ -67,17 +66,17 @@ public partial class SteadyStateViewModel : ViewModelBase
                                                                             CommandNames.OutputProtectionMode,
                                                                             CancelLiveUpdateToken);
 
-                    // Because of the '||', this block runs whenever a response arrived, even if it
-                    // matches the current mode. The second operand is only evaluated when the
-                    // response is null.
-                    if (RegModeResponse != null || SelectedDevice.Module.RegMode.Name.ToUpper() != RegModeResponse.ToUpper())
+                    // This block runs only when a response arrived, it differs from the current
+                    // mode, and some mode name matches it.
+                    if (RegModeResponse != null && SelectedDevice.Module.RegMode?.Name.ToUpper() != RegModeResponse.ToUpper()
+                        && SelectedDevice.Module.RegModes.Any(x => x.Name.ToString().ToLowerInvariant() == RegModeResponse.ToLowerInvariant()))
                     {
                         // Every mode is flagged IsJustRead around the assignment so that changing
                         // the selection from a device read is not treated as a user choice. Flags
                         // are set before the assignment and cleared after it, so keep that order.
                         SelectedDevice.Module.RegModes.ForEach(x => x.IsJustRead = true);
-                        // FirstOrDefault yields null when no mode name matches the response
-                        // ignoring case, so RegMode can be left null after this assignment.
+                        // FirstOrDefault picks the mode whose name matches the response ignoring
+                        // case; the check above ensures one exists.
                         SelectedDevice.Module.RegMode = SelectedDevice.Module.RegModes.FirstOrDefault(x => x.Name.ToString().ToLowerInvariant() == RegModeResponse.ToLowerInvariant());
                         SelectedDevice.Module.RegModes.ForEach(x => x.IsJustRead = false);
                     }
