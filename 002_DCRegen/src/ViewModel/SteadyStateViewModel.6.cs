@@ -272,9 +272,8 @@ namespace DCRegen.ViewModel
                 var SelectedRegulationMode = ReadValue.ReadStringLiveUpdate(SelectedDevice, CommandNames.OutputProtectionMode, CancellationToken.None);
                 // The demo-only condition means a real device keeps its current regulation mode
                 // even when it is no longer applicable; only a demo device is forced onto a
-                // fallback. The null check below comes after RegMode.IsApplicable and Name were
-                // already read, so a null RegMode throws before reaching it.
-                if (!SelectedDevice.Module.RegMode.IsApplicable && SelectedDevice.Module.RegMode.Name != SelectedRegulationMode && SelectedDevice.IsDemoDevice)
+                // fallback. RegMode is checked for null before IsApplicable and Name are read.
+                if (SelectedDevice.Module.RegMode != null && !SelectedDevice.Module.RegMode.IsApplicable && SelectedDevice.Module.RegMode.Name != SelectedRegulationMode && SelectedDevice.IsDemoDevice)
                 {
                     if (SelectedDevice.Module.RegMode != null)
                     {
