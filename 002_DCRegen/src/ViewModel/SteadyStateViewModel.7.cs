@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using DCRegen.Models;
 using DeviceCommunication.Logging;
@@ -24,8 +25,8 @@ public partial class SteadyStateViewModel : ViewModelBase
             var voltageParts = ReadValue.ReadString(SelectedDevice, CommandNames.VoltageProtection).Split(",");
             if (voltageParts.Length > 1)
             {
-                SelectedDevice.Module.OVP1.BackgroundUpdateValue(Convert.ToDouble(voltageParts[0]));
-                SelectedDevice.Module.OVP2.BackgroundUpdateValue(Convert.ToDouble(voltageParts[1]));
+                SelectedDevice.Module.OVP1.BackgroundUpdateValue(Convert.ToDouble(voltageParts[0], CultureInfo.InvariantCulture));
+                SelectedDevice.Module.OVP2.BackgroundUpdateValue(Convert.ToDouble(voltageParts[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -74,8 +75,8 @@ public partial class SteadyStateViewModel : ViewModelBase
                         var voltageParts = ReadValue.ReadString(SelectedDevice, CommandNames.Voltage).Split(",");
                         if (voltageParts.Length > 1)
                         {
-                            SelectedDevice.Module.Volt1.BackgroundUpdateValue(Convert.ToDouble(voltageParts[0]));
-                            SelectedDevice.Module.Volt2.BackgroundUpdateValue(Convert.ToDouble(voltageParts[1]));
+                            SelectedDevice.Module.Volt1.BackgroundUpdateValue(Convert.ToDouble(voltageParts[0], CultureInfo.InvariantCulture));
+                            SelectedDevice.Module.Volt2.BackgroundUpdateValue(Convert.ToDouble(voltageParts[1], CultureInfo.InvariantCulture));
                         }
                     }
                     SelectedDevice.Module.CurrPositiveLim.BackgroundUpdateValue(ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrentPositiveLimit));
@@ -163,8 +164,8 @@ public partial class SteadyStateViewModel : ViewModelBase
                     var voltageParts = ReadValue.ReadString(SelectedDevice, CommandNames.Voltage).Split(",");
                     if (voltageParts.Length > 1)
                     {
-                        SelectedDevice.Module.Volt1.BackgroundUpdateValue(Convert.ToDouble(voltageParts[0]));
-                        SelectedDevice.Module.Volt2.BackgroundUpdateValue(Convert.ToDouble(voltageParts[1]));
+                        SelectedDevice.Module.Volt1.BackgroundUpdateValue(Convert.ToDouble(voltageParts[0], CultureInfo.InvariantCulture));
+                        SelectedDevice.Module.Volt2.BackgroundUpdateValue(Convert.ToDouble(voltageParts[1], CultureInfo.InvariantCulture));
                     }
                 }
                 SelectedDevice.Module.CurrNegativeLim.BackgroundUpdateValue(ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrentNegativeLimit));
