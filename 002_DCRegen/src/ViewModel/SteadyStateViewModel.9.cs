@@ -429,7 +429,7 @@ namespace DCRegen.ViewModel
                         SelectedDevice.CommunicationService.Write($"sour:volt1 {SelectedDevice.Module.Volt1.Value.ToString(CultureInfo.InvariantCulture)}");
                         // The voltage query reply is comma separated; field 0 belongs to Volt1. A
                         // reply with no comma still yields field 0.
-                        SelectedDevice.Module.Volt1.BackgroundUpdateValue(Convert.ToDouble(ReadValue.ReadString(SelectedDevice, CommandNames.Voltage).ToString().Split(",")[0]));
+                        SelectedDevice.Module.Volt1.BackgroundUpdateValue(Convert.ToDouble(ReadValue.ReadString(SelectedDevice, CommandNames.Voltage).ToString().Split(",")[0], CultureInfo.InvariantCulture));
                     }
                     catch (Exception ex)
                     {
@@ -452,7 +452,7 @@ namespace DCRegen.ViewModel
                         SelectedDevice.CommunicationService.Write($"sour:volt2 {SelectedDevice.Module.Volt2.Value.ToString(CultureInfo.InvariantCulture)}");
                         // Field 1 of the same reply belongs to Volt2. If the reply has a single
                         // field, the index fails and the error is logged below.
-                        SelectedDevice.Module.Volt2.BackgroundUpdateValue(Convert.ToDouble(ReadValue.ReadString(SelectedDevice, CommandNames.Voltage).ToString().Split(",")[1]));
+                        SelectedDevice.Module.Volt2.BackgroundUpdateValue(Convert.ToDouble(ReadValue.ReadString(SelectedDevice, CommandNames.Voltage).ToString().Split(",")[1], CultureInfo.InvariantCulture));
 
                     }
                     catch (Exception ex)
@@ -601,7 +601,7 @@ namespace DCRegen.ViewModel
                     {
                         SelectedDevice.CommunicationService.Write($"sour:volt:prot1 {SelectedDevice.Module.OVP1.Value.ToString(CultureInfo.InvariantCulture)}");
                         // Field 0 of the comma separated protection reply belongs to OVP1.
-                        SelectedDevice.Module.OVP1.BackgroundUpdateValue(Convert.ToDouble(ReadValue.ReadString(SelectedDevice, CommandNames.VoltageProtection).ToString().Split(",")[0]));
+                        SelectedDevice.Module.OVP1.BackgroundUpdateValue(Convert.ToDouble(ReadValue.ReadString(SelectedDevice, CommandNames.VoltageProtection).ToString().Split(",")[0], CultureInfo.InvariantCulture));
 
                     }
                     catch (Exception ex)
