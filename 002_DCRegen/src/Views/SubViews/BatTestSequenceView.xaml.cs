@@ -27,6 +27,9 @@ namespace DCRegen.Views.SubViews
         bool canAccess;
         bool isThemeChange;
         bool isLoaded = true;
+        bool chargeItemsHooked;
+        bool dischargeItemsHooked;
+        bool testSequenceItemsHooked;
         public BatTestSequenceView()
         {
             InitializeComponent();
@@ -100,8 +103,9 @@ namespace DCRegen.Views.SubViews
 
         private void ChargeProfileEditorControl_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (ChargeProfileEditorControl.SelectedItem != null && ChargeProfileEditorControl.Items != null)
+            if (!chargeItemsHooked && ChargeProfileEditorControl.SelectedItem != null && ChargeProfileEditorControl.Items != null)
             {
+                chargeItemsHooked = true;
                 // Refreshes the grid each time an item is added to its collection.
                 this.ChargeProfileEditorControl.Items.CollectionChanged += (s, d) =>
                 {
@@ -115,8 +119,9 @@ namespace DCRegen.Views.SubViews
         }
         private void DischargeProfileEditorControl_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (DischargeProfileEditorControl.SelectedItem != null && DischargeProfileEditorControl.Items != null)
+            if (!dischargeItemsHooked && DischargeProfileEditorControl.SelectedItem != null && DischargeProfileEditorControl.Items != null)
             {
+                dischargeItemsHooked = true;
                 this.DischargeProfileEditorControl.Items.CollectionChanged += (s, d) =>
                 {
                     if (d.Action == NotifyCollectionChangedAction.Add)
@@ -129,8 +134,9 @@ namespace DCRegen.Views.SubViews
         }
         private void TestSequenceEditorControl_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (TestSequenceEditorControl.SelectedItem != null && TestSequenceEditorControl.Items != null)
+            if (!testSequenceItemsHooked && TestSequenceEditorControl.SelectedItem != null && TestSequenceEditorControl.Items != null)
             {
+                testSequenceItemsHooked = true;
                 this.TestSequenceEditorControl.Items.CollectionChanged += (s, d) =>
                 {
                     
