@@ -20,11 +20,12 @@ namespace DCRegen.Views.SubViews
         /// <summary>
         /// When isLoaded is false, the next Loaded only sets it back to true. When isThemeChange is
         /// set, a Loaded skips the device read and clears it. canAccess is false until a Loaded
-        /// that reads, and Unloaded sets it false again.
+        /// that reads. Unloaded sets it false, and every later Loaded sets it true again.
         /// </summary>
         private bool isThemeChange;
         private bool isLoaded = true;
         private bool canAccess = false;
+        private bool hasReadOnce = false;
         public ConfigurationView()
         {
             
@@ -70,11 +71,12 @@ namespace DCRegen.Views.SubViews
                     // either way.
                     if (viewmodel.SelectedDevice.SelectedTab == "Configuration" || viewmodel.SelectedDevice.SelectedTab == "GeneralConfiguration")
                         viewmodel.Read();
-                    canAccess = true;
+                    hasReadOnce = true;
                 }
                 isThemeChange = false;
             }
             isLoaded = true;
+            canAccess = hasReadOnce;
         }
 
         private void VoltExtRefModes_SelectionChanged(object sender, SelectionChangedEventArgs e)
