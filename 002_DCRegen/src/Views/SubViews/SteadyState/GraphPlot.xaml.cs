@@ -22,7 +22,7 @@ namespace DCRegen.Views.SubViews.SteadyState
         public GraphPlotViewModel ViewModel = null;
         /// <summary>
         /// Separate list for the CheckedParameters grid, which binds to this control rather than
-        /// the view model. It is rebuilt only in CheckBox_Checked.
+        /// the view model. It is rebuilt in CheckBox_Checked and CheckBox_Unchecked.
         /// </summary>
         public ObservableCollection<AxisParams> newParameters { get; set; }
 
@@ -99,12 +99,14 @@ namespace DCRegen.Views.SubViews.SteadyState
         {
             var selItems = ViewModel.UIGraphParams;
             ViewModel.AxisParameters.Clear();
+            this.newParameters.Clear();
             foreach (SCPIParams item in selItems)
             {
                 int index = selItems.IndexOf(item);
                 if (item.IsChecked)
                 {
                     ViewModel.AxisParameters.Add(new AxisParams { CommandName = item.CommandName, DeviceNo = item.DeviceNo  });
+                    this.newParameters.Add(new AxisParams { CommandName = item.CommandName, DeviceNo = item.DeviceNo, IsChecked = item.IsChecked });
                 }
             }
             foreach (AxisParams item1 in ViewModel.AxisParameters)
