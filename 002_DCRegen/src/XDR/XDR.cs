@@ -61,7 +61,7 @@ namespace XDR
 
         public static byte[] ToBoolean(bool data)
         {
-            return BitConverter.GetBytes(data ? 1 : 0);
+            return ToUnsigned(data ? 1u : 0u);
         }
 
         public static byte[] ToString(string text)
