@@ -301,7 +301,7 @@ namespace DCRegen.ViewModel
                                 string res = ReadValue.ReadString(SelectedDevice, CommandNames.BatTestSeqSelect);
 
                                 SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => x.ToLowerInvariant().Contains(res.ToLowerInvariant()));
+                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name = SelectedDevice.Module.BatteryTestDeviceModel.SequenceCatalog.FirstOrDefault(x => string.Equals(x.Trim('"'), res.Trim().Trim('"'), StringComparison.OrdinalIgnoreCase));
                                 SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.IsJustRead = false;
 
                                 if (SelectedDevice.Module.BatteryTestDeviceModel.SelectedSequence.Name != null)
