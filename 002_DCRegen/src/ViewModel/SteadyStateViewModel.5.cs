@@ -140,10 +140,9 @@ namespace DCRegen.ViewModel
                         else
                         {
                             SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.IsJustRead = true;
-                            // The device reply is matched as a case-insensitive substring of each
-                            // catalogue entry, and the first entry in list order wins. If nothing
-                            // matches, Name becomes null.
-                            SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.Name = SelectedDevice.Module.BatterySimDeviceModel.BatterySimCatalogue.FirstOrDefault(x => x.ToLowerInvariant().Contains(res.ToLowerInvariant()));
+                            // The device reply is matched exactly against each catalogue entry,
+                            // trimmed and ignoring case. If nothing matches, Name becomes null.
+                            SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.Name = SelectedDevice.Module.BatterySimDeviceModel.BatterySimCatalogue.FirstOrDefault(x => x.ToLowerInvariant().Trim() == res.ToLowerInvariant().Trim());
                             SelectedDevice.Module.BatterySimDeviceModel.SelectedProfile.IsJustRead = false;
                             // A demo device may report a profile name that is not in its
                             // catalogue. In that case the first catalogue entry is used, or null
