@@ -245,10 +245,10 @@ namespace DCRegen.ViewModel
                             SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed = TimeSpan.FromSeconds(stopTimeSeconds);
 
                             SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
-                            // A TimeSpan's Hours component wraps at 24, so a stop time of 90000 s
-                            // (25 h) displays as 1:00:00. IsJustRead is set again before each
-                            // component because the setter may reset it.
-                            SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Hours;
+                            // The hours are the whole hours of the stop time, so a stop time of
+                            // 90000 s (25 h) displays as 25:00:00. IsJustRead is set again before
+                            // each component because the setter may reset it.
+                            SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.TotalHours;
                             SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
                             SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Minutes;
                             SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
@@ -597,9 +597,9 @@ namespace DCRegen.ViewModel
                             }
                         }
                         SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatusModes.ForEach(x => x.IsJustRead = true);
-                        // The new status is looked up in the BatterySimDeviceModel mode list,
-                        // while IsJustRead is raised on the BatteryTestDeviceModel list.
-                        SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatus = SelectedDevice.Module.BatterySimDeviceModel.BatterySimSOCStatusModes.FirstOrDefault(x => x.ModeEnum.ToString().ToUpper() == batStatus.ToUpper());
+                        // The new status is looked up in the BatteryTestDeviceModel mode list,
+                        // the same list that IsJustRead is raised on.
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatus = SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatusModes.FirstOrDefault(x => x.ModeEnum.ToString().ToUpper() == batStatus.ToUpper());
                         SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestSOCStatusModes.ForEach(x => x.IsJustRead = false);
 
                     }
