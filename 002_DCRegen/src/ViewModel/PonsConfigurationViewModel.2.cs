@@ -3,7 +3,7 @@ using DCRegen.Models;
 using DCRegen.Utility;
 using DeviceCommunication.Logging;
 using System;
-
+using System.Globalization;
 using System.ComponentModel;
 using System.Windows;
 using static DeviceCommunication.Logging.Logger;
@@ -30,7 +30,7 @@ namespace DCRegen.ViewModel
                     {
                         // The command takes the rising and falling values as one pair, in that
                         // order. Both are formatted to five decimals, so 0.5 is sent as "0.50000".
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewRate.Value.ToString("0.00000") + "," + SelectedDevice.Module.Pons.FallingSlewRate.Value.ToString("0.00000"));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewRate.Value.ToString("0.00000", CultureInfo.InvariantCulture) + "," + SelectedDevice.Module.Pons.FallingSlewRate.Value.ToString("0.00000", CultureInfo.InvariantCulture));
 
                         // Set before the assignment below, so the nested PropertyChanged it raises
                         // skips the write.
@@ -39,7 +39,7 @@ namespace DCRegen.ViewModel
                         // The reply is a comma-separated pair with the rising value first. For
                         // example, "0.5,1.2" stores 0.5. A reply without a comma still yields
                         // element 0, while a non-numeric one throws and is logged.
-                        SelectedDevice.Module.Pons.RaisingSlewRate.Value = Convert.ToDouble(SlewRate.Split(",")[0]);
+                        SelectedDevice.Module.Pons.RaisingSlewRate.Value = Convert.ToDouble(SlewRate.Split(",")[0], CultureInfo.InvariantCulture);
                     }
                     catch (Exception ex)
                     {
@@ -65,14 +65,14 @@ namespace DCRegen.ViewModel
                 {
                     try
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewRate.Value.ToString("0.00000") + "," + SelectedDevice.Module.Pons.FallingSlewRate.Value.ToString("0.00000"));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewRate.Value.ToString("0.00000", CultureInfo.InvariantCulture) + "," + SelectedDevice.Module.Pons.FallingSlewRate.Value.ToString("0.00000", CultureInfo.InvariantCulture));
 
                         SelectedDevice.Module.Pons.FallingSlewRate.IsJustRead = true;
                         string SlewRate = ReadValue.ReadString(SelectedDevice, SlewCommand);
                         // The falling value is the second element of the reply. For "0.5,1.2" that
                         // is 1.2. A reply with no comma throws IndexOutOfRangeException, which is
                         // caught and logged.
-                        SelectedDevice.Module.Pons.FallingSlewRate.Value = Convert.ToDouble(SlewRate.Split(",")[1]);
+                        SelectedDevice.Module.Pons.FallingSlewRate.Value = Convert.ToDouble(SlewRate.Split(",")[1], CultureInfo.InvariantCulture);
                     }
                     catch (Exception ex)
                     {
@@ -100,12 +100,12 @@ namespace DCRegen.ViewModel
                     {
                         // Both times are sent together, rising first, even though only the rising
                         // time changed.
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewTime.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + SelectedDevice.Module.Pons.FallingSlewTime.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewTime.Value.ToString(CultureInfo.InvariantCulture) + "," + SelectedDevice.Module.Pons.FallingSlewTime.Value.ToString(CultureInfo.InvariantCulture));
 
                         SelectedDevice.Module.Pons.RaisingSlewTime.IsJustRead = true;
                         string SlewRate = ReadValue.ReadString(SelectedDevice, SlewCommand);
                         // Element 0 of the reply is taken as the rising time.
-                        SelectedDevice.Module.Pons.RaisingSlewTime.Value = Convert.ToDouble(SlewRate.Split(",")[0]);
+                        SelectedDevice.Module.Pons.RaisingSlewTime.Value = Convert.ToDouble(SlewRate.Split(",")[0], CultureInfo.InvariantCulture);
                     }
                     catch (Exception ex)
                     {
@@ -128,12 +128,12 @@ namespace DCRegen.ViewModel
                 {
                     try
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewTime.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + SelectedDevice.Module.Pons.FallingSlewTime.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(SlewCommand, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.RaisingSlewTime.Value.ToString(CultureInfo.InvariantCulture) + "," + SelectedDevice.Module.Pons.FallingSlewTime.Value.ToString(CultureInfo.InvariantCulture));
 
                         SelectedDevice.Module.Pons.FallingSlewTime.IsJustRead = true;
                         string SlewRate = ReadValue.ReadString(SelectedDevice, SlewCommand);
                         // Element 1 of the reply is taken as the falling time.
-                        SelectedDevice.Module.Pons.FallingSlewTime.Value = Convert.ToDouble(SlewRate.Split(",")[1]);
+                        SelectedDevice.Module.Pons.FallingSlewTime.Value = Convert.ToDouble(SlewRate.Split(",")[1], CultureInfo.InvariantCulture);
                     }
                     catch (Exception ex)
                     {
@@ -161,7 +161,7 @@ namespace DCRegen.ViewModel
                     {
                         // Invariant culture keeps the decimal point as "." whatever the UI locale
                         // is.
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsVoltageProtection, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.VoltageProtection.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsVoltageProtection, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.VoltageProtection.Value.ToString(CultureInfo.InvariantCulture));
                         // Suppresses the write in the nested PropertyChanged raised by the
                         // read-back assignment.
                         SelectedDevice.Module.Pons.VoltageProtection.IsJustRead = true;
@@ -190,7 +190,7 @@ namespace DCRegen.ViewModel
                 {
                     try
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsCurrentProtectionPos, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.CurrentProtectionPositive.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsCurrentProtectionPos, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.CurrentProtectionPositive.Value.ToString(CultureInfo.InvariantCulture));
                         // Prevents the read-back assignment from triggering another write.
                         SelectedDevice.Module.Pons.CurrentProtectionPositive.IsJustRead = true;
                         SelectedDevice.Module.Pons.CurrentProtectionPositive.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPos);
@@ -216,7 +216,7 @@ namespace DCRegen.ViewModel
                 {
                     try
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsCurrentProtectionNeg, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.CurrentProtectionNegative.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsCurrentProtectionNeg, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.CurrentProtectionNegative.Value.ToString(CultureInfo.InvariantCulture));
                         // Prevents the read-back assignment from triggering another write.
                         SelectedDevice.Module.Pons.CurrentProtectionNegative.IsJustRead = true;
                         SelectedDevice.Module.Pons.CurrentProtectionNegative.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNeg);
@@ -273,7 +273,7 @@ namespace DCRegen.ViewModel
                     // rewrites the limit or touches the setpoint bound.
                     if (!SelectedDevice.Module.Pons.VoltSoftLimit.IsJustRead)
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsVoltageSoftLimit, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.VoltSoftLimit.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsVoltageSoftLimit, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.VoltSoftLimit.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.Pons.VoltSoftLimit.IsJustRead = true;
                         SelectedDevice.Module.Pons.VoltSoftLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageSoftLimit);
                         SelectedDevice.Module.Pons.VoltSoftLimit.IsJustRead = false;
@@ -304,7 +304,7 @@ namespace DCRegen.ViewModel
                 {
                     if (!SelectedDevice.Module.Pons.CurrSoftLimitHigh.IsJustRead)
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsCurrentSoftLimitHigh, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.CurrSoftLimitHigh.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsCurrentSoftLimitHigh, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.CurrSoftLimitHigh.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.Pons.CurrSoftLimitHigh.IsJustRead = true;
                         SelectedDevice.Module.Pons.CurrSoftLimitHigh.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentSoftLimitHigh);
                         SelectedDevice.Module.Pons.CurrSoftLimitHigh.IsJustRead = false;
@@ -334,7 +334,7 @@ namespace DCRegen.ViewModel
                 {
                     if (!SelectedDevice.Module.Pons.CurrSoftLimitLow.IsJustRead)
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsCurrentSoftLimitLow, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.CurrSoftLimitLow.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsCurrentSoftLimitLow, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.CurrSoftLimitLow.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.Pons.CurrSoftLimitLow.IsJustRead = true;
                         SelectedDevice.Module.Pons.CurrSoftLimitLow.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentSoftLimitLow);
                         SelectedDevice.Module.Pons.CurrSoftLimitLow.IsJustRead = false;
@@ -362,7 +362,7 @@ namespace DCRegen.ViewModel
                 {
                     if (!SelectedDevice.Module.Pons.PowerSoftLimitHigh.IsJustRead)
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsPowerSoftLimitHigh, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.PowerSoftLimitHigh.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsPowerSoftLimitHigh, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.PowerSoftLimitHigh.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.Pons.PowerSoftLimitHigh.IsJustRead = true;
                         SelectedDevice.Module.Pons.PowerSoftLimitHigh.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsPowerSoftLimitHigh);
                         SelectedDevice.Module.Pons.PowerSoftLimitHigh.IsJustRead = false;
@@ -390,7 +390,7 @@ namespace DCRegen.ViewModel
                 {
                     if (!SelectedDevice.Module.Pons.PowerSoftLimitLow.IsJustRead)
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsPowerSoftLimitLow, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.PowerSoftLimitLow.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsPowerSoftLimitLow, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.PowerSoftLimitLow.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.Pons.PowerSoftLimitLow.IsJustRead = true;
                         SelectedDevice.Module.Pons.PowerSoftLimitLow.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsPowerSoftLimitLow);
                         SelectedDevice.Module.Pons.PowerSoftLimitLow.IsJustRead = false;
@@ -420,7 +420,7 @@ namespace DCRegen.ViewModel
                     if (!SelectedDevice.Module.Pons.SinkResistanceSoftLimit.IsJustRead)
                     {
                         // Invariant culture keeps the decimal point as "." in the sent value.
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsSinkResistanceLim, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.SinkResistanceSoftLimit.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PonsSinkResistanceLim, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.Pons.SinkResistanceSoftLimit.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.Pons.SinkResistanceSoftLimit.IsJustRead = true;
                         SelectedDevice.Module.Pons.SinkResistanceSoftLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsSinkResistanceLim);
                         SelectedDevice.Module.Pons.SinkResistanceSoftLimit.IsJustRead = false;
