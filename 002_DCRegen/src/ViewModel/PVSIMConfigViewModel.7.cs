@@ -106,8 +106,8 @@ namespace DCRegen.ViewModel
                                 {
                                     for (int itr = 0; itr < SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Count; itr++)
                                     {
-                                        var voltage = Convert.ToDouble(dv[itr]);
-                                        var current = Convert.ToDouble(di[itr]);
+                                        var voltage = Convert.ToDouble(dv[itr], System.Globalization.CultureInfo.InvariantCulture);
+                                        var current = Convert.ToDouble(di[itr], System.Globalization.CultureInfo.InvariantCulture);
                                         PvSimUserdefinedGraphParams UDCongigGraphParams = SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection[itr];
                                         if (voltage != UDCongigGraphParams.Voltage || current != UDCongigGraphParams.Current)
                                         {
@@ -124,8 +124,8 @@ namespace DCRegen.ViewModel
                                     SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Clear();
                                     for (int itr = 0; itr < dv.Length; itr++)
                                     {
-                                        var voltage = Convert.ToDouble(dv[itr]);
-                                        var current = Convert.ToDouble(di[itr]);
+                                        var voltage = Convert.ToDouble(dv[itr], System.Globalization.CultureInfo.InvariantCulture);
+                                        var current = Convert.ToDouble(di[itr], System.Globalization.CultureInfo.InvariantCulture);
                                         var power = voltage * current;
                                         PowerValue = power.ToString();
                                         pvSimUDCongigGraphParams.Add(new PvSimUserdefinedGraphParams()
@@ -156,8 +156,8 @@ namespace DCRegen.ViewModel
                                 Thread.Sleep(3);
                                 for (int j = 0; j < dv.Length; j++)
                                 {
-                                    var voltage = Convert.ToDouble(dv[j]);
-                                    var current = Convert.ToDouble(di[j]);
+                                    var voltage = Convert.ToDouble(dv[j], System.Globalization.CultureInfo.InvariantCulture);
+                                    var current = Convert.ToDouble(di[j], System.Globalization.CultureInfo.InvariantCulture);
 
                                     // Points read from the device keep the raw voltage-current
                                     // product, not divided by ReferenceIrradiance as file points
@@ -402,7 +402,7 @@ namespace DCRegen.ViewModel
                     for (int i = 0; i < SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Count; i++)
                     {
                         var item = SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection[i];
-                        if (Convert.ToDouble(VoltageValue[i]) != item.Voltage || Convert.ToDouble(CurrentValue[i]) != item.Current)
+                        if (Convert.ToDouble(VoltageValue[i], System.Globalization.CultureInfo.InvariantCulture) != item.Voltage || Convert.ToDouble(CurrentValue[i], System.Globalization.CultureInfo.InvariantCulture) != item.Current)
                         {
                             curvepointupdate = true;
                         }
@@ -418,8 +418,8 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Clear();
                     for (int i = 0; i < VoltageValue.Length; i++)
                     {
-                        var voltage = Convert.ToDouble(VoltageValue[i]);
-                        var current = Convert.ToDouble(CurrentValue[i]);
+                        var voltage = Convert.ToDouble(VoltageValue[i], System.Globalization.CultureInfo.InvariantCulture);
+                        var current = Convert.ToDouble(CurrentValue[i], System.Globalization.CultureInfo.InvariantCulture);
                         SelectedDevice.Module.PVSIMDeviceModel.PvSimUserdefinedGraphParamsCollection.Add(new PvSimUserdefinedGraphParams()
                         {
                             Voltage = voltage,
