@@ -326,193 +326,199 @@ namespace DCRegen.ViewModel
         private void ReadPonsCommonSetting()
         {
             IsJustRead(true);
-            // The voltage slew commands are set first as defaults. For OFF, SOURCE and ELOAD the
-            // blocks below overwrite them by programming type and then by IsCPMode, in the same
-            // order as in UpdateControlVisiblity.
-            if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.OFF || SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD)
+            try
             {
-                Slewtypecommand = CommandNames.PonsVoltSlewType;
-                SlewCommand = CommandNames.PonsVoltSlew;
-                // The defaults here are always the newer voltage slew-rate commands. They hold
-                // only when the programming type is neither voltage nor current and IsCPMode is
-                // false.
-                SlewrateMax = CommandNames.PonsVoltSlewRateMax;
-                SlewrateMin = CommandNames.PonsVoltSlewRateMin;
-                if (SelectedDevice.Module.Pons.ProgrammingType.ModeEnum == ProgrammingTypeEnum.VOLTAGE)
+                // The voltage slew commands are set first as defaults. For OFF, SOURCE and ELOAD the
+                // blocks below overwrite them by programming type and then by IsCPMode, in the same
+                // order as in UpdateControlVisiblity.
+                if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.OFF || SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE || SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD)
                 {
-                    SlewModeCommand = CommandNames.PonsVoltSlewMode;
                     Slewtypecommand = CommandNames.PonsVoltSlewType;
                     SlewCommand = CommandNames.PonsVoltSlew;
-                    if (Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController) >= 5.073 && Convert.ToDouble(SelectedDevice.DeviceInfo.FirmWareRevision) >= 4.104 || SelectedDevice.IsDemoDevice)
+                    // The defaults here are always the newer voltage slew-rate commands. They hold
+                    // only when the programming type is neither voltage nor current and IsCPMode is
+                    // false.
+                    SlewrateMax = CommandNames.PonsVoltSlewRateMax;
+                    SlewrateMin = CommandNames.PonsVoltSlewRateMin;
+                    if (SelectedDevice.Module.Pons.ProgrammingType.ModeEnum == ProgrammingTypeEnum.VOLTAGE)
                     {
-                        SlewrateMax = CommandNames.PonsVoltSlewRateMax;
-                        SlewrateMin = CommandNames.PonsVoltSlewRateMin;
+                        SlewModeCommand = CommandNames.PonsVoltSlewMode;
+                        Slewtypecommand = CommandNames.PonsVoltSlewType;
+                        SlewCommand = CommandNames.PonsVoltSlew;
+                        if (Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController) >= 5.073 && Convert.ToDouble(SelectedDevice.DeviceInfo.FirmWareRevision) >= 4.104 || SelectedDevice.IsDemoDevice)
+                        {
+                            SlewrateMax = CommandNames.PonsVoltSlewRateMax;
+                            SlewrateMin = CommandNames.PonsVoltSlewRateMin;
+                        }
+                        else
+                        {
+                            SlewrateMax = CommandNames.VoltSlewRateMax;
+                            SlewrateMin = CommandNames.VoltSlewRateMin;
+                        }
+                        SlewHeading = "Voltage Slew Settings";
+                        SlewUnits = "(V/ms)";
                     }
-                    else
+                    else if (SelectedDevice.Module.Pons.ProgrammingType.ModeEnum == ProgrammingTypeEnum.CURRENT)
                     {
-                        SlewrateMax = CommandNames.VoltSlewRateMax;
-                        SlewrateMin = CommandNames.VoltSlewRateMin;
+                        SlewModeCommand = CommandNames.PonsCurrSlewMode;
+                        Slewtypecommand = CommandNames.PonsCurrSlewType;
+                        SlewCommand = CommandNames.PonsCurrSlew;
+                        if (Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController) >= 5.073 && Convert.ToDouble(SelectedDevice.DeviceInfo.FirmWareRevision) >= 4.104 || SelectedDevice.IsDemoDevice)
+                        {
+                            SlewrateMax = CommandNames.PonsCurrSlewRateMax;
+                            SlewrateMin = CommandNames.PonsCurrSlewRateMin;
+                        }
+                        else
+                        {
+                            SlewrateMax = CommandNames.CurrSlewRateMax;
+                            SlewrateMin = CommandNames.CurrSlewRateMin;
+                        }
+                        SlewHeading = "Current Slew Settings";
+                        SlewUnits = "(A/ms)";
                     }
-                    SlewHeading = "Voltage Slew Settings";
-                    SlewUnits = "(V/ms)";
+
+                    if (SelectedDevice.Module.Pons.IsCPMode == true)
+                    {
+                        SlewModeCommand = CommandNames.PonsPowSlewMode;
+                        Slewtypecommand = CommandNames.PonsPowSlewType;
+                        SlewCommand = CommandNames.PonsPowSlew;
+                        if (Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController) >= 5.073 && Convert.ToDouble(SelectedDevice.DeviceInfo.FirmWareRevision) >= 4.104 || SelectedDevice.IsDemoDevice)
+                        {
+                            SlewrateMax = CommandNames.PonsPowSlewRateMax;
+                            SlewrateMin = CommandNames.PonsPowSlewRateMin;
+                        }
+                        else
+                        {
+                            SlewrateMax = CommandNames.PowSlewRateMax;
+                            SlewrateMin = CommandNames.PowSlewRateMin;
+                        }
+                        SlewHeading = "Power Slew Settings";
+                        SlewUnits = "(kW/ms)";
+                    }
+
+                    getSlewData();
                 }
-                else if (SelectedDevice.Module.Pons.ProgrammingType.ModeEnum == ProgrammingTypeEnum.CURRENT)
+                else
                 {
-                    SlewModeCommand = CommandNames.PonsCurrSlewMode;
-                    Slewtypecommand = CommandNames.PonsCurrSlewType;
-                    SlewCommand = CommandNames.PonsCurrSlew;
-                    if (Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController) >= 5.073 && Convert.ToDouble(SelectedDevice.DeviceInfo.FirmWareRevision) >= 4.104 || SelectedDevice.IsDemoDevice)
+
                     {
-                        SlewrateMax = CommandNames.PonsCurrSlewRateMax;
-                        SlewrateMin = CommandNames.PonsCurrSlewRateMin;
+                        // The current protection limits are read only when the operating mode is none
+                        // of OFF, SOURCE or ELOAD.
+                        SelectedDevice.Module.Pons.CurrentProtectionPositive.MinValue =
+                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMin);
+                        SelectedDevice.Module.Pons.CurrentProtectionPositive.MaxValue =
+                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMax);
+                        // Min and max are assigned before the value. IsJustRead is set right before
+                        // the value so the value is marked as read from the device rather than entered
+                        // by the user.
+                        SelectedDevice.Module.Pons.CurrentProtectionPositive.IsJustRead = true;
+                        SelectedDevice.Module.Pons.CurrentProtectionPositive.Value =
+                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPos);
+
+                        SelectedDevice.Module.Pons.CurrentProtectionNegative.MinValue =
+                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNegMin);
+                        SelectedDevice.Module.Pons.CurrentProtectionNegative.MaxValue =
+                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNegMax);
+                        SelectedDevice.Module.Pons.CurrentProtectionNegative.IsJustRead = true;
+                        SelectedDevice.Module.Pons.CurrentProtectionNegative.Value =
+                         ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNeg);
                     }
-                    else
+                }
+
+                // For the voltage protection the value is assigned before its min and max, the
+                // opposite of the current protection order above.
+                SelectedDevice.Module.Pons.VoltageProtection.Value =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageProtection);
+                SelectedDevice.Module.Pons.VoltageProtection.MinValue =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageProtectionMin);
+                SelectedDevice.Module.Pons.VoltageProtection.MaxValue =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageProtectionMax);
+
+                SelectedDevice.Module.Pons.VoltMeasSamples.Value =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsMeasSamplesVolt);
+
+                SelectedDevice.Module.Pons.CurrMeasSamples.Value =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsMeasSamplesCurr);
+
+                // The output sense reply is passed to UpdateValue unparsed. The variable is reused
+                // later for the isolation relay reply.
+                var data = ReadValue.ReadString(SelectedDevice, CommandNames.PonsoutputSense);
+                UpdateValue(data, CommandNames.PonsoutputSense);
+
+                // The parallel mode is read only when the unit is a parallel unit and the option
+                // reports it as applicable.
+                if (SelectedDevice.Module.IsParallelUnit && SelectedDevice.Module.MiBEAMOptionParams.ParallelMode_Applicable)
+                {
+                    var Data4 = ReadValue.ReadString(SelectedDevice, CommandNames.PONSSystemParallelMode);
+                    UpdateValue(Data4, CommandNames.PONSSystemParallelMode);
+                }
+                if (SelectedDevice.Module.MiBEAMOptionParams.ChassisType_Applicable)
+                {
+                    var Data1 = ReadValue.ReadString(SelectedDevice, CommandNames.PONSChassisType);
+                    UpdateValue(Data1, CommandNames.PONSChassisType);
+                    // This test reads ChassisType as set by the chassis type reply just applied, so
+                    // the two lines above must come first. The series mode is read only for chassis
+                    // types other than PARALLEL.
+                    if (SelectedDevice.Module.Pons.ChassisType.ModeEnum != ChassisTypeEnum.PARALLEL)
                     {
-                        SlewrateMax = CommandNames.CurrSlewRateMax;
-                        SlewrateMin = CommandNames.CurrSlewRateMin;
+                        var Data2 = ReadValue.ReadString(SelectedDevice, CommandNames.PONSSeriesMode);
+                        UpdateValue(Data2, CommandNames.PONSSeriesMode);
                     }
-                    SlewHeading = "Current Slew Settings";
-                    SlewUnits = "(A/ms)";
+                }
+                else
+                {
+                    // When chassis type is not applicable, the screen treats the unit as the parallel
+                    // type.
+                    IsParallelType = true;
                 }
 
-                if (SelectedDevice.Module.Pons.IsCPMode == true)
+                var Data5 = ReadValue.ReadString(SelectedDevice, CommandNames.PonsRemoteInhibitMode);
+                UpdateValue(Data5, CommandNames.PonsRemoteInhibitMode);
+                // The test is a case-insensitive substring match, so any reply containing "off" skips
+                // the inhibit type and state reads and leaves those controls' IsEnabled unchanged. A
+                // null reply throws here.
+                if (!Data5.ToLowerInvariant().Contains("off".ToLowerInvariant()))
                 {
-                    SlewModeCommand = CommandNames.PonsPowSlewMode;
-                    Slewtypecommand = CommandNames.PonsPowSlewType;
-                    SlewCommand = CommandNames.PonsPowSlew;
-                    if (Convert.ToDouble(SelectedDevice.DeviceInfo.CommunicationController) >= 5.073 && Convert.ToDouble(SelectedDevice.DeviceInfo.FirmWareRevision) >= 4.104 || SelectedDevice.IsDemoDevice)
+                    var Data6 = ReadValue.ReadString(SelectedDevice, CommandNames.PonsRemoteInhibitType);
+                    UpdateValue(Data6, CommandNames.PonsRemoteInhibitType);
+                    // Enabled only after a successful read of the type, so the field is editable only
+                    // when inhibit is active.
+                    SelectedDevice.Module.Pons.RemoteInhibitType.IsEnabled = true;
+
+                    var Data7 = ReadValue.ReadString(SelectedDevice, CommandNames.PonsRemoteInhibitState);
+                    UpdateValue(Data7, CommandNames.PonsRemoteInhibitState);
+                    SelectedDevice.Module.Pons.RemoteInhibitState.IsEnabled = true;
+                }
+
+                if (SelectedDevice.Module.MiBEAMOptionParams.ACInputLine_Applicable)
+                {
+                    var Data8 = ReadValue.ReadString(SelectedDevice, CommandNames.PonsACInputConfig);
+                    UpdateValue(Data8, CommandNames.PonsACInputConfig);
+                }
+                if (SelectedDevice.Module.MiBEAMOptionParams.IsolationRelay_Applicable)
+                {
+                    data = ReadValue.ReadString(SelectedDevice, CommandNames.PonsIsolationRelay);
+                    UpdateValue(data, CommandNames.PonsIsolationRelay);
+                }
+
+                // External programming settings are read only for OFF, SOURCE and ELOAD, and only when
+                // analog programming is applicable.
+                if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.OFF ||
+                SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE ||
+                SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD)
+                {
+                    if (SelectedDevice.Module.MiBEAMOptionParams.AnalogProg_Applicable)
                     {
-                        SlewrateMax = CommandNames.PonsPowSlewRateMax;
-                        SlewrateMin = CommandNames.PonsPowSlewRateMin;
+                        ReadExternalProgramSettings();
                     }
-                    else
-                    {
-                        SlewrateMax = CommandNames.PowSlewRateMax;
-                        SlewrateMin = CommandNames.PowSlewRateMin;
-                    }
-                    SlewHeading = "Power Slew Settings";
-                    SlewUnits = "(kW/ms)";
-                }
-
-                getSlewData();
-            }
-            else
-            {
-
-                {
-                    // The current protection limits are read only when the operating mode is none
-                    // of OFF, SOURCE or ELOAD.
-                    SelectedDevice.Module.Pons.CurrentProtectionPositive.MinValue =
-                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMin);
-                    SelectedDevice.Module.Pons.CurrentProtectionPositive.MaxValue =
-                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMax);
-                    // Min and max are assigned before the value. IsJustRead is set right before
-                    // the value so the value is marked as read from the device rather than entered
-                    // by the user.
-                    SelectedDevice.Module.Pons.CurrentProtectionPositive.IsJustRead = true;
-                    SelectedDevice.Module.Pons.CurrentProtectionPositive.Value =
-                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPos);
-
-                    SelectedDevice.Module.Pons.CurrentProtectionNegative.MinValue =
-                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNegMin);
-                    SelectedDevice.Module.Pons.CurrentProtectionNegative.MaxValue =
-                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNegMax);
-                    SelectedDevice.Module.Pons.CurrentProtectionNegative.IsJustRead = true;
-                    SelectedDevice.Module.Pons.CurrentProtectionNegative.Value =
-                     ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNeg);
                 }
             }
-
-            // For the voltage protection the value is assigned before its min and max, the
-            // opposite of the current protection order above.
-            SelectedDevice.Module.Pons.VoltageProtection.Value =
-                ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageProtection);
-            SelectedDevice.Module.Pons.VoltageProtection.MinValue =
-                ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageProtectionMin);
-            SelectedDevice.Module.Pons.VoltageProtection.MaxValue =
-                ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsVoltageProtectionMax);
-
-            SelectedDevice.Module.Pons.VoltMeasSamples.Value =
-                ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsMeasSamplesVolt);
-
-            SelectedDevice.Module.Pons.CurrMeasSamples.Value =
-                ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsMeasSamplesCurr);
-
-            // The output sense reply is passed to UpdateValue unparsed. The variable is reused
-            // later for the isolation relay reply.
-            var data = ReadValue.ReadString(SelectedDevice, CommandNames.PonsoutputSense);
-            UpdateValue(data, CommandNames.PonsoutputSense);
-
-            // The parallel mode is read only when the unit is a parallel unit and the option
-            // reports it as applicable.
-            if (SelectedDevice.Module.IsParallelUnit && SelectedDevice.Module.MiBEAMOptionParams.ParallelMode_Applicable)
+            finally
             {
-                var Data4 = ReadValue.ReadString(SelectedDevice, CommandNames.PONSSystemParallelMode);
-                UpdateValue(Data4, CommandNames.PONSSystemParallelMode);
+                // Cleared at the end, also when a read throws, so later value changes are
+                // treated as user edits.
+                IsJustRead(false);
             }
-            if (SelectedDevice.Module.MiBEAMOptionParams.ChassisType_Applicable)
-            {
-                var Data1 = ReadValue.ReadString(SelectedDevice, CommandNames.PONSChassisType);
-                UpdateValue(Data1, CommandNames.PONSChassisType);
-                // This test reads ChassisType as set by the chassis type reply just applied, so
-                // the two lines above must come first. The series mode is read only for chassis
-                // types other than PARALLEL.
-                if (SelectedDevice.Module.Pons.ChassisType.ModeEnum != ChassisTypeEnum.PARALLEL)
-                {
-                    var Data2 = ReadValue.ReadString(SelectedDevice, CommandNames.PONSSeriesMode);
-                    UpdateValue(Data2, CommandNames.PONSSeriesMode);
-                }
-            }
-            else
-            {
-                // When chassis type is not applicable, the screen treats the unit as the parallel
-                // type.
-                IsParallelType = true;
-            }
-
-            var Data5 = ReadValue.ReadString(SelectedDevice, CommandNames.PonsRemoteInhibitMode);
-            UpdateValue(Data5, CommandNames.PonsRemoteInhibitMode);
-            // The test is a case-insensitive substring match, so any reply containing "off" skips
-            // the inhibit type and state reads and leaves those controls' IsEnabled unchanged. A
-            // null reply throws here.
-            if (!Data5.ToLowerInvariant().Contains("off".ToLowerInvariant()))
-            {
-                var Data6 = ReadValue.ReadString(SelectedDevice, CommandNames.PonsRemoteInhibitType);
-                UpdateValue(Data6, CommandNames.PonsRemoteInhibitType);
-                // Enabled only after a successful read of the type, so the field is editable only
-                // when inhibit is active.
-                SelectedDevice.Module.Pons.RemoteInhibitType.IsEnabled = true;
-
-                var Data7 = ReadValue.ReadString(SelectedDevice, CommandNames.PonsRemoteInhibitState);
-                UpdateValue(Data7, CommandNames.PonsRemoteInhibitState);
-                SelectedDevice.Module.Pons.RemoteInhibitState.IsEnabled = true;
-            }
-
-            if (SelectedDevice.Module.MiBEAMOptionParams.ACInputLine_Applicable)
-            {
-                var Data8 = ReadValue.ReadString(SelectedDevice, CommandNames.PonsACInputConfig);
-                UpdateValue(Data8, CommandNames.PonsACInputConfig);
-            }
-            if (SelectedDevice.Module.MiBEAMOptionParams.IsolationRelay_Applicable)
-            {
-                data = ReadValue.ReadString(SelectedDevice, CommandNames.PonsIsolationRelay);
-                UpdateValue(data, CommandNames.PonsIsolationRelay);
-            }
-
-            // External programming settings are read only for OFF, SOURCE and ELOAD, and only when
-            // analog programming is applicable.
-            if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.OFF ||
-            SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.SOURCE ||
-            SelectedDevice.Module.Pons.OperatingMode.ModeEnum == OperatingModeEnum.ELOAD)
-            {
-                if (SelectedDevice.Module.MiBEAMOptionParams.AnalogProg_Applicable)
-                {
-                    ReadExternalProgramSettings();
-                }
-            }
-            // Cleared at the end so later value changes are treated as user edits. An exception
-            // before this line leaves the flag set.
-            IsJustRead(false);
         }
         #endregion
 
