@@ -185,7 +185,7 @@ namespace DeviceCommunication
                         this.FlushBuffers();
                         if (dataToRead.ToLowerInvariant().Contains("fetc:arr:volt?") || dataToRead.ToLowerInvariant().Contains("fetc:arr:curr?"))
                         {
-                            // Defect 40688 fix
+                            // An array fetch is long, so the receive timeout is raised while it is read.
                             int receiveTimeout = this.mbSession.ReceiveTimeout;
                             this.mbSession.ReceiveTimeout = 100000;
                             Thread.Sleep(100);
@@ -417,7 +417,7 @@ namespace DeviceCommunication
                             {
                                 error = this.SocketQuery("SYST:ERR?\n", true);
 
-                                // Defect 42110 fix
+                                // The rest of the error queue is read until it reports no error.
                                 bool flag = false;
                                 do
                                 {
@@ -430,7 +430,7 @@ namespace DeviceCommunication
                                 }
                                 while (!flag);
 
-                                // Defect 51177 (Unidirectional DC2k issue) fix
+                                // "Too much data", which a unidirectional DC2k unit reports, does not fail the write.
                                 if (!error.ToLowerInvariant().Contains("no error") && !error.ToLowerInvariant().Contains("too much data") && !string.IsNullOrEmpty(error) && error.Split(',')[0] != "0")
                                 {
                                     throw new DeviceWriteException { Message = error };
@@ -629,7 +629,7 @@ namespace DeviceCommunication
                         deviceIdentificationInfo.SerialNo = responseArray[2].Replace("\n", string.Empty);
                         deviceIdentificationInfo.FirmWareRevision = responseArray[4].Replace("\"\n", string.Empty);
 
-                        deviceIdentificationInfo.ProductRangeID = Regex.Replace(deviceIdentificationInfo.ModelID, "[^A-Z]+", string.Empty, RegexOptions.IgnoreCase); // Defect 47332 fix
+                        deviceIdentificationInfo.ProductRangeID = Regex.Replace(deviceIdentificationInfo.ModelID, "[^A-Z]+", string.Empty, RegexOptions.IgnoreCase);
 
                         connectionStatus = DeviceConnectionStatus.Connected;
                         this.hardWareInterfaceName = "TCPIP";
@@ -798,7 +798,7 @@ namespace DeviceCommunication
                 }
                 else
                 {
-                    resourceName = "TCPIP::" + tcpIpConnectionSettings.Address.ToString() + "::inst0::INSTR"; // Defect 46410 fix -  Code Optimization
+                    resourceName = "TCPIP::" + tcpIpConnectionSettings.Address.ToString() + "::inst0::INSTR";
                 }
 
                 this.communicationProtocol = CommunicationProtocol.TcpIp;
