@@ -692,21 +692,21 @@ namespace DeviceCommunication
             // off. Unlike Read, every exception here, not just link errors, drops the service to
             // simulation.
             _ConnectSemaphore.Wait();
-            ReadOperationResult depictorOperationResult = new ReadOperationResult();
+            ReadOperationResult readOperationResult = new ReadOperationResult();
             try
             {
                 scpiCommand = CheckForScpiChangesforPowerSeries(scpiCommand);
-                depictorOperationResult.DeviceValue = communication.QueryString(scpiCommand, false);
+                readOperationResult.DeviceValue = communication.QueryString(scpiCommand, false);
 
-                if (!string.IsNullOrEmpty(depictorOperationResult.DeviceValue))
+                if (!string.IsNullOrEmpty(readOperationResult.DeviceValue))
                 {
                     // The reply is trimmed and all newlines are removed, e.g. " 1.25\n" becomes
                     // "1.25".
-                    depictorOperationResult.DeviceValue = depictorOperationResult.DeviceValue.Trim().Replace("\n", string.Empty);
+                    readOperationResult.DeviceValue = readOperationResult.DeviceValue.Trim().Replace("\n", string.Empty);
                 }
 
-                depictorOperationResult.IsOperationSuccessful = true;
-                return depictorOperationResult;
+                readOperationResult.IsOperationSuccessful = true;
+                return readOperationResult;
             }
             catch (DeviceConnectionException dex)
             {
@@ -739,7 +739,7 @@ namespace DeviceCommunication
             {
                 _ConnectSemaphore.Release();
             }
-            return depictorOperationResult;
+            return readOperationResult;
         }
 
 
@@ -810,20 +810,20 @@ namespace DeviceCommunication
             _ConnectSemaphore.Wait();
 
 
-            ReadOperationResult depictorOperationResult = new ReadOperationResult();
+            ReadOperationResult readOperationResult = new ReadOperationResult();
             try
             {
                 scpiCommand = CheckForScpiChangesforPowerSeries(scpiCommand);
-                depictorOperationResult.DeviceValue = communication.QueryString(scpiCommand, ErrorCheck);
+                readOperationResult.DeviceValue = communication.QueryString(scpiCommand, ErrorCheck);
 
-                if (!string.IsNullOrEmpty(depictorOperationResult.DeviceValue))
+                if (!string.IsNullOrEmpty(readOperationResult.DeviceValue))
                 {
-                    depictorOperationResult.DeviceValue = depictorOperationResult.DeviceValue.Trim().Replace("\n", string.Empty);
+                    readOperationResult.DeviceValue = readOperationResult.DeviceValue.Trim().Replace("\n", string.Empty);
                 }
 
-                depictorOperationResult.IsOperationSuccessful = true;
-                OnResonseFromDevice(Notification.CommandType.Read, scpiCommand, depictorOperationResult.DeviceValue.Replace("\n", string.Empty));
-                return depictorOperationResult;
+                readOperationResult.IsOperationSuccessful = true;
+                OnResonseFromDevice(Notification.CommandType.Read, scpiCommand, readOperationResult.DeviceValue.Replace("\n", string.Empty));
+                return readOperationResult;
             }
             catch (DeviceConnectionException dex)
             {
@@ -843,15 +843,15 @@ namespace DeviceCommunication
             }
             catch (DeviceReadException drex)
             {
-                depictorOperationResult.ErrorMessage = drex.Message + "\n" + drex.ErrorCode;
-                depictorOperationResult.IsOperationSuccessful = false;
+                readOperationResult.ErrorMessage = drex.Message + "\n" + drex.ErrorCode;
+                readOperationResult.IsOperationSuccessful = false;
                 if (OnResonseFromDevice != null)
                 {
-                    OnResonseFromDevice(Notification.CommandType.Write, "SCPI Command " + scpiCommand + "NOT executed successfully" + "\n ErrorMessage:" + depictorOperationResult.ErrorMessage, "");
+                    OnResonseFromDevice(Notification.CommandType.Write, "SCPI Command " + scpiCommand + "NOT executed successfully" + "\n ErrorMessage:" + readOperationResult.ErrorMessage, "");
                 }
                 if (OnExceptionOccurred != null)
                 {
-                    OnExceptionOccurred(depictorOperationResult.ErrorMessage);
+                    OnExceptionOccurred(readOperationResult.ErrorMessage);
                 }
             }
             catch (Exception ex)
@@ -868,7 +868,7 @@ namespace DeviceCommunication
                 _ConnectSemaphore.Release();
             }
 
-            return depictorOperationResult;
+            return readOperationResult;
         }
 
         /// <summary>
@@ -934,20 +934,20 @@ namespace DeviceCommunication
         {
             // Queries through QueryStringCommand without the semaphore or ErrorCheck. Unlike Read,
             // link errors and unexpected errors are handled differently here.
-            ReadOperationResult depictorOperationResult = new ReadOperationResult();
+            ReadOperationResult readOperationResult = new ReadOperationResult();
             try
             {
                 scpiCommand = CheckForScpiChangesforPowerSeries(scpiCommand);
-                depictorOperationResult.DeviceValue = communication.QueryStringCommand(scpiCommand);
+                readOperationResult.DeviceValue = communication.QueryStringCommand(scpiCommand);
 
-                if (!string.IsNullOrEmpty(depictorOperationResult.DeviceValue))
+                if (!string.IsNullOrEmpty(readOperationResult.DeviceValue))
                 {
-                    depictorOperationResult.DeviceValue = depictorOperationResult.DeviceValue.Trim().Replace("\n", string.Empty);
+                    readOperationResult.DeviceValue = readOperationResult.DeviceValue.Trim().Replace("\n", string.Empty);
                 }
 
-                depictorOperationResult.IsOperationSuccessful = true;
-                OnResonseFromDevice(Notification.CommandType.Read, scpiCommand, depictorOperationResult.DeviceValue.Replace("\n", string.Empty));
-                return depictorOperationResult;
+                readOperationResult.IsOperationSuccessful = true;
+                OnResonseFromDevice(Notification.CommandType.Read, scpiCommand, readOperationResult.DeviceValue.Replace("\n", string.Empty));
+                return readOperationResult;
             }
             catch (DeviceConnectionException dex)
             {
@@ -967,15 +967,15 @@ namespace DeviceCommunication
             }
             catch (DeviceReadException drex)
             {
-                depictorOperationResult.ErrorMessage = drex.Message;
-                depictorOperationResult.IsOperationSuccessful = false;
+                readOperationResult.ErrorMessage = drex.Message;
+                readOperationResult.IsOperationSuccessful = false;
                 if (OnResonseFromDevice != null)
                 {
-                    OnResonseFromDevice(Notification.CommandType.Write, depictorOperationResult.ErrorMessage, "");
+                    OnResonseFromDevice(Notification.CommandType.Write, readOperationResult.ErrorMessage, "");
                 }
                 if (OnExceptionOccurred != null)
                 {
-                    OnExceptionOccurred(depictorOperationResult.ErrorMessage);
+                    OnExceptionOccurred(readOperationResult.ErrorMessage);
                 }
             }
             catch (Exception ex)
@@ -998,15 +998,15 @@ namespace DeviceCommunication
                         // "0,\"No error\"" is not.
                         if ((errStr.Split(',')[0]) != "0")
                         {
-                            depictorOperationResult.ErrorMessage = errStr;
-                            depictorOperationResult.IsOperationSuccessful = false;
+                            readOperationResult.ErrorMessage = errStr;
+                            readOperationResult.IsOperationSuccessful = false;
                             if (OnResonseFromDevice != null)
                             {
-                                OnResonseFromDevice(Notification.CommandType.Write, (depictorOperationResult.ErrorMessage), "");
+                                OnResonseFromDevice(Notification.CommandType.Write, (readOperationResult.ErrorMessage), "");
                             }
                             if (OnExceptionOccurred != null)
                             {
-                                OnExceptionOccurred(depictorOperationResult.ErrorMessage);
+                                OnExceptionOccurred(readOperationResult.ErrorMessage);
                             }
                         }
                     }
@@ -1014,7 +1014,7 @@ namespace DeviceCommunication
 
                 Logger.Log(ex, ex.Message);
             }
-            return depictorOperationResult;
+            return readOperationResult;
         }
         #endregion
 

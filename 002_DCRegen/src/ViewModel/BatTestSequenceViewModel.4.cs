@@ -347,11 +347,11 @@ namespace DCRegen.ViewModel
                                 // The Discharge mode uses the same data-count command as Charge,
                                 // followed by its own voltage and current commands, with the save
                                 // sent last.
-                                int Discount = SelectedDevice.Module.BatteryTestDeviceModel.DischargeGraphParamsCollection.Count();
+                                int dischargeCount = SelectedDevice.Module.BatteryTestDeviceModel.DischargeGraphParamsCollection.Count();
 
                                 //Send Command To Set Discharge Datapoints
                                 SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDataCount, SelectedDevice.DeviceParam,
-                                                  SelectedDevice.DeviceInfo.ChassisAddress) + " " + Discount.ToString());
+                                                  SelectedDevice.DeviceInfo.ChassisAddress) + " " + dischargeCount.ToString());
                                 SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeStopVoltPoints, SelectedDevice.DeviceParam,
                                    SelectedDevice.DeviceInfo.ChassisAddress) + " " + tempvoltvalue?.ToString());
 

@@ -401,7 +401,7 @@ namespace DCRegen.ViewModel
                 string stopVolt = rows[6].Split(":")[1].Trim(trim);
                 double termcurr = Convert.ToDouble(rows[7].Split(":")[1].Trim(), CultureInfo.InvariantCulture);
                 // A flag of "1" means CC/CV, and any other value means CC.
-                string chaty = rows[8].Split(":")[1].Trim().ToLowerInvariant() == "1".ToLowerInvariant() ? "CC/CV" : "CC";
+                string chargeType = rows[8].Split(":")[1].Trim().ToLowerInvariant() == "1".ToLowerInvariant() ? "CC/CV" : "CC";
                 double capa = Convert.ToDouble(rows[9].Split(":")[1].Trim(), CultureInfo.InvariantCulture);
                 double time = Convert.ToDouble(rows[10].Split(":")[1].Trim(), CultureInfo.InvariantCulture);
                 SelectedDevice.Module.BatteryTestDeviceModel.BatTestSeqProfileDataCollection.Add(new ProfileData
@@ -414,7 +414,7 @@ namespace DCRegen.ViewModel
                     BatteryCurrent = currval,
                     ProfileName = profname,
                     ProfileType = Proftype,
-                    ChargeType = chaty,
+                    ChargeType = chargeType,
                 });
             }
             else if(temp.Length==9)

@@ -1033,20 +1033,20 @@ namespace DCRegen.ViewModel
                 if ((View.IrradianceListEditor.SelectedItem as IrradianceListItem) != null)
                 {
                     int index = IrradianceListItems.IndexOf(View.IrradianceListEditor.SelectedItem as IrradianceListItem);
-                    int grtIndex;
+                    int insertIndex;
                     if (IrradianceListItems.Count <= (index + 1))
                     {
-                        grtIndex = index + 1;
+                        insertIndex = index + 1;
                     }
                     else
                     {
-                        grtIndex = IrradianceListItems.Count;
+                        insertIndex = IrradianceListItems.Count;
 
                     }
-                    IrradianceListItems.Insert(grtIndex, new IrradianceListItem());
-                    IrradianceListItems[grtIndex].LineNumber = IrradianceListItems[grtIndex - 1].LineNumber + 1;
-                    View.IrradianceListEditor.SelectedItem = IrradianceListItems[grtIndex];
-                    SelectedListItem = IrradianceListItems[grtIndex];
+                    IrradianceListItems.Insert(insertIndex, new IrradianceListItem());
+                    IrradianceListItems[insertIndex].LineNumber = IrradianceListItems[insertIndex - 1].LineNumber + 1;
+                    View.IrradianceListEditor.SelectedItem = IrradianceListItems[insertIndex];
+                    SelectedListItem = IrradianceListItems[insertIndex];
                     CanAddRow = false;
                 }
                 else

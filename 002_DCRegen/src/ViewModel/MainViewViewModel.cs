@@ -2245,7 +2245,7 @@ namespace DCRegen.ViewModel
             string w8_Grid = "pack://application:,,,/MiBEAM;component/Themes/Windows8Touch/Telerik.Windows.Controls.GridView.xaml";
             string w8_Inputs = "pack://application:,,,/MiBEAM;component/Themes/Windows8Touch/Telerik.Windows.Controls.Input.xaml";
             string w8_Navigation = "pack://application:,,,/MiBEAM;component/Themes/Windows8Touch/Telerik.Windows.Controls.Navigation.xaml";
-            string switchr = "pack://application:,,,/MiBEAM;component/Themes/ToggleSwitch.xaml";
+            string toggleSwitchResource = "pack://application:,,,/MiBEAM;component/Themes/ToggleSwitch.xaml";
             string listBox = "pack://application:,,,/MiBEAM;component/Themes/ListBox.xaml";
             string sliderListBox = "pack://application:,,,/MiBEAM;component/Themes/SliderListBoxStyle.xaml";
 
@@ -2255,7 +2255,7 @@ namespace DCRegen.ViewModel
             this.resources.Add(w8_Grid);
             this.resources.Add(w8_Inputs);
             this.resources.Add(w8_Navigation);
-            this.resources.Add(switchr);
+            this.resources.Add(toggleSwitchResource);
             this.resources.Add(listBox);
             this.resources.Add(sliderListBox);
 

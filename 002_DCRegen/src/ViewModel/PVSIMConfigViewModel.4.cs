@@ -266,9 +266,9 @@ namespace DCRegen.ViewModel
                 // The pattern flags any character outside letters, digits, a backslash or the
                 // letter s. The message tells the user that spaces are not allowed.
                 Regex regexSpecialCharecter = new Regex("[^a-zA-Z0-9\\\\s]");
-                var playerInputRegex = SelectedDevice.Module.PVSIMDeviceModel.NewCurveText.ToString();
+                var newCurveName = SelectedDevice.Module.PVSIMDeviceModel.NewCurveText.ToString();
 
-                if (regexSpecialCharecter.IsMatch(playerInputRegex))
+                if (regexSpecialCharecter.IsMatch(newCurveName))
                 {
                     RadWindow.Alert(new DialogParameters()
                     {

@@ -23,23 +23,23 @@ namespace DCRegen.ViewModel
             UpdateIsJustRead();
 
             // The instrument reports the technology type as a code: "0" maps to cSi and "1" maps
-            // to ThinFilm. Any other reply leaves techlist empty.
+            // to ThinFilm. Any other reply leaves technologyName empty.
             var techtype = ReadValue.ReadString(SelectedDevice, CommandNames.PvsimENCurveTechnologyType);
 
-            string techlist = "";
+            string technologyName = "";
             if (techtype == "0")
             {
-                techlist = PvSimTechnologyTypeEnum.cSi.ToString();
+                technologyName = PvSimTechnologyTypeEnum.cSi.ToString();
             }
             else if (techtype == "1")
             {
-                techlist = PvSimTechnologyTypeEnum.ThinFilm.ToString();
+                technologyName = PvSimTechnologyTypeEnum.ThinFilm.ToString();
             }
 
             // Matching is by case-insensitive substring against the TechnologyType list entries.
-            // With an empty techlist this picks the first entry, and with an empty list it gives
+            // With an empty technologyName this picks the first entry, and with an empty list it gives
             // null.
-            SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(techlist.ToUpperInvariant()));
+            SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(technologyName.ToUpperInvariant()));
             // Each setting's value and its allowed Min/Max range are read from the instrument, so
             // the UI limits follow the connected device rather than fixed numbers.
             SelectedDevice.Module.PVSIMDeviceModel.RatedVoltage.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveRatedVolt);
@@ -93,23 +93,23 @@ namespace DCRegen.ViewModel
                 // exactly an enum member name.
                 SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimENCurveTechnologyType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + ((int)Enum.Parse(typeof(PvSimTechnologyTypeEnum), SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name)));
                 var techtype = ReadValue.ReadString(SelectedDevice, CommandNames.PvsimENCurveTechnologyType);
-                string techlist = "";
+                string technologyName = "";
                 if (techtype == "0")
                 {
-                    techlist = PvSimTechnologyTypeEnum.cSi.ToString();
+                    technologyName = PvSimTechnologyTypeEnum.cSi.ToString();
                 }
                 else if (techtype == "1")
                 {
-                    techlist = PvSimTechnologyTypeEnum.ThinFilm.ToString();
+                    technologyName = PvSimTechnologyTypeEnum.ThinFilm.ToString();
                 }
 
                 // Set before Name is assigned so that the PropertyChanged raised by that
                 // assignment re-enters this handler, skips the write and does not send the type
                 // again.
                 SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.IsJustRead = true;
-                // If the reply is neither "0" nor "1", techlist stays empty. Contains("") is true
+                // If the reply is neither "0" nor "1", technologyName stays empty. Contains("") is true
                 // for every entry, so the first TechnologyType entry is selected rather than null.
-                SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(techlist.ToUpperInvariant()));
+                SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(technologyName.ToUpperInvariant()));
 
                 // A change of technology type changes the instrument's coefficient set, so all
                 // coefficients are read back. That method clears their IsJustRead flags when done.
@@ -130,18 +130,18 @@ namespace DCRegen.ViewModel
             {
                 SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.PvsimENCurveTechnologyType, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + ((int)Enum.Parse(typeof(PvSimTechnologyTypeEnum), SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name)));
                 var techtype = ReadValue.ReadString(SelectedDevice, CommandNames.PvsimENCurveTechnologyType);
-                string techlist = "";
+                string technologyName = "";
                 if (techtype == "0")
                 {
-                    techlist = PvSimTechnologyTypeEnum.cSi.ToString();
+                    technologyName = PvSimTechnologyTypeEnum.cSi.ToString();
                 }
                 else if (techtype == "1")
                 {
-                    techlist = PvSimTechnologyTypeEnum.ThinFilm.ToString();
+                    technologyName = PvSimTechnologyTypeEnum.ThinFilm.ToString();
                 }
 
                 SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.IsJustRead = true;
-                SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(techlist.ToUpperInvariant()));
+                SelectedDevice.Module.PVSIMDeviceModel.SelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(technologyName.ToUpperInvariant()));
 
                 getStandardCoefficients();
             }

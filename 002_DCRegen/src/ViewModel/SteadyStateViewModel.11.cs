@@ -455,7 +455,7 @@ namespace DCRegen.ViewModel
             ReadSettings();
         }
         #endregion
-        private void OnSaveStudyStateToDevice(String parameter)
+        private void OnSaveSteadyStateToDevice(String parameter)
         {
             // The command parameter is not used; the slot comes from the index selected in the
             // save/recall list.

@@ -264,7 +264,7 @@ namespace DCRegen.ViewModel
             // save handler.
             SaveSteadyStateToDeviceCommand = new RelayCommand<string>(parameter =>
             {
-                OnSaveStudyStateToDevice(parameter);
+                OnSaveSteadyStateToDevice(parameter);
             });
 
             // The recall handler receives the same slot parameter as the save handler.

@@ -220,11 +220,11 @@ namespace DCRegen.ViewModel
                     String[] ArraysStringArray = File.ReadAllLines(arrayPath);
                     string[] ArrayCurveData = new string[] { };
                     SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceArrayConfigurationTable.Clear();
-                    foreach (var sss in ArraysStringArray)
+                    foreach (var arrayLine in ArraysStringArray)
                     {
                         // Fields are separated by single spaces. Extra fields from a curve name
                         // containing spaces are joined back into the name.
-                        ArrayCurveData = sss.Split(" ");
+                        ArrayCurveData = arrayLine.Split(" ");
                         if (ArrayCurveData.Length > 7)
                         {
                             var curveName = string.Join(" ", ArrayCurveData, 2, ArrayCurveData.Length - 6);

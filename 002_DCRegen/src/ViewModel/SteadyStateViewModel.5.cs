@@ -612,22 +612,22 @@ namespace DCRegen.ViewModel
                                 // selected.
                                 SelectedDevice.Module.PVSIMDeviceModel.SourceCurveSelected = true;
                                 #region Technology Type
-                                var ENtech = ReadValue.ReadString(SelectedDevice, CommandNames.PvsimENCurveTechnologyType);
-                                string techlist = "";
+                                var technologyReply = ReadValue.ReadString(SelectedDevice, CommandNames.PvsimENCurveTechnologyType);
+                                string technologyName = "";
                                 // The device may report the technology as a numeric code or as the
                                 // enum name. Codes 0 and 1 map to cSi and ThinFilm.
-                                if (ENtech == "0" || ENtech.ToLowerInvariant() == PvSimTechnologyTypeEnum.cSi.ToString().ToLowerInvariant())
+                                if (technologyReply == "0" || technologyReply.ToLowerInvariant() == PvSimTechnologyTypeEnum.cSi.ToString().ToLowerInvariant())
                                 {
-                                    techlist = PvSimTechnologyTypeEnum.cSi.ToString();
+                                    technologyName = PvSimTechnologyTypeEnum.cSi.ToString();
                                 }
-                                else if (ENtech == "1" || ENtech.ToLowerInvariant() == PvSimTechnologyTypeEnum.ThinFilm.ToString().ToLowerInvariant())
+                                else if (technologyReply == "1" || technologyReply.ToLowerInvariant() == PvSimTechnologyTypeEnum.ThinFilm.ToString().ToLowerInvariant())
                                 {
-                                    techlist = PvSimTechnologyTypeEnum.ThinFilm.ToString();
+                                    technologyName = PvSimTechnologyTypeEnum.ThinFilm.ToString();
                                 }
-                                // If the reply matches neither type, techlist stays empty. Every
+                                // If the reply matches neither type, technologyName stays empty. Every
                                 // name contains the empty string, so the first technology type is
                                 // chosen.
-                                SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(techlist.ToUpperInvariant()));
+                                SelectedDevice.Module.PVSIMDeviceModel.SourceSelectedTechnologyType.Name = SelectedDevice.Module.PVSIMDeviceModel.TechnologyType.FirstOrDefault(x => x.ToUpperInvariant().Contains(technologyName.ToUpperInvariant()));
 
 
                                 #endregion

@@ -104,8 +104,8 @@ namespace XDR
         public static string ToString(byte[] data, uint offset)
         {
             uint length = ToUInt32(data, offset);
-            System.Text.ASCIIEncoding enmc = new System.Text.ASCIIEncoding();
-            return enmc.GetString(data, (int)offset + (int)bytes_per_integer, (int)length);
+            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+            return encoding.GetString(data, (int)offset + (int)bytes_per_integer, (int)length);
         }
 
         // Private
