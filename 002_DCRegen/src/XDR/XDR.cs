@@ -79,9 +79,9 @@ namespace XDR
         /// </summary>
         public static UInt32 ToUInt32(byte[] data, uint offset)
         {
-            byte[] data1 = new byte[4];
+            byte[] data1 = new byte[bytes_per_integer];
 
-            Array.Copy(data, offset, data1, 0, 4);
+            Array.Copy(data, offset, data1, 0, bytes_per_integer);
 
             if (BitConverter.IsLittleEndian)
             {
@@ -111,9 +111,9 @@ namespace XDR
         // Private
         static byte[] ReverseBytes(byte[] data, uint offset)
         {
-            byte[] data1 = new byte[4];
+            byte[] data1 = new byte[bytes_per_integer];
 
-            Array.Copy(data, (int)offset, data1, 0, 4);
+            Array.Copy(data, (int)offset, data1, 0, bytes_per_integer);
             Array.Reverse(data1);
 
             return data1;
