@@ -824,9 +824,7 @@ namespace DeviceCommunication
                 if (simParams.SimulationParameter.FirstOrDefault(x => x.GetSCPICommand.ToLowerInvariant().Contains(command.ToLowerInvariant())) != null)
                 {
 
-                    string readData = this.QueryString(dataToRead);
-
-                    return readData;
+                    return this.QueryString(dataToRead);
                 }
             }
 
@@ -920,15 +918,11 @@ namespace DeviceCommunication
         /// <returns></returns>
         public List<string> GetSerialResources()
         {
-            List<string> COMPortsList = new List<String>() { "COM1", "COM2" };
-
-            return COMPortsList;
+            return new List<String>() { "COM1", "COM2" };
         }
         public List<string> GetGPIBResources()
         {
-            List<string> GPIBPortsList = new List<String>() { "GPIB1", "GPIB2" };
-
-            return GPIBPortsList;
+            return new List<String>() { "GPIB1", "GPIB2" };
         }
 
         private void LoadSimulationData()

@@ -1899,8 +1899,7 @@ namespace DCRegen.ViewModel
             // written and returns the write's error message, which may be empty.
             if (scipCommand.EndsWith("?") || scipCommand.Contains("?"))
             {
-                string ReadResult = this.SelectedDevice.Device.CommunicationService.ReadCommand(scipCommand).DeviceValue;
-                return ReadResult;
+                return this.SelectedDevice.Device.CommunicationService.ReadCommand(scipCommand).DeviceValue;
             }
             else if (scipCommand.ToLowerInvariant() == "outp:stat 1")
             {
@@ -1914,8 +1913,7 @@ namespace DCRegen.ViewModel
             }
             else
             {
-                string ReadResult = this.SelectedDevice.Device.CommunicationService.WriteCommand(scipCommand).ErrorMessage;
-                return ReadResult;
+                return this.SelectedDevice.Device.CommunicationService.WriteCommand(scipCommand).ErrorMessage;
             }
         }
 

@@ -395,14 +395,14 @@ namespace DCRegen.ViewModel
 
                 // The explicit double cast repeats the type ReadDouble already returns. It does
                 // not change the value.
-                SelectedDevice.Module.PVSIMDeviceModel.CG.Value = (double)ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveCg);
-                SelectedDevice.Module.PVSIMDeviceModel.FFU.Value = (double)ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveFFU);
-                SelectedDevice.Module.PVSIMDeviceModel.FFI.Value = (double)ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveFFI);
-                SelectedDevice.Module.PVSIMDeviceModel.CR.Value = (double)ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveCR);
-                SelectedDevice.Module.PVSIMDeviceModel.CV.Value = (double)ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveCV);
-                SelectedDevice.Module.PVSIMDeviceModel.VL2H.Value = (double)ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveVL2H);
-                SelectedDevice.Module.PVSIMDeviceModel.Alpha.Value = (double)ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveAlpha);
-                SelectedDevice.Module.PVSIMDeviceModel.Beta.Value = (double)ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveBeta);
+                SelectedDevice.Module.PVSIMDeviceModel.CG.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveCg);
+                SelectedDevice.Module.PVSIMDeviceModel.FFU.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveFFU);
+                SelectedDevice.Module.PVSIMDeviceModel.FFI.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveFFI);
+                SelectedDevice.Module.PVSIMDeviceModel.CR.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveCR);
+                SelectedDevice.Module.PVSIMDeviceModel.CV.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveCV);
+                SelectedDevice.Module.PVSIMDeviceModel.VL2H.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveVL2H);
+                SelectedDevice.Module.PVSIMDeviceModel.Alpha.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveAlpha);
+                SelectedDevice.Module.PVSIMDeviceModel.Beta.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PvsimENCurveBeta);
 
             }
             catch (Exception exception)

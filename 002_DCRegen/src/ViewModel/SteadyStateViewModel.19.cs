@@ -85,9 +85,9 @@ namespace DCRegen.ViewModel
                     }
                     else
                     {
-                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Voltage = (double)Uio;
-                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Current = (double)Iio;
-                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Power = (double)Pio;
+                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Voltage = Uio;
+                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Current = Iio;
+                        SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection[y].Power = Pio;
                     }
                 }
             });
@@ -104,19 +104,19 @@ namespace DCRegen.ViewModel
                 if (MaxPower < Impp*Vmpp)
                 {
                     MaxPower = Impp * Vmpp;
-                    DisplayImp = Math.Round(((double)Impp), 2);
-                    DisplayVmp = Math.Round(((double)Vmpp), 2);
+                    DisplayImp = Math.Round(Impp, 2);
+                    DisplayVmp = Math.Round(Vmpp, 2);
                 }
 
             }
             // Power is divided by ReferenceIrradiance here and also when each point is stored, so
             // the displayed Pmp uses the same scale as the plotted power.
-            DisplayPmp = Math.Round(((double)MaxPower / ReferenceIrradiance), 2);
+            DisplayPmp = Math.Round((MaxPower / ReferenceIrradiance), 2);
             // Item 0 is the open-circuit end and the last item is nearest short circuit, so the
             // collection's order defines Voc and Isc. An empty collection makes FirstOrDefault
             // return null, and the resulting exception is not caught here.
-            DisplayVoc = Math.Round(((double)SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.FirstOrDefault().Voltage), 2);
-            DisplayIsc = Math.Round(((double)SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.LastOrDefault().Current), 2);
+            DisplayVoc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.FirstOrDefault().Voltage, 2);
+            DisplayIsc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.LastOrDefault().Current, 2);
         }
         /// <summary>
         /// Same curve as the source view, but for the profile view. It uses the profile test type,
@@ -170,9 +170,9 @@ namespace DCRegen.ViewModel
                 }
                 else
                 {
-                    SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection[y].Voltage = (double)Uio;
-                    SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection[y].Current = (double)Iio;
-                    SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection[y].Power = (double)Pio;
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection[y].Voltage = Uio;
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection[y].Current = Iio;
+                    SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection[y].Power = Pio;
                 }
             }
             MaxPower = 0;
@@ -183,14 +183,14 @@ namespace DCRegen.ViewModel
                 if (MaxPower < Impp * Vmpp)
                 {
                     MaxPower = Impp * Vmpp;
-                    DisplayImp = Math.Round(((double)Impp), 2);
-                    DisplayVmp = Math.Round(((double)Vmpp),2);
+                    DisplayImp = Math.Round(Impp, 2);
+                    DisplayVmp = Math.Round(Vmpp,2);
                 }
 
             }
-            DisplayPmp = Math.Round(((double)MaxPower / ReferenceIrradiance),2);
-            DisplayVoc = Math.Round(((double)SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection.FirstOrDefault().Voltage),2);
-            DisplayIsc = Math.Round(((double)SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection.LastOrDefault().Current),2);
+            DisplayPmp = Math.Round((MaxPower / ReferenceIrradiance),2);
+            DisplayVoc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection.FirstOrDefault().Voltage,2);
+            DisplayIsc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimProfileCurveGraphParamsCollection.LastOrDefault().Current,2);
         }
         /// <summary>
         /// Loads the user-defined curve. A real device is read in 41 blocks of 25 points. A demo
@@ -357,14 +357,14 @@ namespace DCRegen.ViewModel
                             if (MaxPower < Impp * Vmpp)
                             {
                                 MaxPower = Impp * Vmpp;
-                                DisplayImp = Math.Round(((double)Impp), 2);
-                                DisplayVmp = Math.Round(((double)Vmpp), 2);
+                                DisplayImp = Math.Round(Impp, 2);
+                                DisplayVmp = Math.Round(Vmpp, 2);
                             }
 
                         }
-                        DisplayPmp = Math.Round(((double)MaxPower / ReferenceIrradiance), 2);
-                        DisplayVoc = Math.Round(((double)SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.FirstOrDefault().Voltage), 2);
-                        DisplayIsc = Math.Round(((double)SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.LastOrDefault().Current), 2);
+                        DisplayPmp = Math.Round((MaxPower / ReferenceIrradiance), 2);
+                        DisplayVoc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.FirstOrDefault().Voltage, 2);
+                        DisplayIsc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.LastOrDefault().Current, 2);
                     }
                     catch (Exception ex)
                     {
@@ -396,14 +396,14 @@ namespace DCRegen.ViewModel
                         if (MaxPower < Impp * Vmpp)
                         {
                             MaxPower = Impp * Vmpp;
-                            DisplayImp = Math.Round(((double)Impp), 2);
-                            DisplayVmp = Math.Round(((double)Vmpp), 2);
+                            DisplayImp = Math.Round(Impp, 2);
+                            DisplayVmp = Math.Round(Vmpp, 2);
                         }
 
                     }
                     DisplayPmp = Math.Round((MaxPower / ReferenceIrradiance), 2);
-                    DisplayVoc = Math.Round(((double)SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.FirstOrDefault().Voltage), 2);
-                    DisplayIsc = Math.Round(((double)SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.LastOrDefault().Current), 2);
+                    DisplayVoc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.FirstOrDefault().Voltage, 2);
+                    DisplayIsc = Math.Round(SelectedDevice.Module.PVSIMDeviceModel.PvSimSourceGraphParamsCollection.LastOrDefault().Current, 2);
                 }
             }
             catch (Exception ex)
