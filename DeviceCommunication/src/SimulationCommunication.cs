@@ -118,13 +118,15 @@ namespace DeviceCommunication
                         }
                         else
                         {
-                            // Common commands starting with "*" have the character before "?"
-                            // removed once and the loop ends; a "*" command without "?" makes
-                            // IndexOf return -1 and the Remove call throws, which is swallowed by
-                            // the catch below.
+                            // Common commands starting with "*" have a chassis digit before "?"
+                            // removed once ("*idn1?" is looked up as "*idn?") and the loop ends;
+                            // one without that digit, or without "?", is kept as it is.
                             if (dataToRead.Contains("*"))
                             {
-                                dataToRead = dataToRead.Remove(dataToRead.IndexOf('?') - 1, 1);
+                                if (dataToRead.IndexOf('?') > 0 && char.IsDigit(dataToRead[dataToRead.IndexOf('?') - 1]))
+                                {
+                                    dataToRead = dataToRead.Remove(dataToRead.IndexOf('?') - 1, 1);
+                                }
                                 break;
                             }
                             else

@@ -74,6 +74,8 @@ public class DemoDeviceTests
         Assert.Equal("20", service.Read("sour12:volt?").DeviceValue);
         Assert.Equal("3", service.Read("sour:volt?;sour:curr?").DeviceValue);
         Assert.Equal("Cyrivik Programmable Power, MIB1500", service.Read("*idn1?").DeviceValue);
+        Assert.Equal("Cyrivik Programmable Power, MIB1500", service.Read("*IDN?").DeviceValue);
+        Assert.Equal("0", service.Read("*ESR?").DeviceValue);
     }
 
     [Fact]

@@ -1,4 +1,6 @@
+using System.Xml.Linq;
 using DeviceCommunication.DeviceConfigurationService;
+using DeviceCommunication.DeviceDescription.Entities;
 using Xunit;
 
 namespace DeviceCommunication.Tests;
@@ -34,6 +36,20 @@ public class DeviceDescriptionTests
         var info = DeviceDescriptionController.GetModelInfo();
         Assert.Equal("MIB1000", info.ModelID);
         Assert.Equal("MIB", info.ProductRangeID);
+    }
+
+    [Fact]
+    public void EachModelKeepsItsOwnOptionAvailability()
+    {
+        DeviceDescriptionController.Initialize("MIB");
+        var without = new DeviceModel();
+        var with = new DeviceModel();
+
+        without.ReadXml(XElement.Parse("<Model NameID=\"A\"><Option NameID=\"PVSIM\" IsAvailable=\"False\" /></Model>"));
+        with.ReadXml(XElement.Parse("<Model NameID=\"B\"><Option NameID=\"PVSIM\" IsAvailable=\"true\" /></Model>"));
+
+        Assert.False(without.DeviceOptions.Single().IsAvailable);
+        Assert.True(with.DeviceOptions.Single().IsAvailable);
     }
 
     [Fact]

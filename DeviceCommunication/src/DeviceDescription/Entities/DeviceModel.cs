@@ -103,22 +103,19 @@ namespace DeviceCommunication.DeviceDescription.Entities
                     if (optionElement.Attribute("NameID") != null)
                     {
                         string nameId = optionElement.Attribute("NameID").Value;
-                        // The option object comes from DeviceCore and is not copied, so the
-                        // IsAvailable value set here is seen wherever that option is referenced.
-                        DeviceOption deviceOption = DeviceCore.Instance.DeviceOptions.FirstOrDefault(x => x.ID == nameId);
+                        // Each model gets its own copy of the DeviceCore option, so the
+                        // IsAvailable value set here is seen only by this model.
+                        DeviceOption coreOption = DeviceCore.Instance.DeviceOptions.FirstOrDefault(x => x.ID == nameId);
+                        DeviceOption deviceOption = new DeviceOption { ID = coreOption.ID, Name = coreOption.Name, DeviceValue = coreOption.DeviceValue };
                         if (optionElement.Attribute("IsAvailable") != null)
                         {
                             // Only the text "false" in any letter case turns the option off; any
-                            // other value leaves its earlier state unchanged.
-                            if (optionElement.Attribute("IsAvailable").Value.ToLowerInvariant() == "false")
-                            {
-                                deviceOption.IsAvailable = false;
-                            }
+                            // other value turns it on.
+                            deviceOption.IsAvailable = optionElement.Attribute("IsAvailable").Value.ToLowerInvariant() != "false";
                         }
                         else
                         {
-                            // When the attribute is missing, the option is made available again,
-                            // even if an earlier model turned it off.
+                            // When the attribute is missing, the option is available.
                             deviceOption.IsAvailable = true;
                         }
 
