@@ -36,6 +36,8 @@ namespace DCRegen.ViewModel
 
         BackgroundWorker readSettingsworker = new BackgroundWorker();
 
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, BatTestConfigViewModel> _deviceOwners = new System.Runtime.CompilerServices.ConditionalWeakTable<object, BatTestConfigViewModel>();
+
         ReadValue ReadValue = new ReadValue();
 
         public ProductSimulationParameters DeviceParam { get; set; }
@@ -65,14 +67,20 @@ namespace DCRegen.ViewModel
 
             LoadBatTestProfileCommand = new RelayCommand(() => OnLoadBatTestProfile());
 
-            // Unsubscribing before subscribing keeps one handler per limit when another view model
-            // is built for the same device, so a single edit is not written to the instrument
-            // twice.
-            SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.PropertyChanged -= BatVoltageMin_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.PropertyChanged -= BatVoltageMax_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.PropertyChanged -= BatChargeCurrLimit_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.PropertyChanged -= BatDischargeCurrLimit_PropertyChanged;
-            SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.PropertyChanged -= BatCapacityLimit_PropertyChanged;
+            // The view model built last for a device owns its handlers; an earlier one's are
+            // removed, so a single edit is not written to the instrument twice.
+            BatTestConfigViewModel previousOwner;
+            if (!_deviceOwners.TryGetValue(SelectedDevice.Module.BatteryTestDeviceModel, out previousOwner))
+            {
+                previousOwner = this;
+            }
+            _deviceOwners.Remove(SelectedDevice.Module.BatteryTestDeviceModel);
+            _deviceOwners.Add(SelectedDevice.Module.BatteryTestDeviceModel, this);
+            SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.PropertyChanged -= previousOwner.BatVoltageMin_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.PropertyChanged -= previousOwner.BatVoltageMax_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.PropertyChanged -= previousOwner.BatChargeCurrLimit_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.PropertyChanged -= previousOwner.BatDischargeCurrLimit_PropertyChanged;
+            SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.PropertyChanged -= previousOwner.BatCapacityLimit_PropertyChanged;
 
             SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.PropertyChanged += BatVoltageMin_PropertyChanged;
             SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.PropertyChanged += BatVoltageMax_PropertyChanged;
@@ -109,8 +117,8 @@ namespace DCRegen.ViewModel
 
         }
         /// <summary>
-        /// Returns at once; the reads run on a pool thread. The catch only covers starting the
-        /// task, so an exception inside it is not logged here.
+        /// Returns at once; the reads run on a pool thread, which logs its own failure and always
+        /// clears the loading state.
         /// </summary>
         public void ReadBatSettings()
         {
@@ -118,94 +126,104 @@ namespace DCRegen.ViewModel
             {
                 Task.Run(() =>
                 {
-                    WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
-
-                    // Both ratings are read before the limit ranges below, which take their bounds
-                    // from them.
-                    SelectedDevice.Module.Rating.Volt = ReadValue.ReadDouble(SelectedDevice, CommandNames.VoltageHardLimitMax);
-                    SelectedDevice.Module.Rating.Curr = ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrentHardLimitMax);
-
-                    // The profile list is bound to the UI, so it is cleared and refilled on the
-                    // dispatcher thread.
-                    Application.Current.Dispatcher.Invoke(() =>
+                    try
                     {
-                        //Battery Load Profiles
-                        string[] res = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestConfigCat).Split(',');
+                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
 
-                        // Split always returns at least one element, so this branch always runs,
-                        // even for an empty reply.
-                        if (res.Length != 0)
+                        // Both ratings are read before the limit ranges below, which take their bounds
+                        // from them.
+                        SelectedDevice.Module.Rating.Volt = ReadValue.ReadDouble(SelectedDevice, CommandNames.VoltageHardLimitMax);
+                        SelectedDevice.Module.Rating.Curr = ReadValue.ReadDouble(SelectedDevice, CommandNames.CurrentHardLimitMax);
+
+                        // The profile list is bound to the UI, so it is cleared and refilled on the
+                        // dispatcher thread.
+                        Application.Current.Dispatcher.Invoke(() =>
                         {
-                            // IsJustRead stays set while the list is cleared, so a selection
-                            // change caused by the clear is not taken as a user edit.
+                            //Battery Load Profiles
+                            string[] res = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestConfigCat).Split(',');
+
+                            // Split always returns at least one element, so this branch always runs,
+                            // even for an empty reply.
+                            if (res.Length != 0)
+                            {
+                                // IsJustRead stays set while the list is cleared, so a selection
+                                // change caused by the clear is not taken as a user edit.
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.IsJustRead = true;
+
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.Clear();
+
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.IsJustRead = false;
+
+                                foreach (string val in res)
+                                {
+                                    // The instrument's "no configs" reply is dropped, with the case
+                                    // ignored, so it never appears as a profile name.
+                                    if (!string.IsNullOrEmpty(val) && val.Trim().ToLower() != "NO Battery Configs FOUND".ToLower())
+                                    {
+                                        SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.Add(val.Trim());
+                                    }
+                                }
+                            }
+                        });
+
+                        string res1 = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestConfigSelect);
+
+                        // Compared with the case ignored; any other reply is taken as the name of the
+                        // selected profile.
+                        if (res1.ToLowerInvariant() == "Battery Config Not Selected".ToLowerInvariant())
+                        {
+                            SelectedDevice.Module.BatteryTestDeviceModel.IsProfileSelected = false;
+                        }
+                        else
+                        {
                             SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.IsJustRead = true;
 
-                            SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.Clear();
+                            // Matches by substring, not equality, so the first listed profile
+                            // containing the reply is chosen, or null if none does.
+                            SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.Name = SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.FirstOrDefault(x => x.ToLowerInvariant().Contains(res1.ToLowerInvariant()));
 
                             SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.IsJustRead = false;
 
-                            foreach (string val in res)
-                            {
-                                // The instrument's "no configs" reply is dropped, with the case
-                                // ignored, so it never appears as a profile name.
-                                if (!string.IsNullOrEmpty(val) && val.Trim().ToLower() != "NO Battery Configs FOUND".ToLower())
-                                {
-                                    SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.Add(val.Trim());
-                                }
-                            }
+                            SelectedDevice.Module.BatteryTestDeviceModel.IsProfileSelected = true;
+
+                            // Limit values are only read when a profile is selected.
+                            ReadBatTestConfig();
                         }
-                    });
 
-                    string res1 = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestConfigSelect);
 
-                    // Compared with the case ignored; any other reply is taken as the name of the
-                    // selected profile.
-                    if (res1.ToLowerInvariant() == "Battery Config Not Selected".ToLowerInvariant())
-                    {
-                        SelectedDevice.Module.BatteryTestDeviceModel.IsProfileSelected = false;
+                        //Battery Limits
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.MaxValue = SelectedDevice.Module.Rating.Volt;
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.MinValue = 0.0;
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.MaxValue = SelectedDevice.Module.Rating.Volt;
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.MinValue = 0.0;
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.MaxValue = SelectedDevice.Module.Rating.Curr;
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.MinValue = 0.0;
+
+                        // Discharge current is stored as a negative value: with a current rating of 40
+                        // A its range is -40 to 0.
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.MaxValue = 0.0;
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.MinValue = -SelectedDevice.Module.Rating.Curr;
+
+                        // Capacity bounds come from the instrument, not from the ratings.
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryCapacityLimitMax);
+
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryCapacityLimitMin);
+
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.IsJustRead = true;
-
-                        // Matches by substring, not equality, so the first listed profile
-                        // containing the reply is chosen, or null if none does.
-                        SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.Name = SelectedDevice.Module.BatteryTestDeviceModel.BatteryTestTypes.FirstOrDefault(x => x.ToLowerInvariant().Contains(res1.ToLowerInvariant()));
-
-                        SelectedDevice.Module.BatteryTestDeviceModel.BatteryTypeSelected.IsJustRead = false;
-
-                        SelectedDevice.Module.BatteryTestDeviceModel.IsProfileSelected = true;
-
-                        // Limit values are only read when a profile is selected.
-                        ReadBatTestConfig();
+                        Logger.Log(Logger.LogSeverity.Error, ex.Message);
                     }
-
-
-                    //Battery Limits
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.MaxValue = SelectedDevice.Module.Rating.Volt;
-
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.MinValue = 0.0;
-
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.MaxValue = SelectedDevice.Module.Rating.Volt;
-
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.MinValue = 0.0;
-
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.MaxValue = SelectedDevice.Module.Rating.Curr;
-
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.MinValue = 0.0;
-
-                    // Discharge current is stored as a negative value: with a current rating of 40
-                    // A its range is -40 to 0.
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.MaxValue = 0.0;
-
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.MinValue = -SelectedDevice.Module.Rating.Curr;
-
-                    // Capacity bounds come from the instrument, not from the ratings.
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.MaxValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryCapacityLimitMax);
-
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.MinValue = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryCapacityLimitMin);
-
-                    WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                    finally
+                    {
+                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                    }
                 });
             }
             catch (Exception ex)
@@ -234,23 +252,32 @@ namespace DCRegen.ViewModel
 
         /// <summary>
         /// Precondition: a profile is selected on the instrument. Each handler clears its own
-        /// IsJustRead after the value changes; a value that does not change may leave the flag set,
-        /// so the next user edit of that limit is not written.
+        /// IsJustRead after the value changes; a value that does not change raises no event, so
+        /// every flag is cleared at the end, and the next user edit of that limit is written.
         /// </summary>
         private void ReadBatTestConfig()
         {
             UpdateIsJustRead();
+            try
+            {
+                SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryVoltMax);
 
-            SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryVoltMax);
+                SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryVoltMin);
 
-            SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryVoltMin);
+                SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryChargeCurrLimit);
 
-            SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryChargeCurrLimit);
+                SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryDischarCurrLimit);
 
-            SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryDischarCurrLimit);
-
-            SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryCapacityLimit);
-
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BatteryCapacityLimit);
+            }
+            finally
+            {
+                SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMax.IsJustRead = false;
+                SelectedDevice.Module.BatteryTestDeviceModel.BatVoltageMin.IsJustRead = false;
+                SelectedDevice.Module.BatteryTestDeviceModel.BatChargeCurrLimit.IsJustRead = false;
+                SelectedDevice.Module.BatteryTestDeviceModel.BatDischargeCurrLimit.IsJustRead = false;
+                SelectedDevice.Module.BatteryTestDeviceModel.BatCapacityLimit.IsJustRead = false;
+            }
         }
 
         /// <summary>

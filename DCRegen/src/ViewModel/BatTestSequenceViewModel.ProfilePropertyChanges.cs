@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading;
@@ -40,15 +41,15 @@ namespace DCRegen.ViewModel
                         SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeStopTime, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + value.ToString());
 
                         // The device may clamp or round the value, so the displayed parts are
-                        // rebuilt from what it reports. TimeSpan.Hours is only the hours within a
-                        // day, so a read-back of 25 hours (90000 s) shows as 1 hour.
+                        // rebuilt from what it reports; whole hours are counted across days, so a
+                        // read-back of 90000 s shows as 25 hours.
                         SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime));
                         var re = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed;
                         // The flag is set again before each part is assigned, because assigning a
                         // part raises a notification and the handler for that part clears the
                         // flag.
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
-                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.TotalHours;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
@@ -69,7 +70,7 @@ namespace DCRegen.ViewModel
                         SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime));
                         var re = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
-                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.TotalHours;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
@@ -88,7 +89,7 @@ namespace DCRegen.ViewModel
                         SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime));
                         var re = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
-                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
+                        SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.TotalHours;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
@@ -114,76 +115,85 @@ namespace DCRegen.ViewModel
                     {
                         Task.Run(() =>
                         {
-                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
-                            // A demo device gets the name unquoted and untrimmed. A real device
-                            // gets it trimmed and wrapped in double quotes, as a SCPI string
-                            // parameter.
-                            if (SelectedDevice.IsDemoDevice)
+                            try
                             {
-                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name);
-                            }
-                            else
-                            {
-                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name.Trim() + "\"");
-                            }
+                                WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                                // A demo device gets the name unquoted and untrimmed. A real device
+                                // gets it trimmed and wrapped in double quotes, as a SCPI string
+                                // parameter.
+                                if (SelectedDevice.IsDemoDevice)
+                                {
+                                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name);
+                                }
+                                else
+                                {
+                                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name.Trim() + "\"");
+                                }
                            
-                            SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = true;
-
-                            var selectedBatteryMode = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestProfileSelect);
-
-                            // The reply is matched against the catalog without regard to case and
-                            // with outer whitespace trimmed. The catalog entry, not the raw reply,
-                            // becomes the displayed name, so the UI always shows a catalog
-                            // spelling. If nothing matches, the name is left as typed and the
-                            // profile counts as not selected.
-                            var matchedProfile = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog.FirstOrDefault(x => x.ToLowerInvariant() == selectedBatteryMode.Trim().ToLowerInvariant());
-
-                            if (matchedProfile != null)
-                            {
                                 SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = true;
-                                // IsJustRead is set on both sides of this assignment so that this
-                                // handler ignores the name change it makes itself. Without it,
-                                // assigning the read-back name would start another write and read
-                                // cycle.
-                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name = matchedProfile;
-                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = false;
+
+                                var selectedBatteryMode = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestProfileSelect);
+
+                                // The reply is matched against the catalog without regard to case and
+                                // with outer whitespace trimmed. The catalog entry, not the raw reply,
+                                // becomes the displayed name, so the UI always shows a catalog
+                                // spelling. If nothing matches, the name is left as typed and the
+                                // profile counts as not selected.
+                                var matchedProfile = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileCatalog.FirstOrDefault(x => x.ToLowerInvariant() == selectedBatteryMode.Trim().ToLowerInvariant());
+
+                                if (matchedProfile != null)
+                                {
+                                    SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = true;
+                                    // IsJustRead is set on both sides of this assignment so that this
+                                    // handler ignores the name change it makes itself. Without it,
+                                    // assigning the read-back name would start another write and read
+                                    // cycle.
+                                    SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name = matchedProfile;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.IsJustRead = false;
                                 
-                                dischargeProfileSelected = SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name;
-                                IsSeqProfileSelected = true;
-                                // Both flags are raised before the read-back values are assigned.
-                                // This stops the voltage and capacity handlers from writing the
-                                // device's own values straight back to it. Each of those handlers
-                                // clears its own flag after it runs.
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = true;
+                                    dischargeProfileSelected = SelectedDevice.Module.BatteryTestDeviceModel.SelectedDischargeProfile.Name;
+                                    IsSeqProfileSelected = true;
+                                    // Both flags are raised before the read-back values are assigned.
+                                    // This stops the voltage and capacity handlers from writing the
+                                    // device's own values straight back to it. A value equal to the one
+                                    // shown raises no change, so both flags are cleared after the reads.
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = true;
 
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeVoltageLimit);
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopCapacity);
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeVoltageLimit);
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopCapacity);
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead = false;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = false;
 
-                                var dischargeProfileStopTime = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime);
-                                // The stop time is read in seconds and split into parts under the
-                                // flag, the same way the time handlers do after a write.
-                                SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(dischargeProfileStopTime);
+                                    var dischargeProfileStopTime = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime);
+                                    // The stop time is read in seconds and split into parts under the
+                                    // flag, the same way the time handlers do after a write.
+                                    SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(dischargeProfileStopTime);
 
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Seconds;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;
-                                // Runs only after all limits have been refreshed for the newly
-                                // matched profile.
-                                LoadDischarProfileDataPoints();
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.TotalHours;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Seconds;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = false;
+                                    // Runs only after all limits have been refreshed for the newly
+                                    // matched profile.
+                                    LoadDischarProfileDataPoints();
+                                }
+                                else
+                                {
+                                    IsSeqProfileSelected = false;
+                                }
                             }
-                            else
+                            catch (Exception ex)
                             {
-                                IsSeqProfileSelected = false;
+                                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Selected Profile Property Changed - " + ex.Message);
                             }
-                            // Sent only when the task body finishes normally. An exception on the
-                            // worker task skips this message and is not caught by the surrounding
-                            // try, which only covers queuing the task.
-                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                            finally
+                            {
+                                WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+                            }
                         });
                     }
                 }
@@ -214,53 +224,66 @@ namespace DCRegen.ViewModel
                     {
                         Task.Run(() =>
                         {
-                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
-                            if (SelectedDevice.IsDemoDevice)
+                            try
                             {
-                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name);
+                                WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = true, CanDemoDeviceLoad = false });
+                                if (SelectedDevice.IsDemoDevice)
+                                {
+                                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name);
+                                }
+                                else
+                                {
+                                    SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name.Trim() + "\"");
+                                }
+
+                                var selectedBatteryMode = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestProfileSelect);
+
+                                var matchedProfile = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog.FirstOrDefault(x => x.ToLowerInvariant() == selectedBatteryMode.Trim().ToLowerInvariant());
+
+                                if (matchedProfile != null)
+                                {
+                                    SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name = matchedProfile;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.IsJustRead = false;
+
+                                    chargeProfileSelected = SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name;
+                                    IsSeqProfileSelected = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = true;
+
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeVoltageLimit);
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopCapacity);
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeTerminationCurrent);
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = false;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = false;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = false;
+
+                                    var chargeProfileStopTime = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime);
+                                    SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(chargeProfileStopTime);
+
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.TotalHours;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Seconds;
+                                    SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = false;
+                                    LoadChargeProfileDataPoints();
+                                }
+                                else
+                                {
+                                    IsSeqProfileSelected = false;
+                                }
                             }
-                            else
+                            catch (Exception ex)
                             {
-                                SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BatteryTestProfileSelect, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " \"" + SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name.Trim() + "\"");
+                                DeviceCommunication.Logging.Logger.Log(DeviceCommunication.Logging.Logger.LogSeverity.ERROR, "Error While Selected Profile Property Changed - " + ex.Message);
                             }
-
-                            var selectedBatteryMode = ReadValue.ReadString(SelectedDevice, CommandNames.BatteryTestProfileSelect);
-
-                            var matchedProfile = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileCatalog.FirstOrDefault(x => x.ToLowerInvariant() == selectedBatteryMode.Trim().ToLowerInvariant());
-
-                            if (matchedProfile != null)
+                            finally
                             {
-                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name = matchedProfile;
-                                SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.IsJustRead = false;
-
-                                chargeProfileSelected = SelectedDevice.Module.BatteryTestDeviceModel.SelectedChargeProfile.Name;
-                                IsSeqProfileSelected = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = true;
-
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeVoltageLimit);
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopCapacity);
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeTerminationCurrent);
-
-                                var chargeProfileStopTime = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime);
-                                SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(chargeProfileStopTime);
-
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Seconds = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Seconds;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = false;
-                                LoadChargeProfileDataPoints();
+                                WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
                             }
-                            else
-                            {
-                                IsSeqProfileSelected = false;
-                            }
-                            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
                         });
                     }
                 }
@@ -349,7 +372,7 @@ namespace DCRegen.ViewModel
                 {
                     if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead))
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeVoltageLimit, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value.ToString());
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeVoltageLimit, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = true;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeVoltageLimit);
                     }
@@ -373,7 +396,7 @@ namespace DCRegen.ViewModel
                 {
                     if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead))
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeTerminationCurrent, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value.ToString());
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeTerminationCurrent, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = true;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeTerminationCurrent);
                     }
@@ -397,7 +420,7 @@ namespace DCRegen.ViewModel
                 {
                     if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead))
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeStopCapacity, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value.ToString());
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileChargeStopCapacity, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = true;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopCapacity);
                     }
@@ -509,7 +532,7 @@ namespace DCRegen.ViewModel
                     if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead))
                     {
                        
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeVoltageLimit, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value.ToString());
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeVoltageLimit, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = true;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeVoltageLimit);
 
@@ -535,7 +558,7 @@ namespace DCRegen.ViewModel
                 {
                     if (!(SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead))
                     {
-                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeStopCapacity, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value.ToString());
+                        SelectedDevice.CommunicationService.Write(SCPICommandNames.SetSCPICommand(CommandNames.BattTestProfileDischargeStopCapacity, SelectedDevice.DeviceParam, SelectedDevice.DeviceInfo.ChassisAddress) + " " + SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value.ToString(CultureInfo.InvariantCulture));
                         SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead = true;
                         SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopCapacity);
 
@@ -576,7 +599,7 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime));
                     var re = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.TotalHours;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
@@ -595,7 +618,7 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime));
                     var re = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.TotalHours;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
@@ -614,7 +637,7 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime));
                     var re = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
-                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
+                    SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.TotalHours;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
                     SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;

@@ -144,22 +144,25 @@ namespace DCRegen.ViewModel
                                     IsSeqProfileSelected = true;
                                 }
                                 // IsJustRead is set on each limit before its value is assigned
-                                // from the device read.
+                                // from the device read, and cleared after, as an unchanged value
+                                // raises no change.
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = true;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = true;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = true;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeVoltageLimit);
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopCapacity);
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeTerminationCurrent);
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfTermCurr.IsJustRead = false;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitCapacity.IsJustRead = false;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfVoltLimit.IsJustRead = false;
                                 var time = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileChargeStopTime); ;
                                 // The stop time arrives in seconds and is split into parts. For
-                                // example, 3725 s gives 1 h 2 min 5 s. TimeSpan.Hours excludes
-                                // whole days, so 90000 s shows as 1 h 0 min 0 s.
+                                // example, 3725 s gives 1 h 2 min 5 s, and 90000 s gives 25 h.
                                 SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed = TimeSpan.FromSeconds(time);
                                 // IsJustRead is re-armed before each of the three part setters and
                                 // cleared only after the last one.
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Hours;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.TotalHours;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.ChargeProfileStopTimeElapsed.Minutes;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatCharProfLimitTime.IsJustRead = true;
@@ -229,12 +232,14 @@ namespace DCRegen.ViewModel
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = true;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeVoltageLimit);
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopCapacity);
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitCapacity.IsJustRead = false;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfVoltLimit.IsJustRead = false;
                                 var Distime = ReadValue.ReadDouble(SelectedDevice, CommandNames.BattTestProfileDischargeStopTime);
                                 // Seconds are split into hours, minutes and seconds the same way
                                 // as for the charge stop time.
                                 SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed = TimeSpan.FromSeconds(Distime);
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
-                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Hours;
+                                SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.TotalHours;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.DischargeProfileStopTimeElapsed.Minutes;
                                 SelectedDevice.Module.BatteryTestDeviceModel.BatDisCharProfLimitTime.IsJustRead = true;

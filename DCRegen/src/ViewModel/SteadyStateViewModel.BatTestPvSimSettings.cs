@@ -93,9 +93,9 @@ namespace DCRegen.ViewModel
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed = TimeSpan.FromSeconds(stopTimeMaxval);
 
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
-                    // TimeSpan components drop whole days, so a stop time of 90000 s (25 h) shows
-                    // as 1 h 0 min 0 s.
-                    SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Hours;
+                    // Whole hours are counted across days, so a stop time of 90000 s shows as
+                    // 25 h 0 min 0 s.
+                    SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Hours = (int)SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.TotalHours;
 
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.IsJustRead = true;
                     SelectedDevice.Module.BatteryTestDeviceModel.StopTime.Minutes = SelectedDevice.Module.BatteryTestDeviceModel.StopTimeElapsed.Minutes;
