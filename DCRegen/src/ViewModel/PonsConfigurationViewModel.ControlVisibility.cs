@@ -319,8 +319,8 @@ namespace DCRegen.ViewModel
         #region Public_Methods
         #region "Reading Pons Common setting"
         /// <summary>
-        /// Reads the common settings from the device. The slew commands and the protection limits
-        /// are read only on separate paths chosen by the operating mode. IsJustRead brackets the
+        /// Reads the common settings from the device. The slew commands are read on a path chosen
+        /// by the operating mode; the protection limits in every mode. IsJustRead brackets the
         /// whole read.
         /// </summary>
         private void ReadPonsCommonSetting()
@@ -398,31 +398,27 @@ namespace DCRegen.ViewModel
 
                     getSlewData();
                 }
-                else
                 {
+                    // The current protection limits are read in every operating mode, as the
+                    // view shows at least one of them in each.
+                    SelectedDevice.Module.Pons.CurrentProtectionPositive.MinValue =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMin);
+                    SelectedDevice.Module.Pons.CurrentProtectionPositive.MaxValue =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMax);
+                    // Min and max are assigned before the value. IsJustRead is set right before
+                    // the value so the value is marked as read from the device rather than entered
+                    // by the user.
+                    SelectedDevice.Module.Pons.CurrentProtectionPositive.IsJustRead = true;
+                    SelectedDevice.Module.Pons.CurrentProtectionPositive.Value =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPos);
 
-                    {
-                        // The current protection limits are read only when the operating mode is none
-                        // of OFF, SOURCE or ELOAD.
-                        SelectedDevice.Module.Pons.CurrentProtectionPositive.MinValue =
-                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMin);
-                        SelectedDevice.Module.Pons.CurrentProtectionPositive.MaxValue =
-                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPosMax);
-                        // Min and max are assigned before the value. IsJustRead is set right before
-                        // the value so the value is marked as read from the device rather than entered
-                        // by the user.
-                        SelectedDevice.Module.Pons.CurrentProtectionPositive.IsJustRead = true;
-                        SelectedDevice.Module.Pons.CurrentProtectionPositive.Value =
-                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionPos);
-
-                        SelectedDevice.Module.Pons.CurrentProtectionNegative.MinValue =
-                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNegMin);
-                        SelectedDevice.Module.Pons.CurrentProtectionNegative.MaxValue =
-                        ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNegMax);
-                        SelectedDevice.Module.Pons.CurrentProtectionNegative.IsJustRead = true;
-                        SelectedDevice.Module.Pons.CurrentProtectionNegative.Value =
-                         ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNeg);
-                    }
+                    SelectedDevice.Module.Pons.CurrentProtectionNegative.MinValue =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNegMin);
+                    SelectedDevice.Module.Pons.CurrentProtectionNegative.MaxValue =
+                    ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNegMax);
+                    SelectedDevice.Module.Pons.CurrentProtectionNegative.IsJustRead = true;
+                    SelectedDevice.Module.Pons.CurrentProtectionNegative.Value =
+                     ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsCurrentProtectionNeg);
                 }
 
                 // For the voltage protection the value is assigned before its min and max, the

@@ -125,14 +125,11 @@ namespace DCRegen.ViewModel
                             break;
                     }
 
-                    // Inside this block the mode is BIDIR or SOURCE, so this test means BIDIR only.
-                    if (SelectedDevice.Module.Pons.OperatingMode.ModeEnum != OperatingModeEnum.SOURCE)
-                    {
-                        SelectedDevice.Module.Pons.PowerPositiveLim.MinValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerPositiveLimitMin);
-                        SelectedDevice.Module.Pons.PowerPositiveLim.MaxValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerPositiveLimitMax);
-                        SelectedDevice.Module.Pons.PowerPositiveLim.IsJustRead = true;
-                        SelectedDevice.Module.Pons.PowerPositiveLim.Value = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerPositiveLimit);
-                    }
+                    // BIDIR and SOURCE both have the positive power limit.
+                    SelectedDevice.Module.Pons.PowerPositiveLim.MinValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerPositiveLimitMin);
+                    SelectedDevice.Module.Pons.PowerPositiveLim.MaxValue = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerPositiveLimitMax);
+                    SelectedDevice.Module.Pons.PowerPositiveLim.IsJustRead = true;
+                    SelectedDevice.Module.Pons.PowerPositiveLim.Value = ReadValue.ReadDouble(SelectedDevice,CommandNames.PonsPowerPositiveLimit);
                     // The BIDIR-only values are read last: negative power limit, negative current
                     // limit and negative protection. The negative current limit is assigned here
                     // after any earlier read in the switch, so this read is the one that stays.

@@ -287,8 +287,8 @@ namespace DCRegen.ViewModel
                 string Value = ReadValue.ReadString(SelectedDevice, CommandNames.PonsCurrentProgMode);
 
                 // The sources are updated only when the device reports the external reference mode
-                // ("Ext", in any letter case). Any other reply leaves both the sources and the
-                // current mode untouched.
+                // ("Ext", in any letter case). Any other reply leaves the sources untouched; the
+                // current mode is always taken from the reply.
                 if (Value.ToString().ToLowerInvariant() == ExtRefModeEnum.Ext.ToString().ToLowerInvariant())
                 {
                     // In ELOAD and AUTOMATIC the Curr source is excluded from the current external
@@ -315,11 +315,11 @@ namespace DCRegen.ViewModel
                         });
                     }
 
-                    // The mode value is applied after the source list is adjusted, so any list
-                    // refresh it triggers already sees the new applicability.
-                    UpdateValue(Value, CommandNames.PonsCurrentProgMode);
                 }
 
+                // The mode value is applied after the source list is adjusted, so any list
+                // refresh it triggers already sees the new applicability.
+                UpdateValue(Value, CommandNames.PonsCurrentProgMode);
             }
 
             if (UpdateOVPExtRefMode.Update)

@@ -283,13 +283,14 @@ namespace DCRegen.ViewModel
                         // device reports 55, Volt.MaxValue becomes 55.
                         SelectedDevice.Module.Pons.Volt.MaxValue = SelectedDevice.Module.Pons.VoltSoftLimit.Value;
                     }
-                    // Clears the flag once both the outer and the nested call have finished.
-                    SelectedDevice.Module.Pons.VoltSoftLimit.IsJustRead = false;
                 }
                 catch (Exception ex)
                 {
                     DeviceCommunication.Logging.Logger.Log(LogSeverity.Error, "Error While Voltage SoftLimit Changed - " + ex.Message);
                 }
+                // Clears the flag once both the outer and the nested call have finished, also
+                // after a failed write or read.
+                SelectedDevice.Module.Pons.VoltSoftLimit.IsJustRead = false;
             }
 
         }
@@ -313,12 +314,12 @@ namespace DCRegen.ViewModel
                         // the old bound stays in place.
                         SelectedDevice.Module.Pons.Curr.MaxValue = SelectedDevice.Module.Pons.CurrSoftLimitHigh.Value;
                     }
-                    SelectedDevice.Module.Pons.CurrSoftLimitHigh.IsJustRead = false;
                 }
                 catch (Exception ex)
                 {
                     DeviceCommunication.Logging.Logger.Log(LogSeverity.Error, "Error While Current High SoftLimit Changed - " + ex.Message);
                 }
+                SelectedDevice.Module.Pons.CurrSoftLimitHigh.IsJustRead = false;
             }
 
         }
@@ -342,12 +343,12 @@ namespace DCRegen.ViewModel
                         // Uses the read-back value as the lower bound of Curr.
                         SelectedDevice.Module.Pons.Curr.MinValue = SelectedDevice.Module.Pons.CurrSoftLimitLow.Value;
                     }
-                    SelectedDevice.Module.Pons.CurrSoftLimitLow.IsJustRead = false;
                 }
                 catch (Exception ex)
                 {
                     DeviceCommunication.Logging.Logger.Log(LogSeverity.Error, "Error While Current low SoftLimit Changed - " + ex.Message);
                 }
+                SelectedDevice.Module.Pons.CurrSoftLimitLow.IsJustRead = false;
             }
 
         }
@@ -370,12 +371,12 @@ namespace DCRegen.ViewModel
                         // entered.
                         SelectedDevice.Module.Pons.Power.MaxValue = SelectedDevice.Module.Pons.PowerSoftLimitHigh.Value;
                     }
-                    SelectedDevice.Module.Pons.PowerSoftLimitHigh.IsJustRead = false;
                 }
                 catch (Exception ex)
                 {
                     DeviceCommunication.Logging.Logger.Log(LogSeverity.Error, "Error While Power SoftLimit Changed - " + ex.Message);
                 }
+                SelectedDevice.Module.Pons.PowerSoftLimitHigh.IsJustRead = false;
             }
 
         }
@@ -398,12 +399,12 @@ namespace DCRegen.ViewModel
                         SelectedDevice.Module.Pons.Power.MinValue = SelectedDevice.Module.Pons.PowerSoftLimitLow.Value;
 
                     }
-                    SelectedDevice.Module.Pons.PowerSoftLimitLow.IsJustRead = false;
                 }
                 catch (Exception ex)
                 {
                     DeviceCommunication.Logging.Logger.Log(LogSeverity.Error, "Error While Power SoftLimit Changed - " + ex.Message);
                 }
+                SelectedDevice.Module.Pons.PowerSoftLimitLow.IsJustRead = false;
             }
 
         }
@@ -425,12 +426,12 @@ namespace DCRegen.ViewModel
                         SelectedDevice.Module.Pons.SinkResistanceSoftLimit.Value = ReadValue.ReadDouble(SelectedDevice, CommandNames.PonsSinkResistanceLim);
                         SelectedDevice.Module.Pons.SinkResistanceSoftLimit.IsJustRead = false;
                     }
-                    SelectedDevice.Module.Pons.SinkResistanceSoftLimit.IsJustRead = false;
                 }
                 catch (Exception ex)
                 {
                     DeviceCommunication.Logging.Logger.Log(LogSeverity.Error, "Error While Resistance SoftLimit Changed - " + ex.Message);
                 }
+                SelectedDevice.Module.Pons.SinkResistanceSoftLimit.IsJustRead = false;
             }
 
         }

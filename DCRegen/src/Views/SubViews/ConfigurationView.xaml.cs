@@ -19,8 +19,9 @@ namespace DCRegen.Views.SubViews
         private ConfigurationViewModel viewmodel;
         /// <summary>
         /// When isLoaded is false, the next Loaded only sets it back to true. When isThemeChange is
-        /// set, a Loaded skips the device read and clears it. canAccess is false until a Loaded
-        /// that reads. Unloaded sets it false, and every later Loaded sets it true again.
+        /// set, a Loaded skips the device read and clears it. canAccess is false until the first
+        /// Loaded that is not skipped. Unloaded sets it false, and every later Loaded sets it true
+        /// again.
         /// </summary>
         private bool isThemeChange;
         private bool isLoaded = true;
@@ -71,8 +72,10 @@ namespace DCRegen.Views.SubViews
                     // either way.
                     if (viewmodel.SelectedDevice.SelectedTab == "Configuration" || viewmodel.SelectedDevice.SelectedTab == "GeneralConfiguration")
                         viewmodel.Read();
-                    hasReadOnce = true;
                 }
+                // Also set when a theme change skipped the read, so the gated lists answer the
+                // user from the first load.
+                hasReadOnce = true;
                 isThemeChange = false;
             }
             isLoaded = true;

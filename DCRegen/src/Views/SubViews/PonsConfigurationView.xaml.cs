@@ -70,8 +70,10 @@ namespace DCRegen.Views.SubViews
                     // Settings are read from the device only when PONS is the selected tab.
                     if(viewmodel.SelectedDevice.SelectedTab == "PONS")
                         viewmodel.ReadSettings();
-                    canAccess = true;
                 }
+                // Also set when a theme change skipped the read, so the slew lists answer the
+                // user from the first load.
+                canAccess = true;
                 isThemeChange = false;
             }
             isLoaded = true;
