@@ -305,18 +305,17 @@ namespace DCRegen.ViewModel
                         System.Threading.Thread.Sleep(300);
                         BatterySimModeReadSettings();
                         SelectedDevice.Module.BatterySimDeviceModel.IsProfileSelected = true;
-                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
-
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        throw;
+                        Logger.Log(Logger.LogSeverity.Error, "Error While Battery Simulation Profile Selected - " + ex.Message);
                     }
                     finally
                     {
-                        // Clears the flag on the model even when the read throws. The rethrow
-                        // inside the task does not reach this handler.
+                        // Clears the flag on the model and the loading state even when the read
+                        // throws.
                         SelectedDevice.Module.BatterySimDeviceModel.BatterySimModel.IsJustRead = false;
+                        WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false, CanDemoDeviceLoad = true });
                     }
                 });
             

@@ -351,7 +351,6 @@ namespace DCRegen.ViewModel
                         {
                             CommandItems.Clear();
                         }
-                        int tempCount = 1;
                         while (!sr.EndOfStream)
                         {
 
@@ -360,23 +359,9 @@ namespace DCRegen.ViewModel
                                 CommandItems = new ObservableCollection<commands>();
                             }
                             string tempString = sr.ReadLine();
-                            // When the grid's current item is still in the list, each loaded line
-                            // gets an increasing number of trailing spaces, so identical lines
-                            // stay distinct objects. The count starts at 1 and grows by one per
-                            // line, and these spaces are also written back on save.
-                            if (CommandItems.Contains(CommandListBox.CurrentCellInfo.Item as commands))
-                            {
-                                for (int counter = 0; counter < tempCount; counter++)
-                                {
-                                    tempString = tempString + " ";
-                                }
-                                CommandItems.Add(new commands(this) { ScpiCommand = tempString });
-                                tempCount++;
-                            }
-                            else
-                            {
-                                CommandItems.Add(new commands(this) { ScpiCommand = tempString });
-                            }
+                            // Each line is its own object, so identical lines stay distinct rows
+                            // and are loaded and saved as written.
+                            CommandItems.Add(new commands(this) { ScpiCommand = tempString });
                         }
 
                     }

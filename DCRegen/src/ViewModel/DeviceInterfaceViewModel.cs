@@ -327,13 +327,14 @@ namespace DCRegen.ViewModel
 				if (value is SerialConnectionSettings)
 				{
 					SerialConnectionSettings serialsettings = value as SerialConnectionSettings;
-					// int.Parse runs before the empty check, so an empty or null saved baud rate
-					// throws here and the constructor fails. The 460800 fallback below is
-					// therefore never reached for those values.
-					serialsettings.BaudRate = int.Parse(Properties.Settings.Default.BaudRate, CultureInfo.InvariantCulture);
+					// An empty or null saved baud rate falls back to 460800 before any parse.
 					if (Properties.Settings.Default.BaudRate == null || Properties.Settings.Default.BaudRate == "")
 					{
 						serialsettings.BaudRate = 460800;
+					}
+					else
+					{
+						serialsettings.BaudRate = int.Parse(Properties.Settings.Default.BaudRate, CultureInfo.InvariantCulture);
 					}
 					serialsettings.ComPortNo = Properties.Settings.Default.Address;
 					if (Properties.Settings.Default.Address == null || Properties.Settings.Default.Address == "")
@@ -351,12 +352,15 @@ namespace DCRegen.ViewModel
 				else if (value is USBSerialConnectionSettings)
 				{
 					USBSerialConnectionSettings USBserialsettings = value as USBSerialConnectionSettings;
-					// Same order as the serial branch: an empty or null saved baud rate throws in
-					// int.Parse before the 115200 fallback is tested.
-					USBserialsettings.BaudRate = int.Parse(Properties.Settings.Default.BaudRate, CultureInfo.InvariantCulture);
+					// Same order as the serial branch: an empty or null saved baud rate falls back
+					// to 115200 before any parse.
 					if (Properties.Settings.Default.BaudRate == null || Properties.Settings.Default.BaudRate == "")
 					{
 						USBserialsettings.BaudRate = 115200;
+					}
+					else
+					{
+						USBserialsettings.BaudRate = int.Parse(Properties.Settings.Default.BaudRate, CultureInfo.InvariantCulture);
 					}
 					USBserialsettings.ComPortNo = Properties.Settings.Default.Address;
 					if (Properties.Settings.Default.Address == null || Properties.Settings.Default.Address == "")
@@ -380,12 +384,14 @@ namespace DCRegen.ViewModel
 						tcp_ip.IpAddress = "10.1.10.50";
 					}
 
-					// An empty LanPortNo throws in int.Parse before the 9221 fallback below is
-					// checked.
-					tcp_ip.PortNo = int.Parse(Properties.Settings.Default.LanPortNo, CultureInfo.InvariantCulture);
+					// An empty LanPortNo falls back to 9221 before any parse.
 					if (Properties.Settings.Default.LanPortNo == "")
 					{
 						tcp_ip.PortNo = 9221;
+					}
+					else
+					{
+						tcp_ip.PortNo = int.Parse(Properties.Settings.Default.LanPortNo, CultureInfo.InvariantCulture);
 					}
 					tcp_ip.ChassisNumber = Properties.Settings.Default.ChassisNumber;
 					int chas = Properties.Settings.Default.ChassisNumber;
@@ -406,11 +412,14 @@ namespace DCRegen.ViewModel
 						ieee.PrimaryAddress = "1";
 					}
 
-					// An empty BoardID throws in int.Parse before the fallback to 0 is checked.
-					ieee.BoardID = int.Parse(Properties.Settings.Default.BoardID, CultureInfo.InvariantCulture);
+					// An empty BoardID falls back to 0 before any parse.
 					if (Properties.Settings.Default.BoardID == "")
 					{
 						ieee.BoardID = 0;
+					}
+					else
+					{
+						ieee.BoardID = int.Parse(Properties.Settings.Default.BoardID, CultureInfo.InvariantCulture);
 					}
 					ieee.ChassisNumber = Properties.Settings.Default.ChassisNumber;
 					int chas = Properties.Settings.Default.ChassisNumber;

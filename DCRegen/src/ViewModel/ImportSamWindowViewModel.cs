@@ -295,34 +295,45 @@ namespace DCRegen.ViewModel
         }
 
         /// <summary>
-        /// Does nothing without a selection. Otherwise it first asks the device to select the
-        /// curve, then copies the module values as doubles; text that does not parse throws here.
+        /// Does nothing without a selection. Otherwise it copies the module values as doubles and
+        /// then asks the device to select the curve; text that does not parse is reported instead.
         /// </summary>
         private void OkClick()
         {
             if (SelectedSamLib != null)
             {
-                addDetailsToProfile();
-                SelectedDevice.Module.PVSIMDeviceModel.Voc.Value = Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
-                SelectedDevice.Module.PVSIMDeviceModel.Isc.Value = Convert.ToDouble(SelectedSamLib.Isc, CultureInfo.InvariantCulture);
-                SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value = Convert.ToDouble(SelectedSamLib.Vmp, CultureInfo.InvariantCulture);
-                SelectedDevice.Module.PVSIMDeviceModel.Imp.Value = Convert.ToDouble(SelectedSamLib.Imp, CultureInfo.InvariantCulture);
-                // Fill factor = (Imp*Vmp)/(Voc*Isc), e.g. (8*30)/(37*8.5) ≈ 0.763.
-                SelectedDevice.Module.PVSIMDeviceModel.FillFactor.Value = (SelectedDevice.Module.PVSIMDeviceModel.Imp.Value * SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value) / (SelectedDevice.Module.PVSIMDeviceModel.Voc.Value * SelectedDevice.Module.PVSIMDeviceModel.Isc.Value);
-                // Beta divided by Voc times 100 gives a percent-per-degree value, e.g.
-                // -0.12/37*100 ≈ -0.324. The same value is written to both βv and βp.
-                SelectedDevice.Module.PVSIMDeviceModel.βv.Value = (100) * Convert.ToDouble(SelectedSamLib.Beta, CultureInfo.InvariantCulture) / Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
-                SelectedDevice.Module.PVSIMDeviceModel.βp.Value = (100) * Convert.ToDouble(SelectedSamLib.Beta, CultureInfo.InvariantCulture) / Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
-                // Voc*(1+0.3*(ln E/ln 1000 - 1)); at E = 1000 the log ratio is 1, so the result is
-                // just Voc.
-                SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionVoltage.Value = Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture) * (1 + 0.3 * (Math.Log(SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionE.Value) / Math.Log(1000) - 1));
-                // IsJustRead is held true only while Name is set, then cleared, so whatever the
-                // curve type does on a name change can tell this apart from a user edit.
-                SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = true;
-                SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedSamLib.DeviceName;
-                SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = false;
+                try
+                {
+                    SelectedDevice.Module.PVSIMDeviceModel.Voc.Value = Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
+                    SelectedDevice.Module.PVSIMDeviceModel.Isc.Value = Convert.ToDouble(SelectedSamLib.Isc, CultureInfo.InvariantCulture);
+                    SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value = Convert.ToDouble(SelectedSamLib.Vmp, CultureInfo.InvariantCulture);
+                    SelectedDevice.Module.PVSIMDeviceModel.Imp.Value = Convert.ToDouble(SelectedSamLib.Imp, CultureInfo.InvariantCulture);
+                    // Fill factor = (Imp*Vmp)/(Voc*Isc), e.g. (8*30)/(37*8.5) ≈ 0.763.
+                    SelectedDevice.Module.PVSIMDeviceModel.FillFactor.Value = (SelectedDevice.Module.PVSIMDeviceModel.Imp.Value * SelectedDevice.Module.PVSIMDeviceModel.Vmp.Value) / (SelectedDevice.Module.PVSIMDeviceModel.Voc.Value * SelectedDevice.Module.PVSIMDeviceModel.Isc.Value);
+                    // Beta divided by Voc times 100 gives a percent-per-degree value, e.g.
+                    // -0.12/37*100 ≈ -0.324. The same value is written to both βv and βp.
+                    SelectedDevice.Module.PVSIMDeviceModel.βv.Value = (100) * Convert.ToDouble(SelectedSamLib.Beta, CultureInfo.InvariantCulture) / Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
+                    SelectedDevice.Module.PVSIMDeviceModel.βp.Value = (100) * Convert.ToDouble(SelectedSamLib.Beta, CultureInfo.InvariantCulture) / Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture);
+                    // Voc*(1+0.3*(ln E/ln 1000 - 1)); at E = 1000 the log ratio is 1, so the result is
+                    // just Voc.
+                    SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionVoltage.Value = Convert.ToDouble(SelectedSamLib.Voc, CultureInfo.InvariantCulture) * (1 + 0.3 * (Math.Log(SelectedDevice.Module.PVSIMDeviceModel.IrradianceCorrectionE.Value) / Math.Log(1000) - 1));
+                    // The curve is sent to the device only once every value has parsed.
+                    addDetailsToProfile();
+                    // IsJustRead is held true only while Name is set, then cleared, so whatever the
+                    // curve type does on a name change can tell this apart from a user edit.
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = true;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.Name = SelectedSamLib.DeviceName;
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedCurveType.IsJustRead = false;
 
-                View?.Close();
+                    View?.Close();
+                }
+                catch (FormatException ex)
+                {
+                    // A module field that is empty or not a number leaves the window open and the
+                    // device untouched.
+                    Logger.Log(Logger.LogSeverity.Error, ex.Message);
+                    RadWindow.Alert(new DialogParameters() { Content = "Invalid Module Data", Owner = System.Windows.Application.Current.MainWindow });
+                }
             }
         }
 

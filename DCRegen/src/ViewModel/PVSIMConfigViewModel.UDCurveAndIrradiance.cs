@@ -320,10 +320,10 @@ namespace DCRegen.ViewModel
                     // IsJustRead is set before Name changes so the selection-changed handler skips
                     // a second load; this method then loads the profile itself.
                     SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.IsJustRead = true;                  
-                    // Picks the first entry containing the remembered name, ignoring case, so
-                    // "sun" also matches "sunny"; no match gives null and loadSelectedProfile then
-                    // does nothing.
-                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Where(x => x.ToLowerInvariant().Contains(selectedIrradianceProfile.ToLowerInvariant())).FirstOrDefault();
+                    // Picks the entry equal to the remembered name, ignoring case, so "sun" does
+                    // not match "sunny"; no match gives null and loadSelectedProfile then does
+                    // nothing.
+                    SelectedDevice.Module.PVSIMDeviceModel.SelectedIrradianceProfileType.Name = SelectedDevice.Module.PVSIMDeviceModel.AvailableIrradianceProfileList.Where(x => x.ToLowerInvariant() == selectedIrradianceProfile.ToLowerInvariant()).FirstOrDefault();
                 }
                 else
                 {

@@ -140,6 +140,11 @@ namespace DCRegen.ViewModel
             FileWritingModes.ItemPropertyChanged -= FileWritingModes_ItemPropertyChanged;
             FileWritingModes.ItemPropertyChanged += FileWritingModes_ItemPropertyChanged;
 
+            // The worker reads the connection settings back and then clears the loading notice
+            // that ReadSettings raised.
+            readResettingsworker.DoWork += (sender, e) => ConnectionSettingViewModel.ReadConnectionSettings();
+            readResettingsworker.RunWorkerCompleted += (sender, e) => WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+
           
         }
 

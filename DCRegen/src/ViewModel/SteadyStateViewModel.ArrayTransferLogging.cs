@@ -772,9 +772,9 @@ namespace DCRegen.ViewModel
                                 Owner = Application.Current.MainWindow,
                             };
 
-                            // Confirm does not block here. The choice sets AppendDataToFile in
-                            // OnConfirmationFileWindowClosed, after this header decision has
-                            // already used the previous value.
+                            // Confirm is modal and returns once the user has chosen, so
+                            // OnConfirmationFileWindowClosed sets AppendDataToFile before the
+                            // header decision below uses it.
                             RadWindow.Confirm(rWindow);
                         }
                     }
