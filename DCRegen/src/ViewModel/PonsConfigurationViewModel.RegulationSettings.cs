@@ -314,7 +314,6 @@ namespace DCRegen.ViewModel
                             x.IsApplicable = true;
                         });
                     }
-
                 }
 
                 // The mode value is applied after the source list is adjusted, so any list
