@@ -140,10 +140,8 @@ namespace DCRegen.ViewModel
             FileWritingModes.ItemPropertyChanged -= FileWritingModes_ItemPropertyChanged;
             FileWritingModes.ItemPropertyChanged += FileWritingModes_ItemPropertyChanged;
 
-            // The worker reads the connection settings back and then clears the loading notice
-            // that ReadSettings raised.
-            readResettingsworker.DoWork += (sender, e) => ConnectionSettingViewModel.ReadConnectionSettings();
-            readResettingsworker.RunWorkerCompleted += (sender, e) => WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+            readResettingsworker.DoWork += ReadResettingsworker_DoWork;
+            readResettingsworker.RunWorkerCompleted += ReadResettingsworker_RunWorkerCompleted;
 
           
         }
@@ -252,6 +250,19 @@ namespace DCRegen.ViewModel
             DataLogView = null;
         }
 
+
+        /// <summary>
+        /// Clears the loading notice that ReadSettings raised, once the read has finished.
+        /// </summary>
+        private void ReadResettingsworker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem() { IsLoading = false, CanDemoDeviceLoad = true });
+        }
+
+        private void ReadResettingsworker_DoWork(object sender, DoWorkEventArgs e)
+        {
+            ConnectionSettingViewModel.ReadConnectionSettings();
+        }
 
         public void ReadSettings()
         {
