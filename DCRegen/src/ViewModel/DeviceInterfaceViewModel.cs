@@ -550,8 +550,8 @@ namespace DCRegen.ViewModel
 		}
 
 		/// <summary>
-		/// Runs on a BackgroundWorker thread, yet shows the file dialog and alerts from here. The
-		/// first alert is not marshalled to the dispatcher, unlike the one in the catch block.
+		/// Runs on a BackgroundWorker thread, yet shows the file dialog from here. Both alerts are
+		/// marshalled to the dispatcher.
 		/// </summary>
 		private void LoadSettingsWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -611,7 +611,7 @@ namespace DCRegen.ViewModel
 				}
 				else
 				{
-					RadWindow.Alert(new DialogParameters { Content = "Not a valid file." + Environment.NewLine + "Please Select a valid Connection Settings.", Owner = Application.Current.MainWindow });
+					Application.Current.Dispatcher.Invoke(() => RadWindow.Alert(new DialogParameters { Content = "Not a valid file." + Environment.NewLine + "Please Select a valid Connection Settings.", Owner = Application.Current.MainWindow }));
 				}
 			}
 			catch (Exception ex)
@@ -1008,8 +1008,8 @@ namespace DCRegen.ViewModel
 		/// <summary>
 		/// Builds settings from one saved XML entry and connects. Numeric fields go through
 		/// int.Parse with the current culture, so a missing or non-numeric value throws into the
-		/// catch. That catch sets IsSimulationMode false and skips onDeviceNameChanged and the
-		/// IsLoading=false message.
+		/// catch. That catch sets IsSimulationMode false, skips onDeviceNameChanged and names the
+		/// skipped device in an alert; the IsLoading=false message is sent either way.
 		/// </summary>
 		private void ConnectConfiguredSettings(DeviceConnectionSettings device)
 		{
@@ -1222,12 +1222,16 @@ namespace DCRegen.ViewModel
 					ApplicationContext.Instance.MainViewViewModel.GraphCount = int.Parse(device.GraphPlotsCount);
 				}
 				onDeviceNameChanged();
-				WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false });
 			}
 			catch (Exception ex)
 			{
 				IsSimulationMode = false;
 				Logger.Log(ex, ex.Message);
+				Application.Current.Dispatcher.Invoke(() => RadWindow.Alert(new DialogParameters { Content = "Cannot Load the Device " + device.DeviceName + Environment.NewLine + "Not a valid Connection Setting.", Owner = Application.Current.MainWindow }));
+			}
+			finally
+			{
+				WeakReferenceMessenger.Default.Send(new IsLoadingMessageItem { IsLoading = false });
 			}
 		}
 
